@@ -1,0 +1,43 @@
+using System;
+
+namespace NorsaVex.ImportExport.IOCore
+{
+    [Serializable]
+    public enum ConnectionState
+    {
+        GoingOnline,
+        GoingOffline,
+        Unknown
+    }
+    public delegate void ConnectEventHandler(string server, string alarmnode, ConnectionState state);
+
+    [Serializable]
+    public enum AlarmSetEnum
+    {
+        ALANOTUSED,
+        ALASET,
+        ALACLEAR,
+        ALASPIKE,
+        ALACLEARALLALARMS,
+        ALACLEARSYSALARMS
+    }
+
+    [Serializable, Flags]
+    public enum AlarmState
+    {
+        Ok = 0,
+        Alert = 1,
+        Danger = 2,
+        DangerAlert = 3,
+        System = 4,
+        SystemAlert = 5,
+        SystemDanger = 6,
+        SystemDangerAlert = 7
+
+    }
+    public delegate void AlarmStateHandler(AlarmStateItem[] data);
+
+    public delegate void DataHandler(ScalarDataItem[] data);
+
+    public delegate void DatoObjectHandler(DataObjectItem[] dataObject);
+}
