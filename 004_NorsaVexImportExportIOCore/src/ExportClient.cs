@@ -33,7 +33,7 @@ namespace NorsaVex.ImportExport.IOCore
         {
             ReflectChanges ch = new ReflectChanges(this, obj);
             string[] changedFields;
-            return ch.HasChanged(out changedFields);
+            return !ch.HasChanged(out changedFields);
         }
 
         public override int GetHashCode()

@@ -14,8 +14,8 @@ namespace NorsaVex.ImportExport.IOCore
     public class LogInitializer
     {
         private static string LogName = "ImportExport";
-        private static string BasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"NorsaVex\Compass");
-        private static string LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"NorsaVex\Compass\Log");
+        private static string BasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NorsaVex", "Compass");
+        private static string LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NorsaVex", "Compass", "Log");
 
         public static void Init()
         {

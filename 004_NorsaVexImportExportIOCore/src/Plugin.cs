@@ -29,10 +29,8 @@ namespace NorsaVex.ImportExport.IOCore
                 foreach (string key in nvc.AllKeys)
                 {
                     string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-                    if (!baseDir.EndsWith("\\"))
-                        baseDir += "\\";
 
-                    List<IImportExportPlugin> assy = LoadPluginFromAssembly(baseDir + nvc[key], typeof(IImportExportPlugin).FullName);
+                    List<IImportExportPlugin> assy = LoadPluginFromAssembly(Path.Combine(baseDir, nvc[key]), typeof(IImportExportPlugin).FullName);
                     if(assy != null)
                         plugins.AddRange(assy);
                 }

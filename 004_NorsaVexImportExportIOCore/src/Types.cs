@@ -7,7 +7,9 @@ namespace NorsaVex.ImportExport.IOCore
     {
         GoingOnline,
         GoingOffline,
-        Unknown
+        Unknown,
+        Connected,
+        Disconnected
     }
     public delegate void ConnectEventHandler(string server, string alarmnode, ConnectionState state);
 

@@ -11,6 +11,20 @@ using System.Xml;
 namespace NorsaVex.ImportExport
 {
     /// <summary>
+    /// Section type for the IMEXModules section: keeps the section's XML for GetConfiguredPlugins,
+    /// which Mono's configuration does not keep for other section types.
+    /// </summary>
+    public class RawXmlSection : ConfigurationSection
+    {
+        protected override void DeserializeSection(XmlReader reader)
+        {
+            reader.MoveToContent();
+            SectionInformation.SetRawXml(reader.ReadOuterXml());
+        }
+    }
+
+
+    /// <summary>
     /// Reads the application configuration.
     /// </summary>
     public class Appreader
@@ -27,12 +41,11 @@ namespace NorsaVex.ImportExport
             // exe configuration.
             var configMap = new ExeConfigurationFileMap();
             var currentProcessFriendlyName = AppDomain.CurrentDomain.FriendlyName;
-            // Adds a trailing backslash only when it is missing, so the file name joins correctly
-            // either way. For example, "C:\App" and "C:\App\" both give
-            // "C:\App\ImportExport.dll.config".
-            string basepath = (AppDomain.CurrentDomain.SetupInformation.ApplicationBase as String).EndsWith("\\") ? (AppDomain.CurrentDomain.SetupInformation.ApplicationBase as String) : (AppDomain.CurrentDomain.SetupInformation.ApplicationBase as String) + "\\";
+            // The file name joins correctly with or without a trailing separator. For example,
+            // "C:\App" and "C:\App\" both give "C:\App\ImportExport.dll.config".
+            string basepath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase as String;
             // The chained assignment also writes this path into the AppDomain setup information.
-            configMap.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile = basepath + "ImportExport.dll.config";
+            configMap.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile = System.IO.Path.Combine(basepath, "ImportExport.dll.config");
 
             // Only a domain whose friendly name is exactly "GenericTemplate.xltx" reads
             // ImportExport.dll.config. Every other host reads its own exe configuration.
