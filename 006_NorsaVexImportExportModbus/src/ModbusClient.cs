@@ -97,7 +97,7 @@ namespace NorsaVex.ImportExport.Modbus
 
         [NonSerialized]
         [GuiHidden]
-        public Setup.PlantTreeNode[] Nodes;
+        public CompassDb.Setup.PlantTreeNode[] Nodes;
 
         private List<IModbusDataConverter> dataConverter;
 
@@ -220,6 +220,17 @@ namespace NorsaVex.ImportExport.Modbus
 
         public override MeasurementTag GetMeasurementObject()
         {
+            return new ModbusMeasurementTag();
+        }
+
+        /// <summary>
+        /// Out-of-range or negative indexes, or a missing Tags array, give a new empty tag instead
+        /// of an exception.
+        /// </summary>
+        public override MeasurementTag GetMeasurementObject(int index)
+        {
+            if (index >= 0 && Tags != null && Tags.Length > index)
+                return Tags[index];
             return new ModbusMeasurementTag();
         }
 
@@ -490,7 +501,7 @@ namespace NorsaVex.ImportExport.Modbus
         private string GetKey(string nodename)
         {
             if (Nodes != null)
-                foreach (Setup.PlantTreeNode node in Nodes) if (node.nodeName == nodename) return node.nodeKey;
+                foreach (CompassDb.Setup.PlantTreeNode node in Nodes) if (node.nodeName == nodename) return node.nodeKey;
             return string.Empty;
         }
 

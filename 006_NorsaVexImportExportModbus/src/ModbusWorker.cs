@@ -64,7 +64,7 @@ namespace NorsaVex.ImportExport.Modbus
 
             // The worker is Running only if the connector reported a connection at start;
             // otherwise Failed, and Read returns nothing.
-            WorkerState = ModbusConnector.IsConnected ? ModbusWorkerState.Running : ModbusWorkerState.Failed;
+            WorkerState = ModbusConnector.IsConnected ? ModbusWorkerState.Working : ModbusWorkerState.Failed;
             if (ModbusConnector.IsConnected)
                 Log.Debug(string.Format("{0}/{1} is started: {2} ", client.Name, this, WorkerState));
             else

@@ -58,7 +58,7 @@ namespace NorsaVex.ImportExport.Modbus
                     lock (finishedResultQueue.SyncRoot)
                     {
                         foreach (Request.FinishedResults r in finishedResultQueue)
-                            if (r == Request.FinishedResults.OK)
+                            if (r == Request.FinishedResults.Ok)
                                 sum++;
                     }
                     // Count is read after the lock is released, so it can differ from the count
@@ -108,7 +108,7 @@ namespace NorsaVex.ImportExport.Modbus
                     updMaxRequests();
                     TimeSpan te = request.timeFinished - request.timeInProgress;
                     sumTimeServer += (long)te.TotalMilliseconds;
-                    if (request.FinishedResult == Request.FinishedResults.OK) noOk++; else noFailed++;
+                    if (request.FinishedResult == Request.FinishedResults.Ok) noOk++; else noFailed++;
                     finishedResultQueue.Enqueue(request.FinishedResult);
                     // Keeps the window at five entries by dropping the oldest result.
                     if (finishedResultQueue.Count > 5) finishedResultQueue.Dequeue();
