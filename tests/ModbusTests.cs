@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using NorsaVex.ImportExport.IOCore;
+using NorsaVex.ImportExport.Modbus;
+using ModbusDevice;
+using WSMBT;
+using Xunit;
+
+namespace NorsaVex.ImportExport.Tests
+{
+    public class ModbusTests
+    {
+        internal static ModbusMeasurementTag Tag(params string[] values)
+        {
+            var tag = new ModbusMeasurementTag();
+            for (int i = 0; i < 4; i++)
+                tag.Input.Identifiers[i].IdValue = values[i];
+            tag.Output.Identifiers[0].IdValue = values[4];
+            tag.Output.Identifiers[1].IdValue = values[5];
+            return tag;
+        }
+
+        /// <summary>
+        /// Answers the next modal form that the calling thread shows.
+        /// </summary>
+        internal static void WhenShown(Action<Form> answer)
+        {
+            var timer = new System.Windows.Forms.Timer {Interval = 100};
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (form == null) return;
+                timer.Stop();
+                answer(form);
+            };
+            timer.Start();
+        }
+
+        internal static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void NewClientTakesTheDialogsSettingsUnderAUniqueName()
+        {
+            var plugin = new ModbusPlugin();
+            for (int i = 0; i < 2; i++)
+            {
+                WhenShown(form =>
+                {
+                    form.Controls.Find("deviceName", true)[0].Text = "Pump";
+                    form.Controls.Find("ip", true)[0].Text = "127.0.0.1";
+                    form.Controls.Find("port", true)[0].Text = "5020";
+                    form.DialogResult = DialogResult.OK;
+                });
+                var client = (ModbusClient) plugin.CreateNewInstance();
+                Assert.Equal(i == 0 ? "Pump" : "Pump_1", client.Name);
+                Assert.Equal(5020, client.Port);
+                Assert.Equal("127.0.0.1", client.DeviceIp);
+                Assert.Equal(InputType.Modbus, client.Input);
+            }
+        }
+
+        [Fact]
+        public void ConvertersReadSignedUnsignedAndFloatRegisters()
+        {
+            var client = new ModbusClient();
+            var control = new WSMBTControl();
+            Assert.Equal(-1.0, client.GetMyConverter("Bit16Signed").ConvertData(new short[] {-1}, control));
+            Assert.Equal(65535.0, client.GetMyConverter("Bit16Unsigned").ConvertData(new short[] {-1}, control));
+            Assert.Equal(12.5, client.GetMyConverter("Bit32Float").ConvertData(new short[] {0x4148, 0}, control));
+            Assert.Equal(50.0, ((IScaling) client.GetMyConverter("Bit16Unsigned")).ScalingData(32768, 100, 0));
+            Assert.Equal(7.0, ((IScaling) client.GetMyConverter("Bit16Signed")).ScalingData(7, null, null));
+            Assert.Null(client.GetMyConverter("Int16"));
+        }
+
+        [Fact]
+        public void DeviceThatGoesAwayGivesDisconnectedThenConnected()
+        {
+            var device = new Device();
+            device.HoldingRegisters[100] = -5;
+            device.InputRegisters[7] = -1;
+            device.Start(0);
+            var client = new ModbusClient
+                {
+                    Name = "Pump", DeviceIp = "127.0.0.1", Port = device.Port, SlaveId = 1, UpdateRate = 1,
+                    AlarmNode = "Alarm", Input = InputType.Modbus,
+                    Tags = new MeasurementTag[]
+                        {
+                            Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
+                            Tag("Speed", "7", "ReadInputRegisters", "Bit16Unsigned", "Motor", "3")
+                        }
+                };
+            var plugin = new ModbusPlugin();
+            var states = new List<ConnectionState>();
+            var values = new Dictionary<string, double>();
+            plugin.ConnectionChanged += (server, alarmnode, state) => { lock (states) states.Add(state); };
+            plugin.DataChangedCallback += data => { lock (values) foreach (var item in data) values[item.ClientHandle] = item.Value; };
+            plugin.OnLoad();
+            Assert.True(plugin.Initialize(new ImportExportDefinition {Importers = new List<ImportClient> {client}}, true));
+            try
+            {
+                WaitFor(() => { lock (values) return values.Count == 2; });
+                Assert.Equal(-5.0, values["Motor/2"]);
+                Assert.Equal(65535.0, values["Motor/3"]);
+
+                device.Stop();
+                WaitFor(() => { lock (states) return states.Contains(ConnectionState.Disconnected); });
+                device.Start(client.Port);
+                WaitFor(() => { lock (states) return states.Count == 3; });
+                Assert.Equal(new[] {ConnectionState.Connected, ConnectionState.Disconnected, ConnectionState.Connected}, states.ToArray());
+            }
+            finally
+            {
+                plugin.Stop();
+                device.Stop();
+            }
+        }
+
+        [Fact]
+        public void TagValidationReportsBadRegisterAndUnknownDataType()
+        {
+            var good = Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2");
+            Assert.Empty(good.Validate());
+            var errors = Tag("Pressure", "x", "ReadHoldingRegisters", "Int16", "Motor", "2").Validate();
+            Assert.Equal(2, errors.Count);
+            Assert.Contains("register", errors[0]);
+            Assert.Contains("data type", errors[1]);
+        }
+    }
+}
