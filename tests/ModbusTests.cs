@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using NorsaVex.ImportExport.CompassDb;
 using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.Modbus;
 using ModbusDevice;
@@ -24,19 +26,29 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         /// <summary>
-        /// Answers the next modal form that the calling thread shows.
+        /// Answers each modal form that the calling thread shows: a file dialog gets the file name
+        /// and its Open or Save button, any other form the answer given.
         /// </summary>
-        internal static void WhenShown(Action<Form> answer)
+        internal static System.Windows.Forms.Timer AnswerDialogs(string file, Action<Form> answer)
         {
+            Form answered = null;
             var timer = new System.Windows.Forms.Timer {Interval = 100};
             timer.Tick += (s, e) =>
             {
-                var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
-                if (form == null) return;
-                timer.Stop();
-                answer(form);
+                var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (form == null || form == answered) return;
+                answered = form;
+                if (form.GetType().DeclaringType != typeof (CommonDialog))
+                {
+                    answer(form);
+                    return;
+                }
+                var controls = form.Controls.Cast<Control>().ToList();
+                controls.Last(c => c.GetType() == typeof (ComboBox)).Text = file;
+                ((Button) controls.First(c => c.Text == "Open" || c.Text == "Save")).PerformClick();
             };
             timer.Start();
+            return timer;
         }
 
         internal static void WaitFor(Func<bool> condition)
@@ -50,21 +62,47 @@ namespace NorsaVex.ImportExport.Tests
         public void NewClientTakesTheDialogsSettingsUnderAUniqueName()
         {
             var plugin = new ModbusPlugin();
-            for (int i = 0; i < 2; i++)
-            {
-                WhenShown(form =>
+            using (AnswerDialogs(null, form =>
                 {
                     form.Controls.Find("deviceName", true)[0].Text = "Pump";
                     form.Controls.Find("ip", true)[0].Text = "127.0.0.1";
                     form.Controls.Find("port", true)[0].Text = "5020";
                     form.DialogResult = DialogResult.OK;
-                });
+                }))
+            for (int i = 0; i < 2; i++)
+            {
                 var client = (ModbusClient) plugin.CreateNewInstance();
                 Assert.Equal(i == 0 ? "Pump" : "Pump_1", client.Name);
                 Assert.Equal(5020, client.Port);
                 Assert.Equal("127.0.0.1", client.DeviceIp);
                 Assert.Equal(InputType.Modbus, client.Input);
             }
+        }
+
+        [Fact]
+        public void TagsExportedToCsvImportIntoAnotherClient()
+        {
+            var plugin = new ModbusPlugin();
+            var source = new ModbusClient {Name = "Pump", Tags = new MeasurementTag[]
+                {
+                    Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
+                    Tag("Speed", "7", "ReadInputRegisters", "Bit32Float", "Fan", "3")
+                }};
+            var target = new ModbusClient {Name = "Fan"};
+            target.Info = new SetupInfo(target, "127.0.0.1", "db");
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            using (AnswerDialogs(file, form => form.Close()))
+            {
+                plugin.ContextMenu(plugin.GetClientHierachi(source)).First(item => item.Text.StartsWith("Export")).PerformClick();
+                plugin.ContextMenu(plugin.GetClientHierachi(target)).First(item => item.Text.StartsWith("Import")).PerformClick();
+            }
+            File.Delete(file);
+            var tags = target.Tags.Cast<ModbusMeasurementTag>().OrderBy(tag => tag.GetRegName()).ToArray();
+            Assert.Equal(2, tags.Length);
+            Assert.Equal(new[] {"Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"},
+                         tags[0].Input.Identifiers.Concat(tags[0].Output.Identifiers).Select(id => id.IdValue));
+            Assert.Equal("Bit32Float", tags[1].GetDataType());
+            Assert.Equal(3, tags[1].SetupNo);
         }
 
         [Fact]
