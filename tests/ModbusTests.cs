@@ -106,6 +106,26 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
+        public void RenamedAndCopiedClientsKeepTheirFilterUnderTheirOwnName()
+        {
+            var plugin = new ModbusPlugin();
+            var client = new ModbusClient {Name = "New", FilterKey = "New", NodeFilter = new List<string> {"New/Pressure"},
+                                           Tags = new MeasurementTag[] {Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2")}};
+            Assert.Equal("Pump", plugin.OnClientRename(client, "Pump").Text);
+            Assert.Equal(new[] {"Pump/Pressure"}, client.NodeFilter);
+
+            var copy = (ModbusClient) plugin.Copy(client);
+            Assert.Equal("Pump_1", copy.Name);
+            Assert.Equal("Pump_1", copy.FilterKey);
+            Assert.Equal(new[] {"Pump_1/Pressure"}, copy.NodeFilter);
+            Assert.NotSame(client.Tags[0].Input, copy.Tags[0].Input);
+            Assert.Equal("100", ((ModbusMeasurementTag) copy.Tags[0]).GetRegNo());
+
+            plugin.Cleanup(client);
+            Assert.Equal("Pump", plugin.OnClientRename(copy, "Pump").Text);
+        }
+
+        [Fact]
         public void ConvertersReadSignedUnsignedAndFloatRegisters()
         {
             var client = new ModbusClient();
