@@ -182,14 +182,20 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void TagValidationReportsBadRegisterAndUnknownDataType()
+        public void ValidationReportsBadRegisterUnknownDataTypeAndRepeatedName()
         {
-            var good = Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2");
-            Assert.Empty(good.Validate());
-            var errors = Tag("Pressure", "x", "ReadHoldingRegisters", "Int16", "Motor", "2").Validate();
-            Assert.Equal(2, errors.Count);
-            Assert.Contains("register", errors[0]);
-            Assert.Contains("data type", errors[1]);
+            var client = new ModbusClient {Name = "Pump", DeviceIp = "127.0.0.1", Tags = new MeasurementTag[]
+                {
+                    Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
+                    Tag("Speed", "x", "ReadInputRegisters", "Int16", "Motor", "3"),
+                    Tag("Pressure", "101", "ReadHoldingRegisters", "Bit16Signed", "Motor", "4")
+                }};
+            var errors = new ModbusPlugin().Validate(new List<ImportClient> {client});
+            Assert.Contains("Modbus: Error(s) in Tag (Pump) line 2 !", errors);
+            Assert.Contains(" -- Tag Speed: Illegal start register x!", errors);
+            Assert.Contains(" -- Tag Speed: Unknown data type Int16!", errors);
+            Assert.Contains("Modbus register name Pressure is not unique!", errors);
+            Assert.DoesNotContain(errors, error => error.Contains("line 1") || error.Contains("line 3"));
         }
     }
 }
