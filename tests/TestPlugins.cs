@@ -1,13 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
 using NorsaVex.ImportExport.IOCore;
 
 namespace NorsaVex.ImportExport.Tests
 {
-    public class TestImportPlugin : IImportExportPlugin
+    /// <summary>
+    /// Import plugin of the tests: at Start it raises a few values for each of its clients.
+    /// </summary>
+    public class TestImportPlugin : IImportExportPlugin, IImportService
     {
+        private ImportExportDefinition definition;
+        private bool running;
+
         public string PluginName { get { return "Test import"; } }
         public void OnLoad() { }
         public void OnUnLoad() { }
         public string PluginType { get { return "Import"; } }
         public IPluginHost PluginHost { get; set; }
+
+        public ImportClient GetClentObject() { return new SampleImportClient { RequiredImportType = typeof(TestImportPlugin) }; }
+        public ImportClient CreateNewInstance() { return GetClentObject(); }
+        public ImportClient Copy(ImportClient client) { return client; }
+        public void CopyFilter(ImportNode node) { }
+        public ImportClient GetFilterSettings(ImportNode node) { return null; }
+        public ImportNode GetClientHierachi(ImportClient client) { return null; }
+        public List<string> Validate(List<ImportClient> importers) { return new List<string>(); }
+        public bool Initialize(ImportExportDefinition io, bool startServer) { definition = io; return true; }
+        public Type[] GetImplementationTypes() { return new Type[0]; }
+        public List<MenuItem> ContextMenu(ImportNode node) { return new List<MenuItem>(); }
+        public void Cleanup(ImportClient client) { }
+        public ImportNode OnClientRename(ImportClient client, string newname) { return null; }
+        public bool IsInitialised() { return definition != null; }
+        public bool IsRunning() { return running; }
+        public void Stop() { running = false; }
+
+        public void Start()
+        {
+            running = true;
+            foreach (ImportClient client in definition.Importers)
+            {
+                if (client.RequiredImportType != GetType())
+                    continue;
+                ConnectionChanged(client.Name, "", ConnectionState.Connected);
+                DataChangedCallback(new[] { new ScalarDataItem { ClientHandle = client.Name + ".1", Value = 1.5, Timestamp = DateTime.Now }, new ScalarDataItem { ClientHandle = client.Name + ".2", Value = 2, Timestamp = DateTime.Now } });
+                ObjectChangedCallback(new[] { new DataObjectItem { ClientHandle = client.Name, Value = new ScalarDataItem { ClientHandle = client.Name + ".3", Value = 3, Timestamp = DateTime.Now } } });
+            }
+        }
+
+        public event DataHandler DataChangedCallback;
+        public event AlarmStateHandler AlarmStateChangedCallback;
+        public event ConnectEventHandler ConnectionChanged;
+        public event DatoObjectHandler ObjectChangedCallback;
     }
 }

@@ -25,6 +25,7 @@ namespace NorsaVex.ImportExport.Server
         public override void Install(IDictionary stateSaver)
         {
             base.Install(stateSaver);
+            ManageConf.InsertModules(Context, Assembly.GetExecutingAssembly().Location + ".config");
         }
 
         public override void Commit(IDictionary mySavedState)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using NorsaVex.ImportExport.IOCore;
-using NorsaVex.Compass.Db;
 using log4net;
 
 namespace NorsaVex.ImportExport.FileExport
@@ -17,7 +16,7 @@ namespace NorsaVex.ImportExport.FileExport
         
         public FileExportClient()
         {
-            RequiredExportType = typeof(FileExportClient);
+            RequiredExportType = typeof(FileExporter);
             Name = RequiredExportType.Name;
 		}
 
