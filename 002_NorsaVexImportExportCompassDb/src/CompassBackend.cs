@@ -885,7 +885,7 @@ namespace NorsaVex.ImportExport.CompassDb
             Input.Identifiers[0].IdName = "NodeName";
             ((DbIdentifier)Input.Identifiers[0]).Tag = this;
             Input.Identifiers[1].IdType = typeof(GenericMachineStateType);
-            Input.Identifiers[1].IdQualifier = Qualifier.Enumerator;
+            Input.Identifiers[1].IdQualifier = Qualifier.RuntimeEnum;
             Input.Identifiers[1].IdName = "MachineState";
             ((DbIdentifier)Input.Identifiers[1]).Tag = this;
             Input.Identifiers[2].IdType = typeof(int);

@@ -828,7 +828,7 @@ namespace NorsaVex.ImportExport.CompassDb
                     {
                         Log.Debug("Problems requesting data from Server -> " + e.Message);
                         // The exception is rethrown so Poll can see the failure and switch the
-                        // connection state to Connecting.
+                        // connection state to GoingOnline.
                         throw;
                     }
                         /* data */
@@ -906,7 +906,7 @@ namespace NorsaVex.ImportExport.CompassDb
             private void ServiceInstance_ConnectionChanged(Object sender)
             {
                 Running = false;
-                if (ConnectionChanged != null) ConnectionChanged(dbInstance.Name, string.Empty, IOCore.ConnectionState.Connecting);
+                if (ConnectionChanged != null) ConnectionChanged(dbInstance.Name, string.Empty, IOCore.ConnectionState.GoingOnline);
             }
 
             private void Poll(Object state)
@@ -941,7 +941,7 @@ namespace NorsaVex.ImportExport.CompassDb
                     if (Running)
                     {
                         Running = false;
-                        if (ConnectionChanged != null) ConnectionChanged(dbInstance.Name, string.Empty, IOCore.ConnectionState.Connecting);
+                        if (ConnectionChanged != null) ConnectionChanged(dbInstance.Name, string.Empty, IOCore.ConnectionState.GoingOnline);
                     }
                 }
             }

@@ -13,6 +13,23 @@ namespace NorsaVex.ImportExport.IOCore
     }
     public delegate void ConnectEventHandler(string server, string alarmnode, ConnectionState state);
 
+    /// <summary>
+    /// Machine states by their index on the server; a server's own names replace these at run time.
+    /// </summary>
+    [Serializable]
+    public enum GenericMachineStateType
+    {
+        Stopped,
+        Turning,
+        RunUp,
+        Running,
+        CoastDown,
+        Otherwise,
+        AllStates,
+        Invalid,
+        Primary
+    }
+
     [Serializable]
     public enum AlarmSetEnum
     {

@@ -667,49 +667,4 @@ namespace NorsaVex.ImportExport.CompassDb.Setup {
         
         StatorOffsetPhase,
     }
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetTreeCompletedEventHandler(object sender, GetTreeCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetAncestorsCompletedEventHandler(object sender, GetAncestorsCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetNodeDetailsCompletedEventHandler(object sender, GetNodeDetailsCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetNodeDetailsExCompletedEventHandler(object sender, GetNodeDetailsExCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetNodeDetailsEx2CompletedEventHandler(object sender, GetNodeDetailsEx2CompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetNodeDetailsEx3CompletedEventHandler(object sender, GetNodeDetailsEx3CompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetMachineStateCompletedEventHandler(object sender, GetMachineStateCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void ChangeNotesCompletedEventHandler(object sender, ChangeNotesCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetTrafficCompletedEventHandler(object sender, GetTrafficCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetTrafficDeltaCompletedEventHandler(object sender, GetTrafficDeltaCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetLogViewDataCompletedEventHandler(object sender, GetLogViewDataCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetOPCHostCompletedEventHandler(object sender, GetOPCHostCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void GetRpmCandidatesCompletedEventHandler(object sender, GetRpmCandidatesCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void ResetVMRelayCompletedEventHandler(object sender, ResetVMRelayCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void FindNodesCompletedEventHandler(object sender, FindNodesCompletedEventArgs e);
 }

@@ -37,7 +37,7 @@ namespace NorsaVex.ImportExport.CompassDb.Setup
 
             this.node = node;
             if (node.kind == NodeType.Machine)
-                node.measNode = new NorsaVex.Compass.MeasurementNode() { continuous = false, measName = NorsaVex.Compass.MeasName.XPMS, monExt = NorsaVex.Compass.MonExt.AllMonExt, nodeLine = NorsaVex.Compass.NodeLine.XPCMM, physPar = "" };
+                node.measNode = new MeasurementNode() { continuous = false, measName = MeasName.XPMS, monExt = MonExt.AllMonExt, nodeLine = NodeLine.XPCMM, physPar = "" };
 
             string[] nodesplit = MeasNodeKey.Split('/');
             string setup = this.node.measNode != null ? nodesplit[4] : "-1";
@@ -99,7 +99,7 @@ namespace NorsaVex.ImportExport.CompassDb.Setup
             }
         }
 
-        public NorsaVex.Compass.MeasName MeasEnum
+        public MeasName MeasEnum
         {
             get
             {

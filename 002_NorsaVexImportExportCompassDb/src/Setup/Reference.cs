@@ -2,9 +2,6 @@ namespace NorsaVex.ImportExport.CompassDb.Setup {
     using System.Xml.Serialization;
     using System;
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.6.1038.0")]
-    public delegate void AcknowledgeAlarmsCompletedEventHandler(object sender, AcknowledgeAlarmsCompletedEventArgs e);
-
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1064.2")]
     [System.SerializableAttribute()]
     [System.Xml.Serialization.SoapTypeAttribute(Namespace="http://norsavex.com/compass")]

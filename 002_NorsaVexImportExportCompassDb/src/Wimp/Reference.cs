@@ -479,19 +479,4 @@ namespace NorsaVex.ImportExport.CompassDb.Wimp {
         [System.Xml.Serialization.SoapEnumAttribute("ALA-NO-OF-ALARMSET")]
         ALANOOFALARMSET,
     }
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
-    public delegate void keepaliveCompletedEventHandler(object sender, keepaliveCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
-    public delegate void infoCompletedEventHandler(object sender, infoCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
-    public delegate void scalarimportCompletedEventHandler(object sender, scalarimportCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
-    public delegate void scalarimportLimitcheckCompletedEventHandler(object sender, scalarimportLimitcheckCompletedEventArgs e);
-    
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.34209")]
-    public delegate void alarmimportCompletedEventHandler(object sender, alarmimportCompletedEventArgs e);
 }
