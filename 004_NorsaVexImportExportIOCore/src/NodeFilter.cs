@@ -3,15 +3,19 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-namespace NorsaVex.ImportExport.OpcClientModule
+namespace NorsaVex.ImportExport.IOCore
 {
     public class NodeFilter : Form
 
     {
-        private OPCTreeNode topTreeNode;
+        private ImportNode topTreeNode;
         private bool isBig;      // form is big 
         private readonly string extension;
-        private readonly OpcdaPlugin.AddNodeDelegate callbackentry;
+        private readonly AddNodeDelegate callbackentry;
+        private Func<ImportNode, string> nodeKey;   // the caller's id key of a node
+        private List<string> selectedPathes;       // the keys given to the last SetNodeSelection
+
+        public delegate ImportNode AddNodeDelegate(string newTag);
         #region InitialiseComponent
 
         private System.Windows.Forms.GroupBox groupBox1;
@@ -131,7 +135,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
         }
         #endregion
-        public NodeFilter(string keyExtension, OpcdaPlugin.AddNodeDelegate callback)
+        public NodeFilter(string keyExtension, AddNodeDelegate callback)
         {
             this.callbackentry = callback;
             this.extension = keyExtension;
@@ -157,33 +161,34 @@ namespace NorsaVex.ImportExport.OpcClientModule
             // throws. Only fully checked nodes with a non-empty key are returned, so partly
             // checked parents are skipped.
             List<string> pathes = new List<string>();
-            if (topTreeNode.CheckState == CheckState.Checked && topTreeNode.OPCIdKey != string.Empty) pathes.Add(topTreeNode.OPCIdKey);
+            if (topTreeNode.CheckState == CheckState.Checked && nodeKey(topTreeNode) != string.Empty) pathes.Add(nodeKey(topTreeNode));
             if (topTreeNode.Nodes != null)pathes.AddRange(Getchecked(topTreeNode));
             return pathes;
         }
 
-        private static IEnumerable<string> Getchecked(TreeNode node)
+        private IEnumerable<string> Getchecked(TreeNode node)
         {
             List<string> checkedNodes = new List<string>();
 
-            // The cast in foreach assumes every child is an OPCTreeNode; any other TreeNode type
+            // The cast in foreach assumes every child is an ImportNode; any other TreeNode type
             // throws InvalidCastException.
-            foreach (OPCTreeNode childNode in node.Nodes)
+            foreach (ImportNode childNode in node.Nodes)
             {
-                if (childNode.CheckState == CheckState.Checked && childNode.OPCIdKey != string.Empty) checkedNodes.Add(childNode.OPCIdKey);
+                if (childNode.CheckState == CheckState.Checked && nodeKey(childNode) != string.Empty) checkedNodes.Add(nodeKey(childNode));
                 if (childNode.Nodes != null)
                     checkedNodes.AddRange(Getchecked(childNode));
             }
 
             return checkedNodes;
         }
-        public void SelectAll(OPCTreeNode selection)
+        public void SelectAll(ImportNode selection, Func<ImportNode, string> key)
         {
+            nodeKey = key;
             // The tree holds a single root; any earlier root is dropped before the new one is
             // shown.
             treeView1.Nodes.Clear();
             treeView1.Nodes.Add(selection);
-            topTreeNode = (OPCTreeNode)selection;
+            topTreeNode = selection;
             topTreeNode.Expand();
             // Checking the root and then propagating marks the whole subtree as selected.
             topTreeNode.CheckState = CheckState.Checked;
@@ -193,14 +198,16 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
         }
 
-        public void SetNodeSelection(List<string> pathes, OPCTreeNode selection)
+        public void SetNodeSelection(List<string> pathes, ImportNode selection, Func<ImportNode, string> key)
         {
+            nodeKey = key;
+            selectedPathes = pathes;
             treeView1.Nodes.Clear();
             treeView1.Nodes.Add(selection);
             // A node whose key is in pathes is checked and pushes its state to related nodes;
             // nodes not listed are unchecked, and a later sibling can still change what an earlier
             // call propagated.
-            if (pathes.Contains(selection.OPCIdKey))
+            if (pathes.Contains(nodeKey(selection)))
             {
                 selection.CheckState = CheckState.Checked;
                 selection.UpdateStateOfRelatedNodes();
@@ -219,9 +226,9 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
         private void Setchecked(ICollection<string> pathes, TreeNode node)
         {
-            foreach (OPCTreeNode childNode in node.Nodes)
+            foreach (ImportNode childNode in node.Nodes)
             {
-                if (pathes.Contains(childNode.OPCIdKey))
+                if (pathes.Contains(nodeKey(childNode)))
                 {
                     childNode.CheckState = CheckState.Checked;
                     childNode.UpdateStateOfRelatedNodes();
@@ -287,16 +294,15 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 return;
             // Only the constructor that takes a callback shows this button, so callbackentry is
             // set whenever this handler can run.
-            OPCTreeNode addedtreeNode = callbackentry(newTag.Text);
+            ImportNode addedtreeNode = callbackentry(newTag.Text);
 
             if (addedtreeNode != null)
             {
-                OpcDaClient dataclient = addedtreeNode.Client as OpcDaClient;
-                if (dataclient != null)
+                if (selectedPathes != null)
                 {
-                    // The clone keeps the caller's node out of this tree; the client's current
-                    // filter decides which nodes start checked.
-                    SetNodeSelection(dataclient.NodeFilter, addedtreeNode.Clone() as OPCTreeNode);
+                    // The clone keeps the caller's node out of this tree; the client's filter
+                    // given to SetNodeSelection decides which nodes start checked.
+                    SetNodeSelection(selectedPathes, addedtreeNode.Clone() as ImportNode, nodeKey);
                 }
             }
         }
