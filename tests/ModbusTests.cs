@@ -5,9 +5,12 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using NorsaVex.ImportExport.CompassDb;
+using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.Modbus;
+using NorsaVex.ImportExport.Server;
 using ModbusDevice;
+using InputType = NorsaVex.ImportExport.Modbus.InputType;
 using WSMBT;
 using Xunit;
 
@@ -56,6 +59,60 @@ namespace NorsaVex.ImportExport.Tests
             for (int i = 0; i < 300 && !condition(); i++)
                 Thread.Sleep(100);
             Assert.True(condition());
+        }
+
+        [Fact]
+        public void ServerExportsTheDevicesRegisterValues()
+        {
+            var device = new Device();
+            device.HoldingRegisters[100] = -5;
+            device.InputRegisters[7] = 0x4148;
+            device.InputRegisters[8] = 0;
+            device.Start(0);
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var exporter = (FileExportClient) new FileExporter().CreateNewInstance();
+            exporter.SavePath = dir;
+            var def = new ImportExportDefinition
+                {
+                    Exporter = exporter,
+                    Importers = new List<ImportClient>
+                        {
+                            new ModbusClient
+                                {
+                                    Name = "Pump", DeviceIp = "127.0.0.1", Port = device.Port, SlaveId = 1, UpdateRate = 1,
+                                    AlarmNode = "Alarm", Input = InputType.Modbus,
+                                    Tags = new MeasurementTag[]
+                                        {
+                                            Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
+                                            Tag("Speed", "7", "ReadInputRegisters", "Bit32Float", "Motor", "3")
+                                        }
+                                }
+                        }
+                };
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
+            ClientSetup.SaveBinaryDocument(def, file);
+
+            var server = new CompassExportServer(file);
+            server.Start();
+            string text = "";
+            try
+            {
+                WaitFor(() =>
+                {
+                    if (Directory.Exists(dir))
+                        text = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
+                    return text.Contains(";Motor/3;");
+                });
+            }
+            finally
+            {
+                server.Stop();
+                device.Stop();
+            }
+            Assert.Contains(";Motor/2;-5", text);
+            Assert.Contains(";Motor/3;12.5", text);
+            Directory.Delete(dir, true);
+            File.Delete(file);
         }
 
         [Fact]
@@ -143,31 +200,21 @@ namespace NorsaVex.ImportExport.Tests
         {
             var device = new Device();
             device.HoldingRegisters[100] = -5;
-            device.InputRegisters[7] = -1;
             device.Start(0);
             var client = new ModbusClient
                 {
                     Name = "Pump", DeviceIp = "127.0.0.1", Port = device.Port, SlaveId = 1, UpdateRate = 1,
                     AlarmNode = "Alarm", Input = InputType.Modbus,
-                    Tags = new MeasurementTag[]
-                        {
-                            Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
-                            Tag("Speed", "7", "ReadInputRegisters", "Bit16Unsigned", "Motor", "3")
-                        }
+                    Tags = new MeasurementTag[] {Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2")}
                 };
             var plugin = new ModbusPlugin();
             var states = new List<ConnectionState>();
-            var values = new Dictionary<string, double>();
             plugin.ConnectionChanged += (server, alarmnode, state) => { lock (states) states.Add(state); };
-            plugin.DataChangedCallback += data => { lock (values) foreach (var item in data) values[item.ClientHandle] = item.Value; };
             plugin.OnLoad();
             Assert.True(plugin.Initialize(new ImportExportDefinition {Importers = new List<ImportClient> {client}}, true));
             try
             {
-                WaitFor(() => { lock (values) return values.Count == 2; });
-                Assert.Equal(-5.0, values["Motor/2"]);
-                Assert.Equal(65535.0, values["Motor/3"]);
-
+                WaitFor(() => { lock (states) return states.Count == 1; });
                 device.Stop();
                 WaitFor(() => { lock (states) return states.Contains(ConnectionState.Disconnected); });
                 device.Start(client.Port);

@@ -491,7 +491,7 @@ namespace NorsaVex.ImportExport.Modbus
         // The dialog selects all nodes on a clone, so the live tree's nodes are not moved into the
         // dialog.
         var cloned = node.Clone() as ModbusTreeNode;
-        nodeFilter.SelectAll(cloned);
+        nodeFilter.SelectAll(cloned, n => ((ModbusTreeNode) n).ModbusIdKey);
         Showfilter(instance, nodeFilter, node);
       }
     }
@@ -615,7 +615,7 @@ namespace NorsaVex.ImportExport.Modbus
     {
       // Works on a clone so the dialog's tree does not take nodes from the live tree.
       var nodeClone = node.Clone() as ModbusTreeNode;
-      nodeFilter.SetNodeSelection(instance.NodeFilter, nodeClone);
+      nodeFilter.SetNodeSelection(instance.NodeFilter, nodeClone, n => ((ModbusTreeNode) n).ModbusIdKey);
     }
 
     /// <summary>
