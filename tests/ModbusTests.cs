@@ -163,6 +163,31 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
+        public void NodeFilterKeepsOnlyTheCheckedTags()
+        {
+            var plugin = new ModbusPlugin();
+            var client = new ModbusClient {Name = "Pump", Tags = new MeasurementTag[]
+                {
+                    Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
+                    Tag("Speed", "7", "ReadInputRegisters", "Bit32Float", "Fan", "3")
+                }};
+            var root = plugin.GetClientHierachi(client);
+            new TreeView().Nodes.Add(root);
+            using (AnswerDialogs(null, form =>
+                {
+                    var speed = (ImportNode) ((TreeView) form.Controls.Find("treeView1", true)[0]).Nodes[0].Nodes[1];
+                    speed.CheckState = CheckState.Unchecked;
+                    speed.UpdateStateOfRelatedNodes();
+                    ((Button) form.Controls.Find("OK", true)[0]).PerformClick();
+                }))
+                plugin.ContextMenu(root).First(item => item.Text == "Create new NodeFilter").PerformClick();
+            Assert.Equal("Pump", client.FilterKey);
+            Assert.Equal(new[] {"Pump/Pressure"}, client.NodeFilter);
+            Assert.Equal(new[] {"Pressure"}, client.Tags.Cast<ModbusMeasurementTag>().Select(tag => tag.GetRegName()));
+            Assert.Contains(plugin.ContextMenu(root), item => item.Text == "Edit NodeFilter");
+        }
+
+        [Fact]
         public void RenamedAndCopiedClientsKeepTheirFilterUnderTheirOwnName()
         {
             var plugin = new ModbusPlugin();
