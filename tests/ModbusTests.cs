@@ -29,6 +29,18 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         /// <summary>
+        /// A holding register read as a signed value and two input registers read as a float.
+        /// </summary>
+        internal static MeasurementTag[] PumpTags()
+        {
+            return new MeasurementTag[]
+                {
+                    Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
+                    Tag("Speed", "7", "ReadInputRegisters", "Bit32Float", "Motor", "3")
+                };
+        }
+
+        /// <summary>
         /// Answers each modal form that the calling thread shows: a file dialog gets the file name
         /// and its Open or Save button, any other form the answer given.
         /// </summary>
@@ -81,11 +93,7 @@ namespace NorsaVex.ImportExport.Tests
                                 {
                                     Name = "Pump", DeviceIp = "127.0.0.1", Port = device.Port, SlaveId = 1, UpdateRate = 1,
                                     AlarmNode = "Alarm", Input = InputType.Modbus,
-                                    Tags = new MeasurementTag[]
-                                        {
-                                            Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
-                                            Tag("Speed", "7", "ReadInputRegisters", "Bit32Float", "Motor", "3")
-                                        }
+                                    Tags = PumpTags()
                                 }
                         }
                 };
@@ -140,11 +148,7 @@ namespace NorsaVex.ImportExport.Tests
         public void TagsExportedToCsvImportIntoAnotherClient()
         {
             var plugin = new ModbusPlugin();
-            var source = new ModbusClient {Name = "Pump", Tags = new MeasurementTag[]
-                {
-                    Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
-                    Tag("Speed", "7", "ReadInputRegisters", "Bit32Float", "Fan", "3")
-                }};
+            var source = new ModbusClient {Name = "Pump", Tags = PumpTags()};
             var target = new ModbusClient {Name = "Fan"};
             target.Info = new SetupInfo(target, "127.0.0.1", "db");
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
@@ -166,11 +170,7 @@ namespace NorsaVex.ImportExport.Tests
         public void NodeFilterKeepsOnlyTheCheckedTags()
         {
             var plugin = new ModbusPlugin();
-            var client = new ModbusClient {Name = "Pump", Tags = new MeasurementTag[]
-                {
-                    Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
-                    Tag("Speed", "7", "ReadInputRegisters", "Bit32Float", "Fan", "3")
-                }};
+            var client = new ModbusClient {Name = "Pump", Tags = PumpTags()};
             var root = plugin.GetClientHierachi(client);
             new TreeView().Nodes.Add(root);
             using (AnswerDialogs(null, form =>
