@@ -226,8 +226,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 {
                     running = true;
                     if (ConnectionChanged != null)
-                        ConnectionChanged(name, alarmNode, ConnectionState.Online);
-                    Log.ErrorFormat("Poll: ConnectionStateChange {0} ", ConnectionState.Online);
+                        ConnectionChanged(name, alarmNode, ConnectionState.Connected);
+                    Log.ErrorFormat("Poll: ConnectionStateChange {0} ", ConnectionState.Connected);
                 }
             }
             catch (OPC.OPCException ex)
@@ -237,8 +237,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 {
                     running = false;
                     if (ConnectionChanged != null)
-                        ConnectionChanged(name, alarmNode, ConnectionState.Offline);
-                    Log.ErrorFormat("Poll: ConnectionStateChange {0} ", ConnectionState.Offline);
+                        ConnectionChanged(name, alarmNode, ConnectionState.Disconnected);
+                    Log.ErrorFormat("Poll: ConnectionStateChange {0} ", ConnectionState.Disconnected);
                 }
             }
             catch (Exception ex)
@@ -248,8 +248,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 {
                     running = false;
                     if (ConnectionChanged != null)
-                        ConnectionChanged(name, alarmNode, ConnectionState.Offline);
-                    Log.ErrorFormat("Poll: ConnectionStateChange {0} ", ConnectionState.Offline);
+                        ConnectionChanged(name, alarmNode, ConnectionState.Disconnected);
+                    Log.ErrorFormat("Poll: ConnectionStateChange {0} ", ConnectionState.Disconnected);
                 }
             }
             finally

@@ -497,8 +497,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
                                 // alarmitem
                                 var alarmItem = new GenericAlarmItem
                                 {
-                                    AlarmEnum = alarmenum.UNCERTAIN,
-                                    AlrmSetEnum = AlarmSetEnum.EventDriven
+                                    AlarmEnum = alarmenum.AWIUNCERTAIN,
+                                    AlrmSetEnum = AlarmSetEnum.ALASPIKE
                                 };
                                 var thisalarmDataObject = new DataObjectItem
                                 {
@@ -523,8 +523,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
                                 // alarmitem
                                 var alarmItem1 = new GenericAlarmItem
                                 {
-                                    AlarmEnum = alarmenum.BAD,
-                                    AlrmSetEnum = AlarmSetEnum.EventDriven
+                                    AlarmEnum = alarmenum.AWIBAD,
+                                    AlrmSetEnum = AlarmSetEnum.ALASPIKE
                                 };
                                 var thisalarmDataObject1 = new DataObjectItem
                                 {

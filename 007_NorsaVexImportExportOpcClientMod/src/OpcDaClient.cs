@@ -207,7 +207,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             Test32.CallBack = Runtest32;
             Test32.IdName = "Test32";
             Test32.IdType = typeof (ClientCommand);
-            Test32.IdQualifier = Qualifier.Setup;
+            Test32.IdQualifier = Qualifier.Command;
             Test32.Passthrough = true;
             Test32.ToolTip = "Run test program to verify your settings" + Environment.NewLine;
             Test32.CommandText = "start test";
@@ -217,7 +217,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             ClearDb.CallBack = ReloadDb;
             ClearDb.IdName = "ClearDb";
             ClearDb.IdType = typeof (ClientCommand);
-            ClearDb.IdQualifier = Qualifier.Setup;
+            ClearDb.IdQualifier = Qualifier.Command;
             ClearDb.Passthrough = true;
             ClearDb.ToolTip = "Reload database information, if the database has been changed";
             ClearDb.CommandText = "Reload DB";
@@ -445,7 +445,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
         private string GetKey(string nodename)
         {
             if (Nodes != null)
-                foreach (Setup.PlantTreeNode node in Nodes) 
+                foreach (CompassDb.Setup.PlantTreeNode node in Nodes) 
                     if (node.nodeName == nodename)
                         return node.nodeKey;
             return string.Empty;
@@ -500,7 +500,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 var nodes = new List<string>();
 
                 if (Nodes != null)
-                    foreach (Setup.PlantTreeNode node in Nodes)
+                    foreach (CompassDb.Setup.PlantTreeNode node in Nodes)
                         if (node.kind == CompassDb.Setup.NodeType.Measurement)
                             nodes.Add(node.nodeName);
 
@@ -560,7 +560,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
         public SetupInfo Info;
 
         [NonSerialized, GuiHidden]
-        public Setup.PlantTreeNode[] Nodes;
+        public CompassDb.Setup.PlantTreeNode[] Nodes;
 
         #endregion
     }
@@ -673,7 +673,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             Input.Identifiers[0] = new OPCIdentifier(); // for attach dat to the tag
             Input.Identifiers[0].IdType = typeof (string);
             Input.Identifiers[0].IdName = "OPC-Tag";
-            Input.Identifiers[0].IdQualifier = Qualifier.Input;
+            Input.Identifiers[0].IdQualifier = Qualifier.Normal;
             ((OPCIdentifier)Input.Identifiers[0]).Tag = this;
 
             Output = new OutputTag {Identifiers = new Identifier[2]};
@@ -718,7 +718,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             r.Input.Identifiers[0] = new OPCIdentifier(); // for attach dat to the tag
             r.Input.Identifiers[0].IdType = typeof(string);
             r.Input.Identifiers[0].IdName = "OPC-Tag";
-            r.Input.Identifiers[0].IdQualifier = Qualifier.Input;
+            r.Input.Identifiers[0].IdQualifier = Qualifier.Normal;
             r.Input.Identifiers[0].IdValue = Input.Identifiers[0].IdValue;
             ((OPCIdentifier)r.Input.Identifiers[0]).Tag = null;
 

@@ -740,7 +740,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             // The dialog gets a clone so that selecting in it does not change the live tree node.
             var selectedNode = node.Clone() as OPCTreeNode;
 
-            nodeFilter.SetNodeSelection(instance.NodeFilter, selectedNode);
+            nodeFilter.SetNodeSelection(instance.NodeFilter, selectedNode, n => ((OPCTreeNode) n).OPCIdKey);
         }
 
         private static ImportClient Showfilter(OpcDaClient instance, NodeFilter nodeFilter, ImportNode node)
@@ -822,7 +822,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 var client = node.Client as OpcDaClient;
                 var nodeFilter = new NodeFilter(contextNode.FilterKey);
                 var selectedNode = contextNode.Clone() as OPCTreeNode;
-                nodeFilter.SelectAll(selectedNode);
+                nodeFilter.SelectAll(selectedNode, n => ((OPCTreeNode) n).OPCIdKey);
                 Showfilter(client, nodeFilter, node);
             }
         }
@@ -1045,7 +1045,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     MessageBox.Show(added + @" Tags added (Tags already defined was discarded)");
 
                     var selectedNode = contextNode.Clone() as OPCTreeNode;
-                    nodeFilter.SetNodeSelection(newList, selectedNode);
+                    nodeFilter.SetNodeSelection(newList, selectedNode, n => ((OPCTreeNode) n).OPCIdKey);
                     // Shows the filter on a clone of the context node with the imported keys
                     // preselected, so the imported tags become the client's selection once the
                     // dialog is confirmed.
