@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using log4net.Appender;
+using log4net;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
+using NorsaVex.ImportExport.CompassDb.Wimp;
+using NorsaVex.ImportExport.FileExport;
+using NorsaVex.ImportExport.IOCore;
+using NorsaVex.ImportExport.OpcClientModule;
+using NorsaVex.ImportExport.Server;
+using Xunit;
+
+namespace NorsaVex.ImportExport.Tests
+{
+    public class OpcTests
+    {
+        // The ProgID of the in-process server in stubs/OPCDA.NET.
+        private const string ProgId = "OpcStandIn.Simulation.1";
+
+        private static OpcDaClient Client(string name, string progId, InputType input, params string[] items)
+        {
+            var client = new OpcDaClient {Name = name, ServerPC = Environment.MachineName, OPCServer = progId, UpdateRate = 1, Input = input, AlarmNode = "Alarms"};
+            // An array of OPCMeasurementTag, as the plugin's node filter makes it.
+            client.Tags = items.Select(item =>
+            {
+                var tag = new OPCMeasurementTag();
+                tag.Input.Identifiers[0].IdValue = item;
+                tag.Output.Identifiers[0].IdValue = item;
+                tag.Output.Identifiers[1].IdValue = "1";
+                return tag;
+            }).ToArray();
+            return client;
+        }
+
+        private class Received
+        {
+            public readonly ConcurrentQueue<ScalarDataItem> Values = new ConcurrentQueue<ScalarDataItem>();
+            public readonly ConcurrentQueue<DataObjectItem> Objects = new ConcurrentQueue<DataObjectItem>();
+            public readonly ConcurrentQueue<ConnectionState> States = new ConcurrentQueue<ConnectionState>();
+        }
+
+        /// <summary>Starts the plugin as the server does, lets its timer (first tick after 5 s) run, and stops it.</summary>
+        private static Received Run(int milliseconds, params ImportClient[] clients)
+        {
+            var received = new Received();
+            IImportService plugin = new OpcdaPlugin();
+            plugin.DataChangedCallback += data => Array.ForEach(data, received.Values.Enqueue);
+            plugin.ObjectChangedCallback += data => Array.ForEach(data, received.Objects.Enqueue);
+            plugin.ConnectionChanged += (server, node, state) => received.States.Enqueue(state);
+            Assert.True(plugin.Initialize(new ImportExportDefinition {Importers = clients.ToList()}, true));
+            Thread.Sleep(milliseconds);
+            plugin.Stop();
+            return received;
+        }
+
+        /// <summary>Runs action on the first shown form of type T once the modal loop is idle.</summary>
+        private static void OnDialog<T>(Action<T> action) where T : Form
+        {
+            EventHandler idle = null;
+            idle = (sender, args) =>
+            {
+                var form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                Application.Idle -= idle;
+                action(form);
+            };
+            Application.Idle += idle;
+        }
+
+        private static T Control<T>(Form form, string name) where T : Control
+        {
+            return (T) form.Controls.Find(name, true).Single();
+        }
+
+        private static void Click(List<MenuItem> menu, string text)
+        {
+            menu.Single(item => item.Text == text).PerformClick();
+        }
+
+        [Fact]
+        public void CreateNewInstanceTakesHostAndServerFromTheDialog()
+        {
+            OnDialog<OPCDialog>(dialog =>
+            {
+                Control<Button>(dialog, "browseOPC").PerformClick();
+                Control<Button>(dialog, "okbutton").PerformClick();
+            });
+            var client = (OpcDaClient) new OpcdaPlugin().CreateNewInstance();
+
+            Assert.Equal(ProgId, client.OPCServer);
+            Assert.Equal(Environment.MachineName, client.ServerPC);
+            Assert.Equal(ProgId, client.Name);
+            Assert.Equal(InputType.OPCCallbackRequest, client.Input);
+        }
+
+        [Fact]
+        public void BrowseBuildsTheItemTreeAndTheNodeFilterSelectsTheCheckedItems()
+        {
+            var plugin = new OpcdaPlugin();
+            var client = Client("browse", ProgId, InputType.OPCCallbackRequest);
+            var root = (OPCTreeNode) plugin.GetClientHierachi(client);
+            new TreeView().Nodes.Add(root);
+            Click(plugin.ContextMenu(root), "Browse...");
+
+            var line2 = (OPCTreeNode) root.Nodes[0].Nodes[1];
+            Assert.Equal(new[] {"Plant"}, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal("browse/Plant.Line2", line2.OPCIdKey);
+            Assert.False(line2.IsMeasNode);
+            Assert.Equal(new[] {"Plant.Line2.Speed", "Plant.Line2.Pressure", "Plant.Line2.Flow"}, line2.Nodes.Cast<OPCTreeNode>().Select(n => ((OPCMeasurementTag) n.Tag).GetOpcTagName()));
+
+            // A new filter starts with all nodes checked; Line1 is unchecked before OK.
+            OnDialog<NodeFilter>(filter =>
+            {
+                var tree = Control<ThreeStateTreeView>(filter, "treeView1");
+                var line1 = (ThreeStateTreeNode) tree.Nodes[0].Nodes[0].Nodes[0];
+                line1.CheckState = CheckState.Unchecked;
+                line1.UpdateStateOfRelatedNodes();
+                Control<Button>(filter, "OK").PerformClick();
+            });
+            Click(plugin.ContextMenu(root), "Create new NodeFilter");
+
+            Assert.Equal(new[] {"Plant.Line2.Speed", "Plant.Line2.Pressure", "Plant.Line2.Flow"}, client.Tags.Cast<OPCMeasurementTag>().Select(t => t.GetOpcTagName()));
+            Assert.Contains("browse/Plant.Line2", client.NodeFilter);
+            Assert.DoesNotContain("browse/Plant.Line1", client.NodeFilter);
+            Assert.Equal("browse", client.FilterKey);
+        }
+
+        [Fact]
+        public void ServerExportsTheChangingValuesOfTheStandInAndRandomValues()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var exporter = (FileExportClient) new FileExporter().CreateNewInstance();
+            exporter.SavePath = dir;
+            var def = new ImportExportDefinition
+            {
+                Exporter = exporter,
+                Importers = new List<ImportClient> {Client("callback", ProgId, InputType.OPCCallbackRequest, "Plant.Line1.Speed"), Client("random", ProgId, InputType.RandomTest, "Random")}
+            };
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
+            ClientSetup.SaveBinaryDocument(def, file);
+
+            var server = new CompassExportServer(file);
+            server.Start();
+            var lines = new string[0];
+            for (int i = 0; i < 150 && lines.Count(l => l.Contains(";Plant.Line1.Speed/1;")) < 2; i++, Thread.Sleep(100))
+                if (Directory.Exists(dir))
+                    lines = Directory.GetFiles(dir).SelectMany(File.ReadAllLines).ToArray();
+            server.Stop();
+            Directory.Delete(dir, true);
+            File.Delete(file);
+
+            var speeds = lines.Where(l => l.Contains(";Plant.Line1.Speed/1;")).Select(l => double.Parse(l.Split(';').Last(), CultureInfo.InvariantCulture)).ToList();
+            Assert.True(speeds.Count >= 2);
+            Assert.All(speeds, v => Assert.InRange(v, 1450, 1550));
+            Assert.True(speeds.Distinct().Count() > 1);
+            Assert.Contains(lines, l => l.Contains(";Random/1;"));
+        }
+
+        [Fact]
+        public void ReadOfBadAndUncertainItemsGivesAlarms()
+        {
+            var received = Run(7500, Client("read", ProgId, InputType.OPCReadRequest, "Plant.Line2.Flow", "Plant.Line2.Pressure"));
+
+            Assert.Equal(ConnectionState.Connected, Assert.Single(received.States));
+
+            Assert.Contains(received.Values, v => v.ClientHandle == "Plant.Line2.Flow/1" && v.Value == MeasurementValue.InvalidValue);
+            Assert.Contains(received.Values, v => v.ClientHandle == "Plant.Line2.Pressure/1" && v.Value > 3);
+            var alarms = received.Objects.GroupBy(o => o.ClientHandle).ToDictionary(g => g.Key, g => (GenericAlarmItem) g.Last().Value);
+            Assert.Equal(alarmenum.AWIBAD, alarms["Plant.Line2.Flow/1"].AlarmEnum);
+            Assert.Equal(alarmenum.AWIUNCERTAIN, alarms["Plant.Line2.Pressure/1"].AlarmEnum);
+            Assert.Equal(AlarmSetEnum.ALASPIKE, alarms["Plant.Line2.Flow/1"].AlrmSetEnum);
+        }
+
+        [Fact]
+        public void RefusedConnectLeavesTheClientDisconnectedAndIsRetried()
+        {
+            var log = new MemoryAppender();
+            var logger = (Logger) OPCWorker.Log.Logger;
+            logger.AddAppender(log);
+            logger.Level = Level.Info;
+            ((Hierarchy) LogManager.GetRepository()).Configured = true;
+            var received = Run(7500, Client("refused", "Unknown.Server.1", InputType.OPCCallbackRequest, "Plant.Line1.Speed"));
+            logger.RemoveAppender(log);
+            logger.Level = null;
+
+            Assert.Empty(received.Values);
+            Assert.DoesNotContain(ConnectionState.Connected, received.States);
+            Assert.True(log.GetEvents().Count(e => e.RenderedMessage.StartsWith("Try to connect OPC server") && e.RenderedMessage.Contains("Unknown.Server.1")) >= 2);
+        }
+    }
+}
