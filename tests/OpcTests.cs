@@ -186,7 +186,7 @@ namespace NorsaVex.ImportExport.Tests
             logger.AddAppender(log);
             logger.Level = Level.Info;
             ((Hierarchy) LogManager.GetRepository()).Configured = true;
-            var received = Run(7500, Client("refused", "Unknown.Server.1", InputType.OPCCallbackRequest, "Plant.Line1.Speed"));
+            var received = Run(8000, Client("refused", "Unknown.Server.1", InputType.OPCCallbackRequest, "Plant.Line1.Speed"));
             logger.RemoveAppender(log);
             logger.Level = null;
 
