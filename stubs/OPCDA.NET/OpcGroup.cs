@@ -15,19 +15,18 @@ namespace OPCDA.NET
         private readonly Dictionary<int, OPCItemDef> items = new Dictionary<int, OPCItemDef>();   // by server handle (item index + 1)
         private readonly Dictionary<int, OPCItemState> lastSent = new Dictionary<int, OPCItemState>();
         private readonly object sync = new object();
+        private readonly bool active;
+        private readonly int updateRate;
         private Timer updateTimer;
 
         internal OpcGroup(OpcServer server, bool active, int updateRate)
         {
             this.server = server;
-            Active = active;
-            UpdateRate = updateRate;
+            this.active = active;
+            this.updateRate = updateRate;
         }
 
         public event DataChangeEventHandler DataChanged;
-
-        public bool Active { get; set; }
-        public int UpdateRate { get; private set; }
 
         /// <summary>Adds the items; an unknown item id gets OPC_E_UNKNOWNITEMID and the call S_FALSE.</summary>
         public int AddItems(OPCItemDef[] itemDefs, out OPCItemResult[] results)
@@ -47,10 +46,10 @@ namespace OPCDA.NET
             return hr;
         }
 
-        /// <summary>Starts the callbacks: every UpdateRate ms the items whose value or quality changed are sent.</summary>
+        /// <summary>Starts the callbacks: every updateRate ms the items whose value or quality changed are sent.</summary>
         public void AdviseIOPCDataCallback()
         {
-            var period = Math.Max(UpdateRate, 10);
+            var period = Math.Max(updateRate, 10);
             updateTimer = new Timer(state => SendChanges(false), null, period, period);
         }
 
@@ -93,7 +92,7 @@ namespace OPCDA.NET
             OPCItemState[] changed;
             lock (sync)
             {
-                if (!Active)
+                if (!active)
                     return;
                 var states = items.Where(pair => pair.Value.Active).Select(pair => new {Handle = pair.Key, State = ReadItem(pair.Key)}).ToList();
                 changed = states.Where(s => all || !lastSent.ContainsKey(s.Handle) || !Equals(lastSent[s.Handle].DataValue, s.State.DataValue) || lastSent[s.Handle].Quality != s.State.Quality)

@@ -150,9 +150,7 @@ namespace OPCDA.NET
                 Fail(HRESULTS.E_FAIL);
                 return new BrowseElement[0];
             }
-            var children = Simulation.Children(itemId)
-                .Where(e => filter == browseFilter.all || e.IsItem == (filter == browseFilter.items))
-                .Where(e => string.IsNullOrEmpty(elementNameFilter) || e.Name == elementNameFilter).ToList();
+            var children = Simulation.Children(itemId);
             var start = string.IsNullOrEmpty(continuationPoint) ? 0 : int.Parse(continuationPoint);
             var count = maxElements > 0 ? Math.Min(maxElements, children.Count - start) : children.Count - start;
             moreElements = start + count < children.Count;
@@ -160,7 +158,7 @@ namespace OPCDA.NET
             return children.Skip(start).Take(count).ToArray();
         }
 
-        internal int Fail(int hr)
+        private int Fail(int hr)
         {
             if (ErrorsAsExecptions)
                 throw new OPCException(hr);
@@ -174,11 +172,8 @@ namespace OPC
     /// <summary>Lists the OPC DA servers of a host; here the one in-process server.</summary>
     public class OpcServerBrowser
     {
-        private readonly string host;
-
         public OpcServerBrowser(string host)
         {
-            this.host = host;
         }
 
         public void GetServerList(out string[] progIds)

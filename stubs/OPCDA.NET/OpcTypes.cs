@@ -10,7 +10,6 @@ namespace OPC
         public const int S_OK = 0;
         public const int S_FALSE = 1;
         public const int E_FAIL = unchecked((int)0x80004005);
-        public const int E_INVALIDARG = unchecked((int)0x80070057);
         public const int OPC_E_INVALIDHANDLE = unchecked((int)0xC0040001);
         public const int OPC_E_UNKNOWNITEMID = unchecked((int)0xC0040007);
 
@@ -42,8 +41,7 @@ namespace OPCDA
 {
     public enum OPCDATASOURCE
     {
-        OPC_DS_CACHE = 1,
-        OPC_DS_DEVICE = 2
+        OPC_DS_CACHE = 1
     }
 
     public enum OpcServerState
@@ -80,9 +78,7 @@ namespace OPCDA.NET
 
     public enum browseFilter
     {
-        all = 1,
-        branches = 2,
-        items = 3
+        all = 1
     }
 
     public class OPCItemDef
@@ -147,7 +143,6 @@ namespace OPCDA.NET
                 case HRESULTS.S_OK: return "The operation succeeded.";
                 case HRESULTS.S_FALSE: return "The operation succeeded for some items only.";
                 case HRESULTS.E_FAIL: return "Unspecified error.";
-                case HRESULTS.E_INVALIDARG: return "An argument is invalid.";
                 case HRESULTS.OPC_E_INVALIDHANDLE: return "The item handle is invalid.";
                 case HRESULTS.OPC_E_UNKNOWNITEMID: return "The item is not in the server's address space.";
                 default: return "Unknown error.";
