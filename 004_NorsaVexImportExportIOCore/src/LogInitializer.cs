@@ -61,6 +61,7 @@ namespace NorsaVex.ImportExport.IOCore
                 // Setup ConsoleAppender dynamically and attach to ROOT
                 ConsoleAppender consoleAppender = new ConsoleAppender{Layout = new PatternLayout(fmt)};
                 root.AddAppender(consoleAppender);
+                hierarchy.Configured = true;
         }
 
         private static string GetLogFileName()
