@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.Configuration.Install;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.Server;
@@ -39,7 +42,23 @@ namespace NorsaVex.ImportExport.Tests
             Directory.Delete(dir, true);
             File.Delete(file);
 
-            Assert.Throws<System.InvalidOperationException>(() => new CompassExportServer(file).Start());
+            var missing = new CompassExportServer(file);
+            Assert.Throws<System.InvalidOperationException>(() => missing.Start());
+            missing.Stop();
+        }
+
+        [Fact]
+        public void InsertModulesWithOpcAndVdauWritesODatabaseOnce()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<configuration />");
+            var context = new InstallContext();
+            context.Parameters["opc"] = "1";
+            context.Parameters["vdau"] = "1";
+            ManageConf.InsertModules(context, file);
+            var keys = XDocument.Load(file).Descendants("add").Select(a => (string)a.Attribute("key")).ToList();
+            File.Delete(file);
+            Assert.Equal(new[] { "I-OPC", "O-Database", "I-VDAU" }, keys);
         }
     }
 }
