@@ -26,13 +26,13 @@ namespace NorsaVex.ImportExport.WSExport
         public ClientAccessImpl(WSExportMain parent)
         {
             main = parent;
-            this.Connectionstate = ServerState.Disconnected;
+            this.Connectionstate = ServerState.Stopped;
         }
         
         public override ItemValue[] GetData(string clientId, Options option)
         {
             this.LastRequest = DateTime.Now;
-            ItemValue[] itemValue =  option.Since == SinceEnum.LastTransfer ? GetData(option) : option.Since == SinceEnum.LastRequest ? this.GetSnapshotData() : main.GetConfiguration();
+            ItemValue[] itemValue =  option.Since == SinceEnum.AllSinceLastRequest ? GetData(option) : option.Since == SinceEnum.Snapshot ? this.GetSnapshotData() : main.GetConfiguration();
             return itemValue;
         }
 
@@ -164,7 +164,7 @@ namespace NorsaVex.ImportExport.WSExport
             lock (obj)
             {
                 string version = String.Format("Version: {0}.{1}.{2}", Assembly.GetExecutingAssembly().GetName().Version.Major, Assembly.GetExecutingAssembly().GetName().Version.Minor, Assembly.GetExecutingAssembly().GetName().Version.Build);
-                resp = new Response() { ClientId = clientId, ExportServerVersion = version, RequestTime = this.LastRequest, ResponseTime = DateTime.Now, State = this.Connectionstate, ServerError = (this.Connectionstate == ServerState.Connected) ? 0 : 1 };
+                resp = new Response() { ClientId = clientId, ExportServerVersion = version, RequestTime = this.LastRequest, ResponseTime = DateTime.Now, State = this.Connectionstate, ServerError = (this.Connectionstate == ServerState.Running) ? 0 : 1 };
             }
             return resp;
         }

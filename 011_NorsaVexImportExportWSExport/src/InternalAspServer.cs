@@ -10,7 +10,7 @@ namespace NorsaVex.ImportExport.WSExport
     public class InternalAspServer
     {
         private static string appPath, portString, virtRoot;
-        private Server server;
+        private Cassini.Server server;
         int noOfTry = 0;
         bool portAccepted = false;
         public InternalAspServer(string path, string port, string root)
@@ -45,7 +45,7 @@ namespace NorsaVex.ImportExport.WSExport
                 try
                 {
                     portString = (port + noOfTry).ToString();
-                    server = new Server(port + noOfTry, virtRoot, appPath);
+                    server = new Cassini.Server(port + noOfTry, virtRoot, appPath);
                     server.Start();
                 }
                 catch (SocketException)

@@ -147,7 +147,7 @@ namespace NorsaVex.ImportExport.WSExport
             else
             {
                 //Trim the dangling '\' or '/'
-                if (appDir.EndsWith("" + Path.DirectorySeparatorChar)) appDir = appDir.Trim(Path.DirectorySeparatorChar);
+                if (appDir.EndsWith("" + Path.DirectorySeparatorChar)) appDir = appDir.TrimEnd(Path.DirectorySeparatorChar);
                 Log.Debug(String.Format("exportPath dir: {0} ", Path.Combine(appDir, exportDir)));
 
                 if (Directory.Exists(Path.Combine(appDir, exportDir)))
@@ -255,7 +255,7 @@ namespace NorsaVex.ImportExport.WSExport
         /// <param name="state"></param>
         public void HandleConnectionState(string server, string alarmnode, ConnectionState state)
         {
-            clientAccess.Connectionstate = (state == ConnectionState.Connected)?(ServerState.Connected):(ServerState.Disconnected);
+            clientAccess.Connectionstate = (state == ConnectionState.Connected)?(ServerState.Running):(ServerState.Stopped);
         }
 
         /// <summary>
