@@ -1,11 +1,8 @@
 <%@ WebService Language="C#" Class="ClientAccessService" %>
 // The web service site of the webservice export: forwards each call to the ClientAccess object
-// that CompassExport.exe publishes over remoting (RemoteObjectAccessPort/Uri in its config, the
-// folder above this site).
+// that CompassExport.exe publishes over remoting at ClientAccessUrl (Web.config).
 using System;
 using System.Configuration;
-using System.IO;
-using System.Web;
 using System.Web.Services;
 using ClientAccessInterface;
 
@@ -14,10 +11,7 @@ public class ClientAccessService : WebService
 {
     private static ClientAccess Remote()
     {
-        string exe = Path.Combine(Path.GetDirectoryName(HttpRuntime.AppDomainAppPath.TrimEnd(Path.DirectorySeparatorChar)), "CompassExport.exe");
-        KeyValueConfigurationCollection settings = ConfigurationManager.OpenExeConfiguration(exe).AppSettings.Settings;
-        string url = String.Format("tcp://127.0.0.1:{0}/{1}", settings["RemoteObjectAccessPort"].Value, settings["RemoteObjectAccessUri"].Value);
-        return (ClientAccess)Activator.GetObject(typeof(ClientAccess), url);
+        return (ClientAccess)Activator.GetObject(typeof(ClientAccess), ConfigurationManager.AppSettings["ClientAccessUrl"]);
     }
 
     [WebMethod]

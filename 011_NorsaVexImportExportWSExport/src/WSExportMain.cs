@@ -190,6 +190,7 @@ namespace NorsaVex.ImportExport.WSExport
             {
                 foreach (System.Runtime.Remoting.Channels.IChannel iChannel in System.Runtime.Remoting.Channels.ChannelServices.RegisteredChannels)
                     System.Runtime.Remoting.Channels.ChannelServices.UnregisterChannel(iChannel);
+                System.Runtime.Remoting.RemotingServices.Disconnect(clientAccess);
             }
             if (exportAsp != null)
                 exportAsp.Stop();
