@@ -149,5 +149,30 @@ namespace NorsaVex.ImportExport.Tests
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void NewWebServiceExportValidatesAndAnIllegalDateFormatDoesNot()
+        {
+            var main = new WSExportMain();
+            var client = (WSExportClient)main.CreateNewInstance();
+            Assert.Empty(main.Validate(client));
+            client.DateFormat = "x";
+            Assert.Single(main.Validate(client));
+            Assert.Single(main.Validate(new SampleExportClient()));
+        }
+
+        [Fact]
+        public void BufferMergesTheValuesOfAKeyAndCutsThemToMaxValues()
+        {
+            var access = new ClientAccessImpl(null);
+            foreach (double value in new[] { 1.0, 2.0, 3.0 })
+                access.Transfer(new ItemValue { TagName = "t", Data = new[] { new TagValue { Value = value } } });
+            access.Transfer(new ItemValue { TagName = "u", Data = new[] { new TagValue { Value = 9.0 } } });
+
+            var buffered = access.GetData("test", new Options { Since = SinceEnum.AllSinceLastRequest, MaxValues = 2 });
+            Assert.Equal(new[] { 1.0, 2.0 }, buffered.Single(item => item.TagName == "t").Data.Select(tag => (double)tag.Value));
+            Assert.Equal(9.0, (double)buffered.Single(item => item.TagName == "u").Data.Single().Value);
+            Assert.Equal(3.0, (double)access.GetData("test", new Options { Since = SinceEnum.Snapshot }).Single(item => item.TagName == "t").Data.Single().Value);
+        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Cassini ASP.NET web server: a small working replacement. HttpListener takes
-// the requests on 127.0.0.1 and ASP.NET (System.Web.Hosting) runs them in the site's own domain;
-// Cassini.dll must be in the site's bin folder, as the real one.
+// the requests on 127.0.0.1 and ASP.NET (System.Web.Hosting) runs them in the site's own domain,
+// which loads Cassini.dll from the site's bin folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
