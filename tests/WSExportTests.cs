@@ -53,21 +53,24 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         /// <summary>
+        /// Sets the value of a setting in a configuration file, which is replaced at once: other tests read it meanwhile.
+        /// </summary>
+        private static void SetSetting(string file, string key, string value)
+        {
+            XDocument doc = XDocument.Load(file);
+            doc.Descendants("add").Single(add => (string)add.Attribute("key") == key).SetAttributeValue("value", value);
+            doc.Save(file + ".new");
+            File.Replace(file + ".new", file, null);
+        }
+
+        /// <summary>
         /// Starts the server on a configuration that exports to the web service (site on sitePort),
         /// and returns the remoting object that it publishes on remotingPort.
         /// </summary>
         private static ClientAccess StartServer(int sitePort, int remotingPort, out CompassExportServer server)
         {
-            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            config.AppSettings.Settings.Remove("RemoteObjectAccessPort");
-            config.AppSettings.Settings.Add("RemoteObjectAccessPort", remotingPort.ToString());
-            config.AppSettings.Settings.Remove("RemoteObjectAccessUri");
-            config.AppSettings.Settings.Add("RemoteObjectAccessUri", "ClientAccess");
-            config.Save();
-            string webConfig = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassExportService", "Web.config");
-            XDocument site = XDocument.Load(webConfig);
-            site.Descendants("add").Single(add => (string)add.Attribute("key") == "ClientAccessUrl").SetAttributeValue("value", String.Format("tcp://127.0.0.1:{0}/ClientAccess", remotingPort));
-            site.Save(webConfig);
+            SetSetting(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath, "RemoteObjectAccessPort", remotingPort.ToString());
+            SetSetting(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassExportService", "Web.config"), "ClientAccessUrl", String.Format("tcp://127.0.0.1:{0}/ClientAccess", remotingPort));
 
             var exporter = (WSExportClient)new WSExportMain().CreateNewInstance();
             exporter.Port = sitePort;
