@@ -136,7 +136,7 @@ namespace NorsaVex.ImporExport.Pdau
                                                    {
                                                        IdName = param == 1 ? "Condition1Command": "Condition2Command",
                                                        IdType = GlobalCondition.Instance.GetEnumType(pdauClient),
-                                                       IdQualifier = Qualifier.ReadWrite,
+                                                       IdQualifier = Qualifier.Normal,
                                                        Passthrough = true,
                                                        IdValue = "-"
                                                    };
@@ -206,7 +206,7 @@ namespace NorsaVex.ImporExport.Pdau
                     {
                         IdName = param == 1 ? "Condition1Command" : "Condition2Command",
                         IdType = GlobalCondition.Instance.GetEnumType(pdauClient),
-                        IdQualifier = Qualifier.ReadWrite,
+                        IdQualifier = Qualifier.Normal,
                         Passthrough = true,
                         IdValue = "-"
                     };

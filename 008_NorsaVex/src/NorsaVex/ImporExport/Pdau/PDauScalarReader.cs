@@ -41,7 +41,7 @@ namespace NorsaVex.ImporExport.Pdau
             objectModel = pdauinstance.ObjectModel;
             // A retry is allowed only when the update rate is above 600 s, because a retry waits 2
             // minutes and a shorter rate would have polls overlap.
-            retry = (pdauinstance.RetryRequest == YesNoType.yes) && (pdauinstance.UpdateRate > 600);
+            retry = (pdauinstance.RetryRequest == YesNoType.Yes) && (pdauinstance.UpdateRate > 600);
             request = "http://" + ip + ":" + port + "/" + Service;
             // The decimal point is fixed to '.' so that device values parse the same way whatever
             // the server culture is.

@@ -377,7 +377,7 @@ namespace NorsaVex.ImporExport.Pdau
             testCmd.CallBack = new Identifier.IdCallback(RuntestVDAU);
             testCmd.IdName = "TestVDAU";
             testCmd.IdType = typeof(ClientCommand);
-            testCmd.IdQualifier = Qualifier.CanRead;
+            testCmd.IdQualifier = Qualifier.Readonly;
             testCmd.Passthrough = true;
             testCmd.ToolTip = "Run test program to verify your settings" + Environment.NewLine;
 
@@ -389,7 +389,7 @@ namespace NorsaVex.ImporExport.Pdau
             clearCmd.CallBack = new Identifier.IdCallback(ReloadDb);
             clearCmd.IdName = "ClearDb";
             clearCmd.IdType = typeof(ClientCommand);
-            clearCmd.IdQualifier = Qualifier.CanRead;
+            clearCmd.IdQualifier = Qualifier.Readonly;
             clearCmd.Passthrough = true;
             clearCmd.ToolTip = "Reload database information, if the database has been changed";
 
@@ -704,9 +704,10 @@ namespace NorsaVex.ImporExport.Pdau
                     {
                         tag.Condition1Command = new PdauIdentifier()
                         {
+                            CallBack = tag.SetCondition1,
                             IdName = "Condition1Command",
                             IdType = GlobalCondition.Instance.GetEnumType(this) == null ? GlobalCondition.Instance.DefaultType : GlobalCondition.Instance.GetEnumType(this),
-                            IdQualifier = Qualifier.Both,
+                            IdQualifier = Qualifier.Normal,
                             Passthrough = true,
                             IdValue = tag.Condition1Command.IdValue,
                             Tag = tag
@@ -715,9 +716,10 @@ namespace NorsaVex.ImporExport.Pdau
                     else if ( tag.Condition == null  || tag.Condition1Command == null )
                         tag.Condition1Command = new PdauIdentifier()
                         {
+                            CallBack = tag.SetCondition1,
                             IdName = "Condition1Command",
                             IdType = GlobalCondition.Instance.GetEnumType(this) == null ? GlobalCondition.Instance.DefaultType : GlobalCondition.Instance.GetEnumType(this),
-                            IdQualifier = Qualifier.Both,
+                            IdQualifier = Qualifier.Normal,
                             Passthrough = true,
                             IdValue = "-",
                             Tag = tag
@@ -728,9 +730,10 @@ namespace NorsaVex.ImporExport.Pdau
                     {
                         tag.Condition2Command = new PdauIdentifier()
                         {
+                            CallBack = tag.SetCondition2,
                             IdName = "Condition2Command",
                             IdType = GlobalCondition.Instance.GetEnumType(this) == null? GlobalCondition.Instance.DefaultType :GlobalCondition.Instance.GetEnumType(this),
-                            IdQualifier = Qualifier.Both,
+                            IdQualifier = Qualifier.Normal,
                             Passthrough = true,
                             IdValue = tag.Condition2Command.IdValue,
                             Tag = tag
@@ -739,9 +742,10 @@ namespace NorsaVex.ImporExport.Pdau
                     else if (tag.Condition == null || tag.Condition2Command == null)
                         tag.Condition2Command = new PdauIdentifier()
                         {
+                            CallBack = tag.SetCondition2,
                             IdName = "Condition2Command",
                             IdType = GlobalCondition.Instance.GetEnumType(this) == null ? GlobalCondition.Instance.DefaultType : GlobalCondition.Instance.GetEnumType(this),
-                            IdQualifier = Qualifier.Both,
+                            IdQualifier = Qualifier.Normal,
                             Passthrough = true,
                             IdValue = "-",
                             Tag = tag
@@ -795,7 +799,7 @@ namespace NorsaVex.ImporExport.Pdau
                 {
                     foreach (var node in Nodes)
                     {
-                        if (node.kind == NodeType.Sensor)
+                        if (node.kind == NodeType.Channel)
                             channels.Add(node.nodeName);
                     }
                 }

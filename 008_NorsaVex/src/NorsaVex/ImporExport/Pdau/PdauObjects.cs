@@ -231,8 +231,8 @@ namespace NorsaVex.ImporExport.Pdau
 
         /// <summary>
         /// Builds the tree root, then channels, then measurements, and registers each node by key
-        /// ("client", "client/channel", "client/channel/vector"). Dictionary.Add throws on a
-        /// repeated key, so calling this twice for one client without CleanUp fails.
+        /// ("client", "client/channel", "client/channel/vector"). A later call for the same client
+        /// replaces the nodes registered before.
         /// </summary>
         public PdauTreeNode GetNewHierachi(PdauClient client)
         {
@@ -246,14 +246,14 @@ namespace NorsaVex.ImporExport.Pdau
             PdauTreeNode root = new PdauTreeNode(client.Name, client) { PdauIdKey = client.Name };
             if (setup != null)
             {
-                nodevalues.Add(root.PdauIdKey, root);
+                nodevalues[root.PdauIdKey] = root;
                 foreach (var channel in setup.Channels)
                 {
                     PdauTreeNode cnode = new PdauTreeNode((string)channel.Name, client)
                     {
                         PdauIdKey = string.Format("{0}/{1}", client.Name, channel.Name)
                     };
-                    nodevalues.Add(cnode.PdauIdKey, cnode);
+                    nodevalues[cnode.PdauIdKey] = cnode;
                     root.Nodes.Insert(root.Nodes.Count, cnode);
 
                     foreach (var output in channel.GetMeasurementOutputs())
@@ -272,7 +272,7 @@ namespace NorsaVex.ImporExport.Pdau
                         var vector = (output.Index == -1) ? oks.Okindex(pdauTag) : output.Index;
                         vnode.PdauIdKey = string.Format("{0}/{1}/{2}", client.Name, channel.Name, vector);
                         vnode.Vector = vector;
-                        nodevalues.Add(vnode.PdauIdKey, vnode);
+                        nodevalues[vnode.PdauIdKey] = vnode;
                         pdauTag.Input.Identifiers[0].IdValue = (string)channel.Name;
                         // The measurement identifier is overwritten with the display text "name
                         // [index]", which is the form Validate and later lookups see.

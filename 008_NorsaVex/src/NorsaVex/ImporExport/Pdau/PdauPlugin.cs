@@ -4,8 +4,6 @@ using System.Linq;
 using NorsaVex.ImportExport;
 using NorsaVex.ImportExport.CompassDb;
 using NorsaVex.ImportExport.IOCore;
-using NorsaVex.ImporExport.ImportExport;
-using NorsaVex.ImportExport.ImportExport;
 using System.Windows.Forms;
 using System.IO;
 using NorsaVex.ImportExport.CompassDb.Setup;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Threading;
 using LORVOTRO.XDAU.XMLSetup;
 using NorsaVex.ImportExport.CompassDb;
-using NorsaVex.ImportExport.CompassDb.CompassBackend;
+using static NorsaVex.ImportExport.CompassDb.CompassBackend;
 using NorsaVex.ImportExport.CompassDb.Wimp;
 using NorsaVex.ImportExport.IOCore;
 using log4net;
@@ -57,7 +57,7 @@ namespace NorsaVex.ImporExport.Pdau
             statusChecker = new StatusReader(pdauinstance);
             pdauClient = pdauinstance;
             input = pdauinstance.Input;
-            retry = pdauinstance.RetryRequest == YesNoType.yes;
+            retry = pdauinstance.RetryRequest == YesNoType.Yes;
             tags = pdauinstance.Tags;
             name = pdauinstance.Name;
             alarmNode = pdauinstance.AlarmNode;
@@ -183,7 +183,7 @@ namespace NorsaVex.ImporExport.Pdau
                             else
                                 valueitem.Value = dataHistory.Contains(pdauVectorValue.Data.ClientHandle) ? GetHistoryValue(pdauVectorValue).Data.Value : pdauVectorValue.Data.Value;
                             if(pdauVectorValue.Tag.Condition != null && pdauVectorValue.Tag.Condition.Length>0)
-                                Logger.Log.Debug(string.Format("{0}: passed val:({1})", pdauVectorValue.Tag.Setup.MeasurementKey, valueitem.Value));
+                                Logger.Log.Debug(string.Format("{0}: passed val:({1})", pdauVectorValue.Data.ClientHandle, valueitem.Value));
 
                         }
                         else
@@ -234,12 +234,12 @@ namespace NorsaVex.ImporExport.Pdau
         private bool CheckStatus()
         {
             var result = true;
-            // The default alarm when model and date both match is wr_safe. Either mismatch changes
-            // it to warnung.
+            // The default alarm when model and date both match is a clear. Either mismatch changes
+            // it to a set.
             var alarmItem = new GenericAlarmItem
             {
-                AlarmEnum = alarmenum.hardwareerror,
-                AlrmSetEnum = AlarmSetEnum.wr_safe
+                AlarmEnum = alarmenum.AWIPDAUCHECKSUMERROR,
+                AlrmSetEnum = AlarmSetEnum.ALACLEAR
             };
             try
             {
@@ -263,8 +263,8 @@ namespace NorsaVex.ImporExport.Pdau
 
                     alarmItem = new GenericAlarmItem
                     {
-                        AlarmEnum = alarmenum.hardwareerror,
-                        AlrmSetEnum = AlarmSetEnum.warnung
+                        AlarmEnum = alarmenum.AWIPDAUCHECKSUMERROR,
+                        AlrmSetEnum = AlarmSetEnum.ALASET
                     };
                 }
 
@@ -282,8 +282,8 @@ namespace NorsaVex.ImporExport.Pdau
 
                     alarmItem = new GenericAlarmItem
                     {
-                        AlarmEnum = alarmenum.hardwareerror,
-                        AlrmSetEnum = AlarmSetEnum.warnung
+                        AlarmEnum = alarmenum.AWIPDAUCHECKSUMERROR,
+                        AlrmSetEnum = AlarmSetEnum.ALASET
                     };
                 }
 

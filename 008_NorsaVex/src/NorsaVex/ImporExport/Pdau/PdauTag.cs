@@ -163,12 +163,12 @@ namespace NorsaVex.ImporExport.Pdau
 
 
             Input.Identifiers[0].IdType = typeof(string); //This is the tag's input expression;
-            Input.Identifiers[0].IdQualifier = Qualifier.READWRITE;
+            Input.Identifiers[0].IdQualifier = Qualifier.Normal;
             Input.Identifiers[0].IdName = "VdauChannel";
             (Input.Identifiers[0] as PdauIdentifier).Tag = this;
 
             Input.Identifiers[1].IdType = typeof(string); //This is the tag's input expression;
-            Input.Identifiers[1].IdQualifier = Qualifier.READWRITE;
+            Input.Identifiers[1].IdQualifier = Qualifier.Normal;
             Input.Identifiers[1].IdName = "VdauMeasurement";
             (Input.Identifiers[1] as PdauIdentifier).Tag = this;
 
@@ -250,7 +250,7 @@ namespace NorsaVex.ImporExport.Pdau
                 CallBack = SetCondition1,
                 IdName = "Condition1Command",
                 IdType = GlobalCondition.Instance.DefaultType,
-                IdQualifier = Qualifier.SELECTION,
+                IdQualifier = Qualifier.RuntimeEnum,
                 Passthrough = true,
                 Tag = this,
                 IdValue = "-"
@@ -261,7 +261,7 @@ namespace NorsaVex.ImporExport.Pdau
                 CallBack = SetCondition2,
                 IdName = "Condition2Command",
                 IdType = GlobalCondition.Instance.DefaultType,
-                IdQualifier = Qualifier.SELECTION,
+                IdQualifier = Qualifier.RuntimeEnum,
                 Passthrough = true,
                 Tag = this,
                 IdValue = "-"
@@ -272,7 +272,7 @@ namespace NorsaVex.ImporExport.Pdau
                 CallBack = SetLimit,
                 IdName = "LimitsCommand",
                 IdType = typeof(LimitCommmand),
-                IdQualifier = Qualifier.COMMAND,
+                IdQualifier = Qualifier.Command,
                 Passthrough = true,
                 ToolTip = "Show defined limits",
                 CommandText = "show",
@@ -373,7 +373,7 @@ namespace NorsaVex.ImporExport.Pdau
                             CallBack = SetCondition1,
                             IdName = "Condition1Command",
                             IdType = GlobalCondition.Instance.GetEnumType(client as PdauClient),
-                            IdQualifier = Qualifier.SELECTION,
+                            IdQualifier = Qualifier.RuntimeEnum,
                             Passthrough = true,
                             IdValue = "-"
                         };
@@ -417,7 +417,7 @@ namespace NorsaVex.ImporExport.Pdau
                         CallBack = SetCondition2,
                         IdName = "Condition2Command",
                         IdType = GlobalCondition.Instance.GetEnumType(client as PdauClient),
-                        IdQualifier = Qualifier.SELECTION,
+                        IdQualifier = Qualifier.RuntimeEnum,
                         Passthrough = true,
                         IdValue = "-"
                     };
@@ -485,7 +485,7 @@ namespace NorsaVex.ImporExport.Pdau
             show.AlertL = sLimit != null ? sLimit.low != MeasurementValue.InvalidValue ? sLimit.low.ToString("0.####") + " " + unit : "n/a" : "?";
             show.DangerL = sLimit != null ? sLimit.lowLow != MeasurementValue.InvalidValue ? sLimit.lowLow.ToString("0.####") + " " + unit : "n/a" : "?";
             if (!show.Visible)
-                show.Show(new NativeWindowWrapper(hWnd));
+                show.Show(Control.FromHandle(new IntPtr(hWnd)));
             // Keeps the command instance that the GUI passed in, so later calls see that same
             // object.
             LimitsCommand = identifier as ClientCommand;
