@@ -98,6 +98,7 @@ namespace NorsaVex.ImporExport.Pdau
             // The response is read as ASCII, so any bytes outside ASCII become '?'.
             var reader = new StreamReader(dataStream, Encoding.ASCII);
             response = reader.ReadToEnd();
+            response1.Close();
             List<string> contents = GetContents(response, TdPattern);
             return Parseresponse(contents);
         }

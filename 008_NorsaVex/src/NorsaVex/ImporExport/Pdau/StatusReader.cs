@@ -66,6 +66,7 @@ namespace NorsaVex.ImporExport.Pdau
 
             Stream answer = resp.GetResponseStream();
             response = new StreamReader(answer, Encoding.ASCII).ReadToEnd();
+            resp.Close();
 
             List<string> tableContents = GetContents(response, TdPattern);
 

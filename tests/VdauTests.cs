@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using NorsaVex.ImporExport.Pdau;
+using NorsaVex.ImportExport.CompassDb;
+using NorsaVex.ImportExport.IOCore;
+using NorsaVex.Stubs.VdauDevice;
+using Xunit;
+
+namespace NorsaVex.ImportExport.Tests
+{
+    public class VdauTests : IDisposable
+    {
+        private readonly VdauDevice device = new VdauDevice(0, Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+            "ObjConfigDir", "MonitoringTemplates", "VDAU-Demo", "VDAU-Demo.xml"));
+
+        public void Dispose()
+        {
+            device.Stop();
+        }
+
+        /// <summary>
+        /// A client on the stand-in unit with the shipped model and every measurement of its tree
+        /// mapped to the node key "127.0.0.1/name/vector/3/1".
+        /// </summary>
+        private PdauClient Client(string name)
+        {
+            var client = new PdauClient
+            {
+                Name = name, IP = "127.0.0.1", Port = device.Port, UpdateRate = 10, AlarmNode = "Plant",
+                Input = InputType.HttpRequest, ObjectModel = PdauObjects.Instance.SearchforPdauFiles().Single(),
+                PDauModelId = "4711", PDauDate = "240307"
+            };
+            var tags = new List<MeasurementTag>();
+            foreach (PdauTreeNode channel in PdauObjects.Instance.GetNewHierachi(client).Nodes)
+                foreach (PdauTreeNode output in channel.Nodes)
+                {
+                    var tag = (PdauTag)output.Tag;
+                    tag.Output.Identifiers[0].IdValue = channel.Text;
+                    tag.Output.Identifiers[1].IdValue = "1";
+                    tag.NodeKey = string.Format("127.0.0.1/{0}/{1}/3/1", name, tag.PdauVector);
+                    tags.Add(tag);
+                }
+            client.Tags = tags.ToArray();
+            return client;
+        }
+
+        private static PdauTag TagOf(PdauClient client, int vector)
+        {
+            return client.Tags.Cast<PdauTag>().First(t => t.PdauVector == vector);
+        }
+
+        /// <summary>Acts on the first shown form of type T once the modal loop shows it.</summary>
+        private static void WhenShown<T>(Action<T> act) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Stop();
+                act(form);
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void NewClientGetsTheChosenSetupFileAndItsTree()
+        {
+            var plugin = new PdauPlugin();
+            WhenShown<PdauDialog>(dialog => dialog.AcceptButton.PerformClick());
+            var client = (PdauClient)plugin.CreateNewInstance();
+
+            Assert.Equal("VDAU-Demo", client.PDauMeasurementsetupName);
+            Assert.Equal("4711", client.PDauModelId);
+            Assert.Equal("240307", client.PDauDate);
+            plugin.GetClientHierachi(client);
+            var root = plugin.GetClientHierachi(client);
+            Assert.Equal(new[] { "Bearing 1", "Bearing 2", "Shaft" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            var vectors = root.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<PdauTreeNode>()).Select(n => n.Vector);
+            Assert.Equal(new[] { 1001, 1, 1002, 2, 3 }, vectors);
+            Assert.Equal(0.1, ((PdauTag)root.Nodes[0].Nodes[1].Tag).DeadBand, 5);
+            plugin.Cleanup(client);
+        }
+
+        [Fact]
+        public void FilterConditionAndLimitsAreSetThroughTheirDialogs()
+        {
+            var plugin = new PdauPlugin();
+            var client = Client("VDAU dialogs");
+            client.Tags = null;
+            var root = (PdauTreeNode)plugin.GetClientHierachi(client);
+            new TreeView().Nodes.Add(root);
+            WhenShown<NodeFilter>(filter => filter.DialogResult = DialogResult.OK);
+            plugin.ContextMenu(root).Single(m => m.Text == "Create new NodeFilter").PerformClick();
+            Assert.Equal("VDAU dialogs", client.FilterKey);
+            Assert.Equal(5, client.Tags.Length);
+
+            var tag = TagOf(client, 1);
+            WhenShown<ConditionDialog>(dialog =>
+            {
+                dialog.ConditionName = "Running";
+                dialog.Channel = "Shaft";
+                dialog.Measurement = "Speed";
+                dialog.RangeLow = "20";
+                dialog.RangeHigh = "40";
+                dialog.AcceptButton.PerformClick();
+            });
+            var command = tag.Condition1Command.CallBack("-", client, tag, tag.Condition1Command, 0);
+            Assert.Equal("Running", command.IdValue);
+            var condition = tag.Condition.Single();
+            Assert.Equal(3, condition.Vector);
+            Assert.Equal(40f, condition.RangeHigh);
+            Assert.Same(condition, GlobalCondition.Instance.Get(client).Single());
+
+            tag.LimitsCommand.CallBack(null, client, tag, tag.LimitsCommand, 4711);
+            var limits = Application.OpenForms.OfType<ShowSetup>().Single();
+            Assert.True(limits.Visible);
+            Assert.Equal("?", limits.DangerH);
+            limits.Close();
+            plugin.Cleanup(client);
+        }
+
+        [Fact]
+        public void CopyRenameAndValidateKeepNamesAndKeysApart()
+        {
+            var plugin = new PdauPlugin();
+            var client = Client("VDAU rules");
+            ((IImportService)plugin).Initialize(new ImportExportDefinition { Importers = new List<ImportClient> { client } }, false);
+            client.FilterKey = "VDAU rules";
+            client.NodeFilter = new List<string> { "VDAU rules/Bearing 1/1" };
+            var copy = (PdauClient)plugin.Copy(client);
+            var second = (PdauClient)plugin.Copy(client);
+            Assert.Equal("VDAU rules_1", copy.Name);
+            Assert.Equal("VDAU rules_2", second.Name);
+            Assert.Equal("VDAU rules_1/Bearing 1/1", copy.NodeFilter.Single());
+            Assert.Equal("VDAU rules/Bearing 1/1", client.NodeFilter.Single());
+
+            var condition = new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 0, RangeHigh = 1 };
+            GlobalCondition.Instance.Update(copy, new List<ConditionParameter> { condition });
+            var root = (PdauTreeNode)plugin.OnClientRename(copy, "VDAU renamed");
+            Assert.Equal("VDAU renamed/Bearing 1/1", copy.NodeFilter.Single());
+            Assert.Equal("VDAU renamed/Bearing 1", ((PdauTreeNode)root.Nodes[0]).PdauIdKey);
+            Assert.Same(condition, GlobalCondition.Instance.Get(copy).Single());
+
+            client.UpdateRate = 5;
+            client.RemoteHostName = "cvm-a";
+            copy.RemoteHostName = "cvm-b";
+            var problems = plugin.Validate(new List<ImportClient> { client, copy });
+            Assert.Contains("RemoteHostName must be the same for all Vdau import clients: VDAU renamed is different.", problems);
+            Assert.Contains("VDAU: RemoteDatabaseName is missing !", problems);
+            Assert.Contains("VDAU: UpdateRate must be min. 10 Sec. (VDAU rules)!", problems);
+            Assert.Contains("VDAU: Error(s) in Tag (VDAU rules) line 2 !", problems);
+            Assert.DoesNotContain("VDAU: Error(s) in Tag (VDAU rules) line 1 !", problems);
+            Assert.Equal("VDAU rules_1", plugin.Copy(client).Name);
+            plugin.Cleanup(second);
+            Assert.Equal("VDAU rules_2", plugin.Copy(client).Name);
+        }
+
+        [Fact]
+        public void SavedConfigurationWithConditionsLoadsAgain()
+        {
+            var client = Client("VDAU saved");
+            var tag = TagOf(client, 1);
+            tag.Condition = new[] { new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 0, RangeHigh = 10 } };
+            tag.Condition1Command.IdValue = "Running";
+            client.OnDeserialization(null);
+            Assert.True(tag.Condition1Command.IdType.Assembly.IsDynamic);
+            string file = Path.GetTempFileName();
+            ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Importers = new List<ImportClient> { client } }, file);
+
+            var loaded = (ImportExportDefinition)ClientSetup.LoadBinaryDocument(file);
+            File.Delete(file);
+            var loadedClient = (PdauClient)loaded.Importers.Single();
+            var loadedTag = TagOf(loadedClient, 1);
+            Assert.Equal("Running", loadedTag.Condition1Command.IdValue);
+            Assert.Equal(Enum.GetNames(loadedTag.Condition1Command.IdType), new[] { "Running", "-" });
+            Assert.NotNull(loadedTag.Condition1Command.CallBack);
+            Assert.Equal(10f, loadedTag.Condition.Single().RangeHigh);
+            Assert.Equal("VDAU-Demo", loadedClient.ObjectModel.ObjectModelName.Value);
+            Assert.Equal(5, loadedClient.Tags.Length);
+        }
+
+        /// <summary>
+        /// One run of three clients on the unit: one whose model id differs, one whose first
+        /// velocity is gated on a speed range the unit is outside of, and one sending random test
+        /// values.
+        /// </summary>
+        [Fact]
+        public void MismatchAlarmsConditionGatesAndRandomTestSends()
+        {
+            var mismatch = Client("VDAU mismatch");
+            mismatch.PDauModelId = "1234";
+            var gated = Client("VDAU gated");
+            TagOf(gated, 1).Condition = new[] { new ConditionParameter { Name = "Stopped", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 0, RangeHigh = 10 } };
+            var random = Client("VDAU random");
+            random.Input = InputType.RandomTest;
+            var objects = new List<DataObjectItem>();
+            var scalars = new List<ScalarDataItem>();
+            var states = new List<string>();
+            IImportService plugin = new PdauPlugin();
+            plugin.ConnectionChanged += (server, node, state) => { lock (states) states.Add(server + " " + state); };
+            plugin.ObjectChangedCallback += items => { lock (objects) objects.AddRange(items); };
+            plugin.DataChangedCallback += items => { lock (scalars) scalars.AddRange(items); };
+            plugin.Initialize(new ImportExportDefinition { Importers = new List<ImportClient> { mismatch, gated, random } }, true);
+            // The first poll of each client comes 5 s after the start.
+            var deadline = DateTime.Now.AddSeconds(30);
+            while (DateTime.Now < deadline && (objects.Count(o => o.Value is GenericAlarmItem) < 2 || objects.Count(o => o.Value is CompassBackend.OkValueItem) < 2 || scalars.Count == 0))
+                Thread.Sleep(200);
+            plugin.Stop();
+
+            lock (objects)
+            {
+                var alarms = objects.Select(o => o.Value).OfType<GenericAlarmItem>().ToList();
+                Assert.Contains(alarms, a => a.AlrmSetEnum.Equals(AlarmSetEnum.ALASET));
+                Assert.Contains(alarms, a => a.AlrmSetEnum.Equals(AlarmSetEnum.ALACLEAR));
+                var values = objects.Where(o => o.Value is ScalarDataItem).GroupBy(o => o.ClientHandle).ToDictionary(g => g.Key, g => ((ScalarDataItem)g.Last().Value).Value);
+                Assert.Equal(new[] { 1, 2, 3 }.Select(v => "127.0.0.1/VDAU gated/" + v + "/3/1"), values.Keys.OrderBy(k => k));
+                Assert.Equal(MeasurementValue.InvalidValue, values["127.0.0.1/VDAU gated/1/3/1"]);
+                Assert.InRange(values["127.0.0.1/VDAU gated/2/3/1"], 20, 21);
+                var sensors = objects.Select(o => o.Value).OfType<CompassBackend.OkValueItem>().ToList();
+                Assert.Contains(sensors, s => s.ClientHandle == "127.0.0.1/VDAU gated/1001/3/1" && s.Ok);
+                Assert.Contains(sensors, s => s.ClientHandle == "127.0.0.1/VDAU gated/1002/3/1" && !s.Ok);
+            }
+            lock (scalars)
+                Assert.Contains(scalars, s => s.ClientHandle == "Shaft/1" && s.Value >= 0 && s.Value < 1);
+            lock (states)
+                Assert.Contains("VDAU gated Connected", states);
+        }
+    }
+}
