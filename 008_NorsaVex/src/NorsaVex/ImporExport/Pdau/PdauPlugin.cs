@@ -406,7 +406,7 @@ namespace NorsaVex.ImporExport.Pdau
       // A clone is handed to the filter dialog, so selecting nodes there does not change the node
       // shown in the tree.
       var newnode = node.Clone() as PdauTreeNode;
-      nodeFilter.SetNodeSelection(instance.NodeFilter, newnode);
+      nodeFilter.SetNodeSelection(instance.NodeFilter, newnode, n => ((PdauTreeNode)n).PdauIdKey);
     }
 
     public ImportClient GetFilterSettings(ImportNode node)
@@ -506,7 +506,7 @@ namespace NorsaVex.ImporExport.Pdau
         var tmpnode = node.Clone() as PdauTreeNode;
         // A new filter starts with every node of a clone selected, so the tree node itself is left
         // unchanged.
-        nodeFilter.SelectAll(tmpnode);
+        nodeFilter.SelectAll(tmpnode, n => ((PdauTreeNode)n).PdauIdKey);
         Showfilter(client, nodeFilter, node);
       }
     }
