@@ -6,7 +6,9 @@ using System.Threading;
 using System.Windows.Forms;
 using NorsaVex.ImporExport.Pdau;
 using NorsaVex.ImportExport.CompassDb;
+using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
+using NorsaVex.ImportExport.Server;
 using NorsaVex.Stubs.VdauDevice;
 using Xunit;
 
@@ -65,6 +67,38 @@ namespace NorsaVex.ImportExport.Tests
                 act(form);
             };
             timer.Start();
+        }
+
+        /// <summary>
+        /// A saved configuration of one client whose first velocity is gated on a speed range the
+        /// unit is outside of, run by the server into the file exporter.
+        /// </summary>
+        [Fact]
+        public void ServerExportsTheUnitsValuesIntoTheFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var exporter = (FileExportClient)new FileExporter().CreateNewInstance();
+            exporter.SavePath = dir;
+            var client = Client("VDAU server");
+            TagOf(client, 1).Condition = new[] { new ConditionParameter { Name = "Stopped", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 0, RangeHigh = 10 } };
+            client.UpdateTags(client.Tags);
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
+            ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { client } }, file);
+
+            var server = new CompassExportServer(file);
+            server.Start();
+            string text = "";
+            for (int i = 0; i < 300 && !text.Contains("/3/3/1;"); i++, Thread.Sleep(100))
+                if (Directory.Exists(dir))
+                    foreach (string f in Directory.GetFiles(dir))
+                        text = File.ReadAllText(f);
+            server.Stop();
+            Directory.Delete(dir, true);
+            File.Delete(file);
+
+            Assert.Contains(";127.0.0.1/VDAU server/1/3/1;invalid", text);
+            Assert.Matches(";127.0.0.1/VDAU server/2/3/1;20\\.\\d", text);
+            Assert.Matches(";127.0.0.1/VDAU server/3/3/1;30\\.\\d", text);
         }
 
         [Fact]
