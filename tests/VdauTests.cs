@@ -220,8 +220,8 @@ namespace NorsaVex.ImportExport.Tests
 
         /// <summary>
         /// One run of three clients on the unit: one whose model id differs, one whose first
-        /// velocity is gated on a speed range the unit is outside of, and one sending random test
-        /// values.
+        /// velocity is gated on a speed range the unit is outside of and whose second on one it is
+        /// in, and one sending random test values.
         /// </summary>
         [Fact]
         public void MismatchAlarmsConditionGatesAndRandomTestSends()
@@ -230,6 +230,7 @@ namespace NorsaVex.ImportExport.Tests
             mismatch.PDauModelId = "1234";
             var gated = Client("VDAU gated");
             TagOf(gated, 1).Condition = new[] { new ConditionParameter { Name = "Stopped", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 0, RangeHigh = 10 } };
+            TagOf(gated, 2).Condition = new[] { new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 20, RangeHigh = 40 } };
             var random = Client("VDAU random");
             random.Input = InputType.RandomTest;
             var objects = new List<DataObjectItem>();
