@@ -16,6 +16,10 @@ using Xunit;
 
 namespace NorsaVex.ImportExport.Tests
 {
+    /// <summary>
+    /// The Compass backend that the Modbus clients reach is one shared instance.
+    /// </summary>
+    [Collection("CompassBackend")]
     public class ModbusTests
     {
         internal static ModbusMeasurementTag Tag(params string[] values)
@@ -74,7 +78,7 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void ServerExportsTheDevicesRegisterValues()
+        public void ServerExportsTheDevicesRegisterValuesUnderTheirCompassKeys()
         {
             var device = new Device();
             device.HoldingRegisters[100] = -5;
@@ -82,34 +86,39 @@ namespace NorsaVex.ImportExport.Tests
             device.InputRegisters[8] = 0;
             device.Start(0);
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             var exporter = (FileExportClient) new FileExporter().CreateNewInstance();
             exporter.SavePath = dir;
-            var def = new ImportExportDefinition
-                {
-                    Exporter = exporter,
-                    Importers = new List<ImportClient>
-                        {
-                            new ModbusClient
-                                {
-                                    Name = "Pump", DeviceIp = "127.0.0.1", Port = device.Port, SlaveId = 1, UpdateRate = 1,
-                                    AlarmNode = "Alarm", Input = InputType.Modbus,
-                                    Tags = PumpTags()
-                                }
-                        }
-                };
-            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
-            ClientSetup.SaveBinaryDocument(def, file);
+            string text = "";
+            string channel;
+            // A 6.x server is not a Windows one: its primary machine state is 3, the one the plant's measurements are under.
+            string plant = Path.GetTempFileName();
+            File.WriteAllText(plant, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml")).Replace("Version=\"3.6.0\"", "Version=\"6.14.2\""));
+            using (var compass = new CompassServerProcess(plant))
+            {
+                var tags = PumpTags();
+                tags[0].Output.Identifiers[0].IdValue = tags[1].Output.Identifiers[0].IdValue = "Pump 1 DE";
+                tags[0].Output.Identifiers[1].IdValue = "1";
+                tags[1].Output.Identifiers[1].IdValue = "2";
+                var client = new ModbusClient
+                    {
+                        Name = "Pump", DeviceIp = "127.0.0.1", Port = device.Port, SlaveId = 1, UpdateRate = 1,
+                        AlarmNode = "Alarm", Input = InputType.Modbus, Tags = tags,
+                        RemoteHostName = compass.Cvm, RemoteDatabaseName = "Demo"
+                    };
+                channel = compass.Cvm + "/Demo/11/3/";
+                ClientSetup.SaveBinaryDocument(new ImportExportDefinition {Exporter = exporter, Importers = new List<ImportClient> {client}}, file);
+            }
 
             var server = new CompassExportServer(file);
             server.Start();
-            string text = "";
             try
             {
                 WaitFor(() =>
                 {
                     if (Directory.Exists(dir))
                         text = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
-                    return text.Contains(";Motor/3;");
+                    return text.Contains(channel + "2;");
                 });
             }
             finally
@@ -117,10 +126,11 @@ namespace NorsaVex.ImportExport.Tests
                 server.Stop();
                 device.Stop();
             }
-            Assert.Contains(";Motor/2;-5", text);
-            Assert.Contains(";Motor/3;12.5", text);
+            Assert.Contains(";" + channel + "1;-5", text);
+            Assert.Contains(";" + channel + "2;12.5", text);
             Directory.Delete(dir, true);
             File.Delete(file);
+            File.Delete(plant);
         }
 
         [Fact]
