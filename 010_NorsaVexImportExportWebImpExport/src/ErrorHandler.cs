@@ -27,17 +27,17 @@ namespace NorsaVex.ImportExport.WebImpExport
             set { sendBufferAlarms = value; }
         }
 
-       public void ReportError(string message, Exception ex)
+       public void ReportError(string message, Exception ex = null)
        {
            LogError(message, ex, EventLogEntryType.Error);
        }
 
-       public void ReportWarning(string message, Exception ex)
+       public void ReportWarning(string message, Exception ex = null)
        {
            LogError(message, ex, EventLogEntryType.Warning);
        }
 
-        public void ReportInformation(string message, Exception ex)
+        public void ReportInformation(string message, Exception ex = null)
         {
             LogError(message, ex, EventLogEntryType.Information);
         }
@@ -51,16 +51,16 @@ namespace NorsaVex.ImportExport.WebImpExport
            SendToCompass(key, alarmCode, alarmFlag, message);
        }
 
-       public void ReportWarning(string message, Exception ex, string key, alarmenum alarmCode, alarmsetenum alarmFlag)
+       public void ReportWarning(string message, string eventNodeKey, alarmenum AlarmCode, Exception ex = null, alarmsetenum alarmFlag = alarmsetenum.ALASPIKE)
        {
            LogError(message, ex, EventLogEntryType.Warning);
-           SendToCompass(key, alarmCode, alarmFlag, message);
+           SendToCompass(eventNodeKey, AlarmCode, alarmFlag, message);
        }
 
-       public void ReportInformation(string message, Exception ex, string key, alarmenum alarmCode, alarmsetenum alarmFlag)
+       public void ReportInformation(string message, Exception ex, string eventNodeKey, alarmenum AlarmCode, alarmsetenum alarmFlag = alarmsetenum.ALASPIKE)
        {
            LogError(message, ex, EventLogEntryType.Information);
-           SendToCompass(key, alarmCode, alarmFlag, message);
+           SendToCompass(eventNodeKey, AlarmCode, alarmFlag, message);
        }
        
        /// <summary>

@@ -26,7 +26,7 @@ namespace NorsaVex.ImportExport.WebImpExport
         internal ErrorHandler ErrorHandler = new ErrorHandler(Log);
         public static string CompassDateTimeFormat { get { return "yyyy-MM-ddTHH:mm:ss.fff"; } }
 
-        private readonly CancellationTokenSource tokenSource = new CancellationTokenSource();
+        private CancellationTokenSource tokenSource = new CancellationTokenSource();
         private readonly Task[] tasks = new Task[2];
 
         private TimeSpan dataBufferRetentionTime = TimeSpan.Zero;
@@ -144,6 +144,7 @@ namespace NorsaVex.ImportExport.WebImpExport
             // Lets ErrorHandler queue its own alarms through the same buffer.
             ErrorHandler.SendBufferAlarms = sendBufferAlarms;
 
+            tokenSource = new CancellationTokenSource();
             token = tokenSource.Token;
             // Both tasks share one token, and Stop cancels that token and then waits for both.
             tasks[0] = Task.Factory.StartNew(() => TransmitTask(token));
@@ -157,7 +158,7 @@ namespace NorsaVex.ImportExport.WebImpExport
         public void Stop()
         {
             tokenSource.Cancel();
-            Task.WaitAll(tasks);
+            if (tasks[0] != null) Task.WaitAll(tasks);
         }
 
         #endregion
@@ -658,7 +659,7 @@ namespace NorsaVex.ImportExport.WebImpExport
         /// </summary>
         public void HandleConnectionState(string server, string alarmnode, ConnectionState state)
         {
-                ErrorHandler.ReportInformation(string.Format("{0} Changed state: {1} ", server, state), null, GetAlarmNodeKey(client), alarmenum.AWIDASERVERUNAVAILABLE, (state == ConnectionState.Disconnected)?alarmsetenum.ALAACTIVATED:alarmsetenum.ALACLEAR);
+                ErrorHandler.ReportInformation(string.Format("{0} Changed state: {1} ", server, state), null, GetAlarmNodeKey(client), alarmenum.AWIDASERVERUNAVAILABLE, (state == ConnectionState.Disconnected)?alarmsetenum.ALASET:alarmsetenum.ALACLEAR);
         }
 
         /// <summary>
