@@ -15,7 +15,7 @@ namespace NorsaVex.CompassServer
     /// (host:port); inside, values are stored under the key without it ("db/chan/ms/setup").
     /// </summary>
     [XmlRoot("Plant")]
-    public class Plant
+    public partial class Plant
     {
         [XmlAttribute] public string Name;
         [XmlAttribute] public string Database;

@@ -1,6 +1,6 @@
 // Stand-in for the Compass monitoring server (CVM): a small HTTP server on 127.0.0.1 that holds
 // one plant read from CompassPlant.xml and answers the HTTP probes and the SOAP RPC/encoded
-// services (LogViewServer, plotServer) that the import/export plugins call.
+// services (LogViewServer, plotServer, impServer) that the import/export plugins call.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +13,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using NorsaVex.ImportExport.CompassDb.Data;
 using NorsaVex.ImportExport.CompassDb.Setup;
+using NorsaVex.ImportExport.WebImpExport.Webimp;
 
 namespace NorsaVex.CompassServer
 {
@@ -53,6 +54,7 @@ namespace NorsaVex.CompassServer
             listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
             services["LogViewServer"] = new KeyValuePair<Type, object>(typeof(logview), new LogViewService(plant));
             services["plotServer"] = new KeyValuePair<Type, object>(typeof(plotServer), new PlotService(plant));
+            services["impServer"] = new KeyValuePair<Type, object>(typeof(impServer), new ImpService(plant));
         }
 
         public void Start()
