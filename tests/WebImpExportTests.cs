@@ -129,11 +129,12 @@ namespace NorsaVex.ImportExport.Tests
                 foreach (bool ok in new[] { false, true, true })
                     exporter.HandleObject(new[] { new DataObjectItem { ClientHandle = bearing + "/3/1", Timestamp = DateTime.Now, Value = new CompassBackend.OkValueItem { Ok = ok } } });
                 exporter.HandleConnectionState("opc", "", ConnectionState.Disconnected);
+                exporter.HandleAlarm(new[] { new AlarmStateItem { ClientHandle = pump, Timestamp = DateTime.Now } });
 
                 Assert.Equal(errenum.EALLOK, exporter.HandleAlarms()[0].err);
                 List<string> pumpAlarms = Codes(compass.Plant.Alarms(pump));
                 pumpAlarms.Sort();
-                Assert.Equal(new[] { "AWIBAD ALASET", "AWIDASERVERUNAVAILABLE ALASET" }, pumpAlarms);
+                Assert.Equal(new[] { "AWIAESERVERSHUTDOWN ALASPIKE", "AWIBAD ALASET", "AWIDASERVERUNAVAILABLE ALASET" }, pumpAlarms);
                 Assert.Equal(new[] { "AWIBADSENSORFAILURE ALASET", "AWIBADSENSORFAILURE ALACLEAR" }, Codes(compass.Plant.Alarms(bearing)));
             }
         }
