@@ -33,7 +33,7 @@ namespace NorsaVex.CompassServer
         public errreturn[] scalarimportLimitcheck(id id, scalar[] sa)
         {
             var errors = new List<errreturn>();
-            for (int i = 0; i < sa.Length; i++)
+            for (int i = 0; id.database == plant.Database && i < sa.Length; i++)
             {
                 Channel channel;
                 DateTime stamp = Stamp(sa[i].stamp);
@@ -50,7 +50,7 @@ namespace NorsaVex.CompassServer
         public errreturn[] alarmimport(id id, alarm[] aa)
         {
             var errors = new List<errreturn>();
-            for (int i = 0; i < aa.Length; i++)
+            for (int i = 0; id.database == plant.Database && i < aa.Length; i++)
             {
                 string key = aa[i].key ?? string.Empty;
                 if (!plant.Tree(key.Split('/')[0]).Exists(node => node.nodeKey == key)) errors.Add(Error(i, errenum.EKEYPROBLEM, "E-KEY-PROBLEM", key));
@@ -60,7 +60,8 @@ namespace NorsaVex.CompassServer
         }
 
         /// <summary>
-        /// A request for another database than the plant's is refused as a whole.
+        /// A request for another database than the plant's is refused as a whole, and none of its
+        /// items is taken.
         /// </summary>
         errreturn[] Answer(id id, List<errreturn> errors)
         {
