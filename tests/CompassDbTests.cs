@@ -9,8 +9,10 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using NorsaVex.ImportExport.CompassDb;
+using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
 using Xunit;
+using static NorsaVex.ImportExport.Tests.Dialogs;
 using CompassClient = NorsaVex.ImportExport.CompassDb.CompassDb;
 using Setup = NorsaVex.ImportExport.CompassDb.Setup;
 
@@ -58,22 +60,6 @@ namespace NorsaVex.ImportExport.Tests
     [Collection("CompassBackend")]
     public class CompassDbTests
     {
-        /// <summary>
-        /// Answers the next modal dialog of type T once it is shown.
-        /// </summary>
-        static void OnDialog<T>(Action<T> answer) where T : Form
-        {
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (sender, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (form == null) return;
-                timer.Dispose();
-                answer(form);
-            };
-            timer.Start();
-        }
-
         static List<DBTreeNode> Descendants(TreeNode node)
         {
             var all = new List<DBTreeNode>();
@@ -89,7 +75,7 @@ namespace NorsaVex.ImportExport.Tests
         {
             var client = (CompassClient)main.CreateNewInstance(cvm, "Demo");
             root = (DBTreeNode)main.GetClientHierachi(client);
-            OnDialog<Filter>(f => f.DialogResult = DialogResult.OK);
+            WhenShown<Filter>(f => f.DialogResult = DialogResult.OK);
             main.ContextMenu(root).Single(m => m.Text == "Create new Filter").PerformClick();
             return client;
         }
@@ -100,7 +86,7 @@ namespace NorsaVex.ImportExport.Tests
             using (var server = new CompassServerProcess())
             {
                 var main = new CompassDBMain();
-                OnDialog<CompassDialog>(d =>
+                WhenShown<CompassDialog>(d =>
                 {
                     d.Controls["cvm"].Text = server.Cvm;
                     d.Controls["database"].Text = "Demo";
@@ -114,7 +100,7 @@ namespace NorsaVex.ImportExport.Tests
                 Assert.Equal(InputType.SoapRequest, client.Input);
                 Assert.Equal(string.Format("http://{0}/cgi-bin/compass_ie/3.6/plotServer", server.Cvm), client.Service);
                 Assert.Equal("Demo", CompassBackend.Instance.GetDatabases(server.Cvm).Single().DBName);
-                OnDialog<Form>(box => box.Close());
+                WhenShown<Form>(box => box.Close());
                 Assert.Null(main.CreateNewInstance(server.Cvm, "Nonexistent"));
             }
         }
@@ -156,7 +142,7 @@ namespace NorsaVex.ImportExport.Tests
                     client.Tags.Select(t => ((DbMeasurementTag)t).Setup.MeasurementKey.Substring(server.Cvm.Length)).OrderBy(k => k));
 
                 client.MeasNameFilter = new List<Setup.MeasName> { Setup.MeasName.XPCYPP };
-                OnDialog<Filter>(f => f.DialogResult = DialogResult.OK);
+                WhenShown<Filter>(f => f.DialogResult = DialogResult.OK);
                 main.ContextMenu(root).Single(m => m.Text == "Edit Filter").PerformClick();
                 Assert.Equal(server.Cvm + "/Demo/11/3/2", ((DbMeasurementTag)client.Tags.Single()).Setup.MeasurementKey);
             }
@@ -242,7 +228,7 @@ namespace NorsaVex.ImportExport.Tests
             {
                 bool initialized = service.Initialize(new ImportExportDefinition { Importers = new List<ImportClient> { client } }, true);
                 Assert.True(initialized);
-                Thread.Sleep(3500);
+                for (int i = 0; i < 100 && batches.Count < 3; i++) Thread.Sleep(100);
                 lock (batches)
                 {
                     Assert.True(batches.Count >= 3);
@@ -260,6 +246,30 @@ namespace NorsaVex.ImportExport.Tests
                 main.Cleanup(client);
                 server.Dispose();
             }
+        }
+
+        [Fact]
+        public void ServerExportsTheCompassValuesOfASavedConfigurationToAFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
+            using (var compass = new CompassServerProcess())
+            {
+                DBTreeNode root;
+                var exporter = (FileExportClient)new FileExporter().CreateNewInstance();
+                exporter.SavePath = dir;
+                var client = ClientWithAllTags(new CompassDBMain(), compass.Cvm, out root);
+                client.UpdateRate = 1;
+                ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { client } }, file);
+                CompassBackend.Instance.CleanUp(client.CVM, client.Database);
+
+                string text = ServerRun.ExportedText(file, dir, "/Demo/21/3/1;");
+                Assert.Contains(string.Format(";{0}/Demo/11/3/1;2.5", compass.Cvm), text);
+                Assert.Contains(string.Format(";{0}/Demo/12/3/1;1.75", compass.Cvm), text);
+                Assert.Contains(string.Format(";{0}/Demo/21/3/1;55", compass.Cvm), text);
+            }
+            Directory.Delete(dir, true);
+            File.Delete(file);
         }
 
         [Fact]

@@ -16,6 +16,7 @@ using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.OpcClientModule;
 using NorsaVex.ImportExport.Server;
 using Xunit;
+using static NorsaVex.ImportExport.Tests.Dialogs;
 
 namespace NorsaVex.ImportExport.Tests
 {
@@ -60,20 +61,6 @@ namespace NorsaVex.ImportExport.Tests
             return received;
         }
 
-        /// <summary>Runs action on the first shown form of type T once the modal loop is idle.</summary>
-        private static void OnDialog<T>(Action<T> action) where T : Form
-        {
-            EventHandler idle = null;
-            idle = (sender, args) =>
-            {
-                var form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (form == null) return;
-                Application.Idle -= idle;
-                action(form);
-            };
-            Application.Idle += idle;
-        }
-
         private static T Control<T>(Form form, string name) where T : Control
         {
             return (T) form.Controls.Find(name, true).Single();
@@ -87,7 +74,7 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void CreateNewInstanceTakesHostAndServerFromTheDialog()
         {
-            OnDialog<OPCDialog>(dialog =>
+            WhenShown<OPCDialog>(dialog =>
             {
                 Control<Button>(dialog, "browseOPC").PerformClick();
                 Control<Button>(dialog, "okbutton").PerformClick();
@@ -116,7 +103,7 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal(new[] {"Plant.Line2.Speed", "Plant.Line2.Pressure", "Plant.Line2.Flow"}, line2.Nodes.Cast<OPCTreeNode>().Select(n => ((OPCMeasurementTag) n.Tag).GetOpcTagName()));
 
             // A new filter starts with all nodes checked; Line1 is unchecked before OK.
-            OnDialog<NodeFilter>(filter =>
+            WhenShown<NodeFilter>(filter =>
             {
                 var tree = Control<ThreeStateTreeView>(filter, "treeView1");
                 var line1 = (ThreeStateTreeNode) tree.Nodes[0].Nodes[0].Nodes[0];

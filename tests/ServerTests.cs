@@ -27,14 +27,7 @@ namespace NorsaVex.ImportExport.Tests
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             ClientSetup.SaveBinaryDocument(def, file);
 
-            var server = new CompassExportServer(file);
-            server.Start();
-            string text = "";
-            for (int i = 0; i < 100 && !text.Contains("pump.3"); i++, Thread.Sleep(100))
-                if (Directory.Exists(dir))
-                    foreach (string f in Directory.GetFiles(dir))
-                        text = File.ReadAllText(f);
-            server.Stop();
+            string text = ServerRun.ExportedText(file, dir, "pump.3");
 
             Assert.Contains(";pump.1;1.5", text);
             Assert.Contains(";pump.2;2", text);

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using NorsaVex.ImportExport.IOCore;
+using NorsaVex.ImportExport.Server;
 
 namespace NorsaVex.ImportExport.Tests
 {
@@ -52,5 +56,42 @@ namespace NorsaVex.ImportExport.Tests
         public event AlarmStateHandler AlarmStateChangedCallback;
         public event ConnectEventHandler ConnectionChanged;
         public event DatoObjectHandler ObjectChangedCallback;
+    }
+
+    public static class Dialogs
+    {
+        /// <summary>Acts on the first shown form of type T once the modal loop shows it.</summary>
+        public static void WhenShown<T>(Action<T> act) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Stop();
+                act(form);
+            };
+            timer.Start();
+        }
+    }
+
+    public static class ServerRun
+    {
+        /// <summary>
+        /// Runs a saved configuration in the server until its export files in dir hold the marker
+        /// (30 s at most) and gives their text.
+        /// </summary>
+        public static string ExportedText(string cxport, string dir, string marker)
+        {
+            var server = new CompassExportServer(cxport);
+            server.Start();
+            string text = "";
+            for (int i = 0; i < 300 && !text.Contains(marker); i++, Thread.Sleep(100))
+                if (Directory.Exists(dir))
+                    foreach (string f in Directory.GetFiles(dir))
+                        text = File.ReadAllText(f);
+            server.Stop();
+            return text;
+        }
     }
 }

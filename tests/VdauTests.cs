@@ -11,6 +11,7 @@ using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.Server;
 using NorsaVex.Stubs.VdauDevice;
 using Xunit;
+using static NorsaVex.ImportExport.Tests.Dialogs;
 
 namespace NorsaVex.ImportExport.Tests
 {
@@ -55,20 +56,6 @@ namespace NorsaVex.ImportExport.Tests
             return client.Tags.Cast<PdauTag>().First(t => t.PdauVector == vector);
         }
 
-        /// <summary>Acts on the first shown form of type T once the modal loop shows it.</summary>
-        private static void WhenShown<T>(Action<T> act) where T : Form
-        {
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (form == null) return;
-                timer.Stop();
-                act(form);
-            };
-            timer.Start();
-        }
-
         /// <summary>
         /// A saved configuration of one client whose first velocity is gated on a speed range the
         /// unit is outside of, run by the server into the file exporter.
@@ -85,14 +72,7 @@ namespace NorsaVex.ImportExport.Tests
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { client } }, file);
 
-            var server = new CompassExportServer(file);
-            server.Start();
-            string text = "";
-            for (int i = 0; i < 300 && !text.Contains("/3/3/1;"); i++, Thread.Sleep(100))
-                if (Directory.Exists(dir))
-                    foreach (string f in Directory.GetFiles(dir))
-                        text = File.ReadAllText(f);
-            server.Stop();
+            string text = ServerRun.ExportedText(file, dir, "/3/3/1;");
             Directory.Delete(dir, true);
             File.Delete(file);
 

@@ -765,11 +765,10 @@ namespace NorsaVex.ImportExport.CompassDb
             {
                 dbInstance = dBinstance;
                 this.parent = parent;
-                // Due time 0 makes the first poll run at once on a thread-pool thread, before
-                // request, reader and Running are assigned below. Poll returns early only while
-                // Tags is null or empty. UpdateRate is in seconds, so the default of 30 gives a
-                // 30000 ms period.
-                pollTimer = new System.Threading.Timer(Poll, null, 0, dBinstance.UpdateRate * 1000);
+                // The first poll comes one period after construction, once the host has wired the
+                // events. Poll returns early only while Tags is null or empty. UpdateRate is in
+                // seconds, so the default of 30 gives a 30000 ms period.
+                pollTimer = new System.Threading.Timer(Poll, null, dBinstance.UpdateRate * 1000, dBinstance.UpdateRate * 1000);
                 request = dBinstance.Service;
                 reader = new DBreader(dbInstance);
                 Running = false;
