@@ -133,11 +133,11 @@ namespace NorsaVex.ImportExport
         /// </remarks>
         public void SetTagValue(MeasurementTag tag, int tagIndex)
         {
-            Logger.ReportDebug("Start writing tags line: " + tagIndex);
+            Logger.ReportDebug("Start writing tags line: " + tagIndex, null);
             Range rangeRow = Tagstart as Range;
             if (rangeRow == null)
             {
-                Logger.ReportError("Tagstart Range is null ");
+                Logger.ReportError("Tagstart Range is null ", null);
                 return;
             }
                     
@@ -149,7 +149,7 @@ namespace NorsaVex.ImportExport
                     ExcelValue.Set(Tagstart[(3 + tagIndex), (1 + i)] as Range, tag.Input.Identifiers[i]);
                     // Read-only identifiers are always locked; other cells follow the tag's
                     // protection state.
-                    if (tag.Input.Identifiers[i].IdQualifier == Qualifier.ReadOnly)
+                    if (tag.Input.Identifiers[i].IdQualifier == Qualifier.Readonly)
                         (Tagstart[(3 + tagIndex), (1 + i)] as Range).Locked = true;
                     else
                         (Tagstart[(3 + tagIndex), (1 + i)] as Range).Locked = tag.IsProtected();
@@ -162,7 +162,7 @@ namespace NorsaVex.ImportExport
                     // The output column is 1 + input count + i; with 2 inputs, output 0 goes in
                     // column 3. With no input, every output is written to column 1.
                     ExcelValue.Set(Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length + i : 0))] as Range, tag.Output.Identifiers[i]);
-                    if (tag.Output.Identifiers[i].IdQualifier == Qualifier.ReadOnly)
+                    if (tag.Output.Identifiers[i].IdQualifier == Qualifier.Readonly)
                         (Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length + i : 0))] as Range).Locked = true;
                     else
                         (Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length + i : 0))] as Range).Locked = tag.IsProtected();
@@ -188,10 +188,10 @@ namespace NorsaVex.ImportExport
                     ExcelValue.Set(first, Var, tag);
                     // Non-passthrough aux cells are locked when they are read-only or when the tag
                     // is protected.
-                    first.Locked = Var.IdQualifier == Qualifier.ReadOnly || tag.IsProtected();
+                    first.Locked = Var.IdQualifier == Qualifier.Readonly || tag.IsProtected();
                 }
             }
-            Logger.ReportDebug("End writing tags line: " + tagIndex);
+            Logger.ReportDebug("End writing tags line: " + tagIndex, null);
         }
 
         public bool ObjectValuesChanged()

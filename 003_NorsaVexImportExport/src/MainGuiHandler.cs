@@ -183,11 +183,9 @@ namespace NorsaVex.ImportExport
                 {
                     logHandler.ReportError(string.Format("Failed to initiate ImportExportPlugin {0} ", plugin.PluginName), ex);
                 }
-
-                // Runs once per plugin, so after the loop config is a fresh empty definition. With
-                // no plugins at all it stays null.
-                config = new ImportExportDefinition() { Importers = new List<ImportClient>() };
             }
+
+            config = new ImportExportDefinition() { Importers = new List<ImportClient>() };
             
             // Missing plugins are only logged; startup continues with empty lists.
             if (ImportPlugins.Count == 0)
