@@ -52,7 +52,7 @@ namespace Microsoft.Office.Interop.Excel
             get
             {
                 var name = index as string;
-                if (name == null) return this[Convert.ToInt32(index) - 1];
+                if (name == null) return base[Convert.ToInt32(index) - 1];
                 var sheet = this.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
                 if (sheet == null) throw new ArgumentException("No sheet named " + name);
                 return sheet;

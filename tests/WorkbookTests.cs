@@ -1,0 +1,344 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+using Microsoft.Office.Tools.Excel;
+using NorsaVex.ImportExport;
+using NorsaVex.ImportExport.IOCore;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace NorsaVex.ImportExport.Tests
+{
+    [Serializable]
+    public class WorkbookTestTag : MeasurementTag
+    {
+        public string Unit = "mm";
+
+        public WorkbookTestTag()
+        {
+            Input = new InputTag { Identifiers = new[] { new Identifier { IdName = "Address", IdType = typeof(int), IdValue = "1" } } };
+        }
+
+        protected WorkbookTestTag(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            Unit = info.GetString("Unit");
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Unit", Unit);
+        }
+
+        public override string GetNodeName() { return "tag " + Input.Identifiers[0].IdValue; }
+        public override bool IsProtected() { return false; }
+    }
+
+    [Serializable]
+    public class WorkbookTestClient : ImportClient
+    {
+        public static int CommandsRun;
+
+        public WorkbookTestClient()
+        {
+            Reload = new ClientCommand { IdName = "Reload", IdType = typeof(ClientCommand), CommandText = "reload", CallBack = RunCommand };
+        }
+
+        protected WorkbookTestClient(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        public ClientCommand Reload { get; set; }
+        public override MeasurementTag GetMeasurementObject() { return new WorkbookTestTag(); }
+        public override MeasurementTag GetMeasurementObject(int index) { return Tags[index]; }
+        public override string InfoKey { get { return Name; } }
+        [GuiHidden]
+        public override YesNoType IncludeTagsOnSheet { get; set; }
+
+        public override Identifier CreateIdentifier(PropertyInfo propertyInfo)
+        {
+            return propertyInfo.Name == "Reload" ? Reload : base.CreateIdentifier(propertyInfo);
+        }
+
+        private static Identifier RunCommand(object value, ImportClient client, MeasurementTag tag, Identifier id, int winHnd)
+        {
+            CommandsRun++;
+            return id;
+        }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as WorkbookTestClient;
+            return other != null && other.Name == Name && other.UpdateRate == UpdateRate
+                && other.Tags.Select(t => t.Input.Identifiers[0].IdValue).SequenceEqual(Tags.Select(t => t.Input.Identifiers[0].IdValue));
+        }
+
+        public override int GetHashCode() { return 0; }
+    }
+
+    public class WorkbookTestNode : ImportNode
+    {
+        public WorkbookTestNode(ImportClient client) : base(client.Name, client) { }
+        public override bool IsMeasNode { get { return false; } }
+        public override MeasurementTag MeasNode { get { return null; } }
+        public override string FilterKey { get { return Text; } }
+    }
+
+    /// <summary>An import plugin whose clients must have a positive update rate.</summary>
+    public class WorkbookTestImporter : IImportExportPlugin, IImportService
+    {
+        private static int created;
+        private ImportClient current;
+
+        public string PluginName { get { return "Workbook test import"; } }
+        public string PluginType { get { return "Import"; } }
+        public IPluginHost PluginHost { get; set; }
+        public void OnLoad() { }
+        public void OnUnLoad() { }
+
+        public ImportClient GetClentObject() { return current; }
+
+        public ImportClient CreateNewInstance()
+        {
+            current = new WorkbookTestClient
+            {
+                Name = "client" + ++created, RequiredImportType = GetType(), UpdateRate = 10, IncludeTagsOnSheet = YesNoType.No,
+                Tags = new MeasurementTag[] { new WorkbookTestTag() }
+            };
+            return current;
+        }
+
+        public ImportClient Copy(ImportClient client) { return null; }
+        public void CopyFilter(ImportNode node) { }
+        public ImportClient GetFilterSettings(ImportNode node) { return null; }
+        public ImportNode GetClientHierachi(ImportClient client) { return new WorkbookTestNode(client); }
+
+        public List<string> Validate(List<ImportClient> importers)
+        {
+            return importers.Where(c => c.UpdateRate <= 0).Select(c => c.Name + ": UpdateRate must be positive").ToList();
+        }
+
+        public bool Initialize(ImportExportDefinition io, bool startServer) { return true; }
+        public Type[] GetImplementationTypes() { return new Type[0]; }
+        public List<MenuItem> ContextMenu(ImportNode node) { return new List<MenuItem>(); }
+        public void Cleanup(ImportClient client) { }
+
+        public ImportNode OnClientRename(ImportClient client, string newname)
+        {
+            client.Name = newname;
+            return GetClientHierachi(client);
+        }
+
+        public void Start() { }
+        public void Stop() { }
+        public event DataHandler DataChangedCallback;
+        public event AlarmStateHandler AlarmStateChangedCallback;
+        public event ConnectEventHandler ConnectionChanged;
+        public event DatoObjectHandler ObjectChangedCallback;
+        public bool IsInitialised() { return true; }
+        public bool IsRunning() { return false; }
+    }
+
+    [Serializable]
+    public class WorkbookTestExportClient : ExportClient
+    {
+        public string Folder { get; set; }
+    }
+
+    /// <summary>An export plugin whose client needs a folder.</summary>
+    public class WorkbookTestExporter : IImportExportPlugin, IExportService
+    {
+        private ExportClient current;
+
+        public string PluginName { get { return "Workbook test export"; } }
+        public string PluginType { get { return "Export"; } }
+        public IPluginHost PluginHost { get; set; }
+        public void OnLoad() { }
+        public void OnUnLoad() { }
+
+        public ExportClient GetClentObject() { return current; }
+        public ExportClient CreateNewInstance() { return current = new WorkbookTestExportClient { Name = "files", RequiredExportType = GetType() }; }
+
+        public List<string> Validate(ExportClient ex)
+        {
+            return string.IsNullOrEmpty(((WorkbookTestExportClient)ex).Folder) ? new List<string> { "Folder is missing" } : new List<string>();
+        }
+
+        public bool Initialize(ImportExportDefinition ex) { return true; }
+        public void Cleanup() { }
+        public void Start() { }
+        public void Stop() { }
+        public void HandleScalar(ScalarDataItem[] item) { }
+        public void HandleAlarm(AlarmStateItem[] item) { }
+        public void HandleObject(DataObjectItem[] item) { }
+        public void HandleConnectionState(string server, string alarmnode, ConnectionState state) { }
+    }
+
+    /// <summary>
+    /// The workbook opens once per test run (its host items are static), so these tests run one
+    /// after another on the same workbook and each makes the clients it needs.
+    /// </summary>
+    public class WorkbookTests
+    {
+        private static readonly Lazy<WorkbookBase> workbook = new Lazy<WorkbookBase>(
+            () => ExcelHost.Program.Open(typeof(MainGuiHandler).Assembly, new Excel.Application()));
+
+        private static MainGuiHandler Gui { get { return MainGuiHandler.Instance; } }
+
+        private static TreeNode TopNode
+        {
+            get { return Gui.GetImportNode("Import Clients"); }
+        }
+
+        private static WorkbookTestClient NewClient()
+        {
+            Assert.NotNull(workbook.Value);
+            Gui.CreateNewClient(Gui.ImportPlugins.First(p => p.GetType().FullName == typeof(WorkbookTestImporter).FullName));
+            var node = TopNode.Nodes.Cast<ImportNode>().Last();
+            Gui.UpdateSingleSheet(node);
+            return (WorkbookTestClient)node.Client;
+        }
+
+        private static ImportNode NodeOf(ImportClient client)
+        {
+            return TopNode.Nodes.Cast<ImportNode>().Single(n => n.Client == client);
+        }
+
+        /// <summary>The value cell right of the cell that shows label.</summary>
+        private static Excel.Range ValueCell(Excel.Worksheet sheet, string label)
+        {
+            var cell = sheet.UsedCells().First(u => Equals(u.Value.Value, label)).Key;
+            return sheet.Cells[cell.Item1, cell.Item2 + 1];
+        }
+
+        private static void Edit(Excel.Range cell, object value)
+        {
+            cell.Value2 = value;
+            cell.Worksheet.OnChange(cell);
+        }
+
+        /// <summary>Runs action and presses the default button of each modal dialog it opens.</summary>
+        private static void AnsweringDialogs(Action action)
+        {
+            using (var timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.AcceptButton != null).ToList())
+                        form.AcceptButton.PerformClick();
+                };
+                timer.Start();
+                action();
+            }
+        }
+
+        [Fact]
+        public void StartLoadsThePluginsAndShowsTheOverviewTree()
+        {
+            Assert.NotNull(workbook.Value);
+            Assert.Contains(Gui.ImportPlugins, p => p.GetType().Name == "WorkbookTestImporter");
+            Assert.Contains(Gui.ExportPlugins, p => p.GetType().Name == "WorkbookTestExporter");
+            Assert.Equal("Import Clients", TopNode.Text);
+            Assert.Contains(TopNode.TreeView, ((WorksheetBase)workbook.Value.Worksheets["Overview"]).Controls);
+        }
+
+        [Fact]
+        public void NewClientGetsANodeAndASheetWhoseEditsAndCommandsReachIt()
+        {
+            WorkbookTestClient other = NewClient();
+            WorkbookTestClient client = NewClient();
+            Assert.Throws<ArgumentException>(() => workbook.Value.Worksheets[other.Name]);
+            Gui.ShowClient(NodeOf(other));
+            Assert.Throws<ArgumentException>(() => workbook.Value.Worksheets[client.Name]);
+            Gui.ShowClient(NodeOf(client));
+            Excel.Worksheet sheet = workbook.Value.Worksheets[client.Name];
+            Assert.Same(sheet, workbook.Value.ActiveSheet);
+            Assert.Equal(client.Name, sheet.Cells[3, 3].Value2);
+
+            Edit(ValueCell(sheet, "UpdateRate (Sec.)"), 25.0);
+            Assert.Equal(25, client.UpdateRate);
+            Edit(ValueCell(sheet, "UpdateRate (Sec.)"), "not a number");
+            Assert.Equal(25, client.UpdateRate);
+
+            Excel.Range address = sheet.UsedCells().Where(u => Equals(u.Value.Value, "Address")).Select(u => sheet.Cells[u.Key.Item1 + 1, u.Key.Item2]).Single();
+            Assert.Equal("1", address.Value2);
+            Edit(address, 7.0);
+            Assert.Equal("7", client.Tags[0].Input.Identifiers[0].IdValue);
+            Assert.True(Gui.ConfigChanged());
+
+            Excel.Range reload = ValueCell(sheet, "Reload");
+            int runs = WorkbookTestClient.CommandsRun;
+            sheet.OnFollowHyperlink(sheet.UsedCells().Single(u => u.Value.Hyperlink != null).Value.Hyperlink);
+            Assert.Equal("reload", reload.Value2);
+            Assert.Equal(runs + 1, WorkbookTestClient.CommandsRun);
+
+            Gui.PrintAllSheets();
+            Assert.Equal(1, sheet.PageSetup.FitToPagesTall);
+        }
+
+        [Fact]
+        public void ExporterSheetEditsReachTheExportClient()
+        {
+            Assert.NotNull(workbook.Value);
+            int index = Gui.ExportPlugins.FindIndex(p => p.GetType().Name == "WorkbookTestExporter");
+            Gui.CreateNewExportClient(index);
+            Excel.Worksheet sheet = workbook.Value.Worksheets["files"];
+            Edit(ValueCell(sheet, "Folder"), "/tmp/out");
+            Assert.True(Gui.ExportSetupHandler.Validate());
+            Assert.True(Gui.ExportSetupHandler.ConfigurationChanged());
+        }
+
+        [Fact]
+        public void ValidationErrorsAreListedInShowErrors()
+        {
+            WorkbookTestClient client = NewClient();
+            Edit(ValueCell(workbook.Value.Worksheets[client.Name], "UpdateRate (Sec.)"), 0.0);
+            Gui.PreValidate();
+            ShowErrors errors = Application.OpenForms.OfType<ShowErrors>().Last();
+            Assert.Contains(client.Name + ": UpdateRate must be positive", ((ListBox)errors.Controls[0]).Items.Cast<string>());
+            errors.Close();
+            Gui.DeleteClient(NodeOf(client));
+        }
+
+        [Fact]
+        public void SavedConfigurationLoadsEqualAndRebuildsTheTree()
+        {
+            WorkbookTestClient client = NewClient();
+            Gui.CreateNewExportClient(Gui.ExportPlugins.FindIndex(p => p.GetType().Name == "WorkbookTestExporter"));
+            Edit(ValueCell(workbook.Value.Worksheets["files"], "Folder"), "/tmp/out");
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            Gui.ConfigFile = Path.Combine(folder, "first.cxport");
+            AnsweringDialogs(Gui.SaveConfiguration);
+            Assert.False(Gui.ConfigChanged());
+
+            var first = (ImportExportDefinition)ClientSetup.LoadBinaryDocument(Path.Combine(folder, "first.cxport"));
+            Gui.SetConfiguration(first);
+            Assert.Equal(first.Importers.Select(c => c.Name), TopNode.Nodes.Cast<ImportNode>().Select(n => n.Client.Name));
+            Assert.Contains(first.Importers, c => c.Name == client.Name);
+            Assert.Equal("/tmp/out", ((WorkbookTestExportClient)first.Exporter).Folder);
+
+            Gui.ConfigFile = Path.Combine(folder, "second.cxport");
+            AnsweringDialogs(Gui.SaveConfiguration);
+            Assert.True(first.Equals(ClientSetup.LoadBinaryDocument(Path.Combine(folder, "second.cxport"))));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void RenameAndDeleteChangeTheClientsSheet()
+        {
+            WorkbookTestClient client = NewClient();
+            string oldName = client.Name;
+            ImportNode renamed = Gui.RenameClient(NodeOf(client), oldName + "x");
+            Assert.Equal(oldName + "x", renamed.Text);
+            Excel.Worksheet sheet = workbook.Value.Worksheets[oldName + "x"];
+            Assert.Equal(oldName + "x", sheet.Cells[3, 3].Value2);
+            Assert.Null(Gui.RenameClient(NodeOf(client), string.Empty));
+
+            Gui.DeleteClient(NodeOf(client));
+            Assert.DoesNotContain(sheet, workbook.Value.Worksheets);
+        }
+    }
+}
