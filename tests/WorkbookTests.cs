@@ -4,10 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Office.Tools.Excel;
 using NorsaVex.ImportExport;
+using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
+using NorsaVex.ImportExport.Server;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -86,11 +89,15 @@ namespace NorsaVex.ImportExport.Tests
         public override string FilterKey { get { return Text; } }
     }
 
-    /// <summary>An import plugin whose clients must have a positive update rate.</summary>
+    /// <summary>
+    /// An import plugin whose clients must have a positive update rate; at Start it raises one
+    /// value for each tag, named by the client and the tag's address.
+    /// </summary>
     public class WorkbookTestImporter : IImportExportPlugin, IImportService
     {
         private static int created;
         private ImportClient current;
+        private ImportExportDefinition definition;
 
         public string PluginName { get { return "Workbook test import"; } }
         public string PluginType { get { return "Import"; } }
@@ -120,7 +127,7 @@ namespace NorsaVex.ImportExport.Tests
             return importers.Where(c => c.UpdateRate <= 0).Select(c => c.Name + ": UpdateRate must be positive").ToList();
         }
 
-        public bool Initialize(ImportExportDefinition io, bool startServer) { return true; }
+        public bool Initialize(ImportExportDefinition io, bool startServer) { definition = io; return true; }
         public Type[] GetImplementationTypes() { return new Type[0]; }
         public List<MenuItem> ContextMenu(ImportNode node) { return new List<MenuItem>(); }
         public void Cleanup(ImportClient client) { }
@@ -131,7 +138,12 @@ namespace NorsaVex.ImportExport.Tests
             return GetClientHierachi(client);
         }
 
-        public void Start() { }
+        public void Start()
+        {
+            foreach (ImportClient client in definition.Importers.Where(c => c.RequiredImportType == GetType()))
+                DataChangedCallback(client.Tags.Select(t => new ScalarDataItem { ClientHandle = client.Name + "." + t.Input.Identifiers[0].IdValue, Value = client.UpdateRate, Timestamp = DateTime.Now }).ToArray());
+        }
+
         public void Stop() { }
         public event DataHandler DataChangedCallback;
         public event AlarmStateHandler AlarmStateChangedCallback;
@@ -139,41 +151,6 @@ namespace NorsaVex.ImportExport.Tests
         public event DatoObjectHandler ObjectChangedCallback;
         public bool IsInitialised() { return true; }
         public bool IsRunning() { return false; }
-    }
-
-    [Serializable]
-    public class WorkbookTestExportClient : ExportClient
-    {
-        public string Folder { get; set; }
-    }
-
-    /// <summary>An export plugin whose client needs a folder.</summary>
-    public class WorkbookTestExporter : IImportExportPlugin, IExportService
-    {
-        private ExportClient current;
-
-        public string PluginName { get { return "Workbook test export"; } }
-        public string PluginType { get { return "Export"; } }
-        public IPluginHost PluginHost { get; set; }
-        public void OnLoad() { }
-        public void OnUnLoad() { }
-
-        public ExportClient GetClentObject() { return current; }
-        public ExportClient CreateNewInstance() { return current = new WorkbookTestExportClient { Name = "files", RequiredExportType = GetType() }; }
-
-        public List<string> Validate(ExportClient ex)
-        {
-            return string.IsNullOrEmpty(((WorkbookTestExportClient)ex).Folder) ? new List<string> { "Folder is missing" } : new List<string>();
-        }
-
-        public bool Initialize(ImportExportDefinition ex) { return true; }
-        public void Cleanup() { }
-        public void Start() { }
-        public void Stop() { }
-        public void HandleScalar(ScalarDataItem[] item) { }
-        public void HandleAlarm(AlarmStateItem[] item) { }
-        public void HandleObject(DataObjectItem[] item) { }
-        public void HandleConnectionState(string server, string alarmnode, ConnectionState state) { }
     }
 
     /// <summary>
@@ -222,7 +199,7 @@ namespace NorsaVex.ImportExport.Tests
         /// <summary>Runs action and presses the default button of each modal dialog it opens.</summary>
         private static void AnsweringDialogs(Action action)
         {
-            using (var timer = new Timer { Interval = 200 })
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
             {
                 timer.Tick += (sender, e) =>
                 {
@@ -239,7 +216,7 @@ namespace NorsaVex.ImportExport.Tests
         {
             Assert.NotNull(workbook.Value);
             Assert.Contains(Gui.ImportPlugins, p => p.GetType().Name == "WorkbookTestImporter");
-            Assert.Contains(Gui.ExportPlugins, p => p.GetType().Name == "WorkbookTestExporter");
+            Assert.Contains(Gui.ExportPlugins, p => p is FileExporter);
             Assert.Equal("Import Clients", TopNode.Text);
             Assert.Contains(TopNode.TreeView, ((WorksheetBase)workbook.Value.Worksheets["Overview"]).Controls);
         }
@@ -278,16 +255,22 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal(1, sheet.PageSetup.FitToPagesTall);
         }
 
+        /// <summary>Chooses the file exporter and sets its save path on its sheet.</summary>
+        private static void ChooseFileExporter(string savePath)
+        {
+            Gui.CreateNewExportClient(Gui.ExportPlugins.FindIndex(p => p is FileExporter));
+            Edit(ValueCell(workbook.Value.Worksheets["FileExporter"], "Save Path for Export files"), savePath);
+        }
+
         [Fact]
         public void ExporterSheetEditsReachTheExportClient()
         {
             Assert.NotNull(workbook.Value);
-            int index = Gui.ExportPlugins.FindIndex(p => p.GetType().Name == "WorkbookTestExporter");
-            Gui.CreateNewExportClient(index);
-            Excel.Worksheet sheet = workbook.Value.Worksheets["files"];
-            Edit(ValueCell(sheet, "Folder"), "/tmp/out");
-            Assert.True(Gui.ExportSetupHandler.Validate());
+            ChooseFileExporter(null);
+            Assert.False(Gui.ExportSetupHandler.Validate());
             Assert.True(Gui.ExportSetupHandler.ConfigurationChanged());
+            ChooseFileExporter("/tmp/out");
+            Assert.True(Gui.ExportSetupHandler.Validate());
         }
 
         [Fact]
@@ -303,13 +286,13 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void SavedConfigurationLoadsEqualAndRebuildsTheTree()
+        public void SavedConfigurationLoadsEqualRebuildsTheTreeAndRunsInTheServer()
         {
             WorkbookTestClient client = NewClient();
-            Gui.CreateNewExportClient(Gui.ExportPlugins.FindIndex(p => p.GetType().Name == "WorkbookTestExporter"));
-            Edit(ValueCell(workbook.Value.Worksheets["files"], "Folder"), "/tmp/out");
+            Edit(ValueCell(workbook.Value.Worksheets[client.Name], "UpdateRate (Sec.)"), 20.0);
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
+            ChooseFileExporter(Path.Combine(folder, "out"));
             Gui.ConfigFile = Path.Combine(folder, "first.cxport");
             AnsweringDialogs(Gui.SaveConfiguration);
             Assert.False(Gui.ConfigChanged());
@@ -317,12 +300,19 @@ namespace NorsaVex.ImportExport.Tests
             var first = (ImportExportDefinition)ClientSetup.LoadBinaryDocument(Path.Combine(folder, "first.cxport"));
             Gui.SetConfiguration(first);
             Assert.Equal(first.Importers.Select(c => c.Name), TopNode.Nodes.Cast<ImportNode>().Select(n => n.Client.Name));
-            Assert.Contains(first.Importers, c => c.Name == client.Name);
-            Assert.Equal("/tmp/out", ((WorkbookTestExportClient)first.Exporter).Folder);
-
+            Assert.Contains(first.Importers, c => c.Name == client.Name && c.UpdateRate == 20);
             Gui.ConfigFile = Path.Combine(folder, "second.cxport");
             AnsweringDialogs(Gui.SaveConfiguration);
             Assert.True(first.Equals(ClientSetup.LoadBinaryDocument(Path.Combine(folder, "second.cxport"))));
+
+            var server = new CompassExportServer(Path.Combine(folder, "second.cxport"));
+            server.Start();
+            string text = string.Empty;
+            for (int i = 0; i < 100 && !text.Contains(client.Name + ".1;20"); i++, Thread.Sleep(100))
+                if (Directory.Exists(Path.Combine(folder, "out")))
+                    text = string.Concat(Directory.GetFiles(Path.Combine(folder, "out")).Select(File.ReadAllText));
+            server.Stop();
+            Assert.Contains(client.Name + ".1;20", text);
             Directory.Delete(folder, true);
         }
 
