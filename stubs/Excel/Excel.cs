@@ -348,7 +348,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             var value = Value2;
             Each(c => c.Value = null);
-            Value2 = value;
+            Worksheet.GetCell(Row, Column, true).Value = value;
         }
 
         public void Clear()

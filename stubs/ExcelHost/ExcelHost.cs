@@ -28,7 +28,7 @@ namespace ExcelHost
         {
             var window = new HostWindow();
             var application = new Excel.Application { ScreenUpdating = true, Hwnd = (int)window.Handle };
-            window.Show(Open(Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImportExport.dll")), application));
+            window.ShowWorkbook(Open(Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImportExport.dll")), application));
             System.Windows.Forms.Application.Run(window);
         }
 
@@ -73,7 +73,7 @@ namespace ExcelHost
             FormClosing += (sender, e) => workbook.Close();
         }
 
-        public void Show(WorkbookBase opened)
+        public void ShowWorkbook(WorkbookBase opened)
         {
             workbook = opened;
             foreach (WorksheetBase sheet in workbook.Worksheets.OfType<WorksheetBase>())
