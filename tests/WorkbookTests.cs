@@ -10,6 +10,7 @@ using Microsoft.Office.Tools.Excel;
 using NorsaVex.ImportExport;
 using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
+using NorsaVex.ImportExport.OpcClientModule;
 using NorsaVex.ImportExport.Server;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -89,15 +90,11 @@ namespace NorsaVex.ImportExport.Tests
         public override string FilterKey { get { return Text; } }
     }
 
-    /// <summary>
-    /// An import plugin whose clients must have a positive update rate; at Start it raises one
-    /// value for each tag, named by the client and the tag's address.
-    /// </summary>
+    /// <summary>An import plugin whose clients must have a positive update rate.</summary>
     public class WorkbookTestImporter : IImportExportPlugin, IImportService
     {
         private static int created;
         private ImportClient current;
-        private ImportExportDefinition definition;
 
         public string PluginName { get { return "Workbook test import"; } }
         public string PluginType { get { return "Import"; } }
@@ -127,7 +124,7 @@ namespace NorsaVex.ImportExport.Tests
             return importers.Where(c => c.UpdateRate <= 0).Select(c => c.Name + ": UpdateRate must be positive").ToList();
         }
 
-        public bool Initialize(ImportExportDefinition io, bool startServer) { definition = io; return true; }
+        public bool Initialize(ImportExportDefinition io, bool startServer) { return true; }
         public Type[] GetImplementationTypes() { return new Type[0]; }
         public List<MenuItem> ContextMenu(ImportNode node) { return new List<MenuItem>(); }
         public void Cleanup(ImportClient client) { }
@@ -138,12 +135,7 @@ namespace NorsaVex.ImportExport.Tests
             return GetClientHierachi(client);
         }
 
-        public void Start()
-        {
-            foreach (ImportClient client in definition.Importers.Where(c => c.RequiredImportType == GetType()))
-                DataChangedCallback(client.Tags.Select(t => new ScalarDataItem { ClientHandle = client.Name + "." + t.Input.Identifiers[0].IdValue, Value = client.UpdateRate, Timestamp = DateTime.Now }).ToArray());
-        }
-
+        public void Start() { }
         public void Stop() { }
         public event DataHandler DataChangedCallback;
         public event AlarmStateHandler AlarmStateChangedCallback;
@@ -190,25 +182,41 @@ namespace NorsaVex.ImportExport.Tests
             return sheet.Cells[cell.Item1, cell.Item2 + 1];
         }
 
+        /// <summary>The first tag's cell under the column header.</summary>
+        private static Excel.Range FirstTagCell(Excel.Worksheet sheet, string header)
+        {
+            var cell = sheet.UsedCells().Single(u => Equals(u.Value.Value, header)).Key;
+            return sheet.Cells[cell.Item1 + 1, cell.Item2];
+        }
+
         private static void Edit(Excel.Range cell, object value)
         {
             cell.Value2 = value;
             cell.Worksheet.OnChange(cell);
         }
 
-        /// <summary>Runs action and presses the default button of each modal dialog it opens.</summary>
-        private static void AnsweringDialogs(Action action)
+        /// <summary>
+        /// Runs action; each modal dialog it opens is given to answer, or else gets its default
+        /// button pressed.
+        /// </summary>
+        private static void AnsweringDialogs(Action action, Func<Form, bool> answer = null)
         {
             using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
             {
                 timer.Tick += (sender, e) =>
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.AcceptButton != null).ToList())
-                        form.AcceptButton.PerformClick();
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                        if ((answer == null || !answer(form)) && form.AcceptButton != null)
+                            form.AcceptButton.PerformClick();
                 };
                 timer.Start();
                 action();
             }
+        }
+
+        private static void Press(Form form, string button)
+        {
+            ((Button)form.Controls.Find(button, true).Single()).PerformClick();
         }
 
         [Fact]
@@ -239,7 +247,7 @@ namespace NorsaVex.ImportExport.Tests
             Edit(ValueCell(sheet, "UpdateRate (Sec.)"), "not a number");
             Assert.Equal(25, client.UpdateRate);
 
-            Excel.Range address = sheet.UsedCells().Where(u => Equals(u.Value.Value, "Address")).Select(u => sheet.Cells[u.Key.Item1 + 1, u.Key.Item2]).Single();
+            Excel.Range address = FirstTagCell(sheet, "Address");
             Assert.Equal("1", address.Value2);
             Edit(address, 7.0);
             Assert.Equal("7", client.Tags[0].Input.Identifiers[0].IdValue);
@@ -286,7 +294,7 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void SavedConfigurationLoadsEqualRebuildsTheTreeAndRunsInTheServer()
+        public void SavedConfigurationLoadsEqualAndRebuildsTheTree()
         {
             WorkbookTestClient client = NewClient();
             Edit(ValueCell(workbook.Value.Worksheets[client.Name], "UpdateRate (Sec.)"), 20.0);
@@ -304,15 +312,57 @@ namespace NorsaVex.ImportExport.Tests
             Gui.ConfigFile = Path.Combine(folder, "second.cxport");
             AnsweringDialogs(Gui.SaveConfiguration);
             Assert.True(first.Equals(ClientSetup.LoadBinaryDocument(Path.Combine(folder, "second.cxport"))));
+            Directory.Delete(folder, true);
+        }
 
-            var server = new CompassExportServer(Path.Combine(folder, "second.cxport"));
+        [Fact]
+        public void ClientOfTheOpcPluginIsMadeEditedValidatedSavedAndRunByTheServer()
+        {
+            Assert.NotNull(workbook.Value);
+            AnsweringDialogs(() => Gui.CreateNewClient(Gui.ImportPlugins.First(p => p is OpcdaPlugin)), form =>
+            {
+                if (!(form is OPCDialog)) return false;
+                Press(form, "browseOPC");
+                Press(form, "okbutton");
+                return true;
+            });
+            ImportNode node = TopNode.Nodes.Cast<ImportNode>().Last();
+            var client = (OpcDaClient)node.Client;
+            Gui.ContextMenuItems(node).Single(m => m.Text == "Browse...").PerformClick();
+            AnsweringDialogs(() => Gui.ContextMenuItems(node).Single(m => m.Text == "Create new NodeFilter").PerformClick(), form =>
+            {
+                if (!(form is NodeFilter)) return false;
+                Press(form, "OK");
+                return true;
+            });
+            Gui.UpdateSingleSheet(node);
+            Edit(ValueCell(workbook.Value.Worksheets[client.Name], "IncludeTagsOnSheet"), "No");
+            Gui.UpdateSingleSheet(node);
+            Excel.Worksheet sheet = workbook.Value.Worksheets[client.Name];
+            Edit(ValueCell(sheet, "UpdateRate (Sec.)"), 2.0);
+            Assert.Equal(2, client.UpdateRate);
+            Assert.Equal("Plant.Line1.Speed", FirstTagCell(sheet, "OPC-Tag").Value2);
+            Edit(FirstTagCell(sheet, "NodeName"), "Speed1");
+            Edit(FirstTagCell(sheet, "SetupNumber"), 1.0);
+
+            Gui.PreValidate();
+            Assert.Contains("OPC: RemoteHostName is missing !", ((ListBox)Application.OpenForms.OfType<ShowErrors>().Last().Controls[0]).Items.Cast<string>());
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            ChooseFileExporter(Path.Combine(folder, "out"));
+            Gui.ConfigFile = Path.Combine(folder, "opc.cxport");
+            AnsweringDialogs(Gui.SaveConfiguration);
+            foreach (ShowErrors errors in Application.OpenForms.OfType<ShowErrors>().ToList()) errors.Close();
+
+            var server = new CompassExportServer(Path.Combine(folder, "opc.cxport"));
             server.Start();
             string text = string.Empty;
-            for (int i = 0; i < 100 && !text.Contains(client.Name + ".1;20"); i++, Thread.Sleep(100))
+            for (int i = 0; i < 150 && !text.Contains(";Speed1/1;"); i++, Thread.Sleep(100))
                 if (Directory.Exists(Path.Combine(folder, "out")))
                     text = string.Concat(Directory.GetFiles(Path.Combine(folder, "out")).Select(File.ReadAllText));
             server.Stop();
-            Assert.Contains(client.Name + ".1;20", text);
+            Assert.Contains(";Speed1/1;", text);
+            Gui.DeleteClient(node);
             Directory.Delete(folder, true);
         }
 
