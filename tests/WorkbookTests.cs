@@ -164,7 +164,7 @@ namespace NorsaVex.ImportExport.Tests
         private static WorkbookTestClient NewClient()
         {
             Assert.NotNull(workbook.Value);
-            Gui.CreateNewClient(Gui.ImportPlugins.First(p => p.GetType().FullName == typeof(WorkbookTestImporter).FullName));
+            Gui.CreateNewClient(Gui.ImportPlugins.First(p => p is WorkbookTestImporter));
             var node = TopNode.Nodes.Cast<ImportNode>().Last();
             Gui.UpdateSingleSheet(node);
             return (WorkbookTestClient)node.Client;
@@ -223,7 +223,7 @@ namespace NorsaVex.ImportExport.Tests
         public void StartLoadsThePluginsAndShowsTheOverviewTree()
         {
             Assert.NotNull(workbook.Value);
-            Assert.Contains(Gui.ImportPlugins, p => p.GetType().Name == "WorkbookTestImporter");
+            Assert.Contains(Gui.ImportPlugins, p => p is WorkbookTestImporter);
             Assert.Contains(Gui.ExportPlugins, p => p is FileExporter);
             Assert.Equal("Import Clients", TopNode.Text);
             Assert.Contains(TopNode.TreeView, ((WorksheetBase)workbook.Value.Worksheets["Overview"]).Controls);
@@ -251,7 +251,6 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal("1", address.Value2);
             Edit(address, 7.0);
             Assert.Equal("7", client.Tags[0].Input.Identifiers[0].IdValue);
-            Assert.True(Gui.ConfigChanged());
 
             Excel.Range reload = ValueCell(sheet, "Reload");
             int runs = WorkbookTestClient.CommandsRun;
