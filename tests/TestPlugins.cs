@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using NorsaVex.ImportExport.IOCore;
+using NorsaVex.ImportExport.Server;
 
 namespace NorsaVex.ImportExport.Tests
 {
@@ -43,14 +47,53 @@ namespace NorsaVex.ImportExport.Tests
                 if (client.RequiredImportType != GetType())
                     continue;
                 ConnectionChanged(client.Name, "", ConnectionState.Connected);
-                DataChangedCallback(new[] { new ScalarDataItem { ClientHandle = client.Name + ".1", Value = 1.5, Timestamp = DateTime.Now }, new ScalarDataItem { ClientHandle = client.Name + ".2", Value = 2, Timestamp = DateTime.Now } });
-                ObjectChangedCallback(new[] { new DataObjectItem { ClientHandle = client.Name, Value = new ScalarDataItem { ClientHandle = client.Name + ".3", Value = 3, Timestamp = DateTime.Now } } });
+                DataChangedCallback(new[] { new ScalarDataItem { ClientHandle = Handle(client, 1), Value = 1.5, Timestamp = DateTime.Now }, new ScalarDataItem { ClientHandle = Handle(client, 2), Value = 2, Timestamp = DateTime.Now } });
+                ObjectChangedCallback(new[] { new DataObjectItem { ClientHandle = client.Name, Value = new ScalarDataItem { ClientHandle = Handle(client, 3), Value = 3, Timestamp = DateTime.Now } } });
             }
         }
+
+        protected virtual string Handle(ImportClient client, int number) { return client.Name + "." + number; }
 
         public event DataHandler DataChangedCallback;
         public event AlarmStateHandler AlarmStateChangedCallback;
         public event ConnectEventHandler ConnectionChanged;
         public event DatoObjectHandler ObjectChangedCallback;
+    }
+
+    public static class Dialogs
+    {
+        /// <summary>Acts on the first shown form of type T once the modal loop shows it.</summary>
+        public static void WhenShown<T>(Action<T> act) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
+                timer.Stop();
+                act(form);
+            };
+            timer.Start();
+        }
+    }
+
+    public static class ServerRun
+    {
+        /// <summary>
+        /// Runs a saved configuration in the server until its export files in dir hold the marker
+        /// (30 s at most) and gives their text.
+        /// </summary>
+        public static string ExportedText(string cxport, string dir, string marker)
+        {
+            var server = new CompassExportServer(cxport);
+            server.Start();
+            string text = "";
+            for (int i = 0; i < 300 && !text.Contains(marker); i++, Thread.Sleep(100))
+                if (Directory.Exists(dir))
+                    foreach (string f in Directory.GetFiles(dir))
+                        text = File.ReadAllText(f);
+            server.Stop();
+            return text;
+        }
     }
 }
