@@ -34,6 +34,14 @@ namespace NorsaVex.ImportExport.Tests
             process.StandardOutput.ReadLine();
         }
 
+        /// <summary>A temporary copy of the plant whose server reports the given version.</summary>
+        public static string PlantFile(string version)
+        {
+            string plant = Path.GetTempFileName();
+            File.WriteAllText(plant, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml")).Replace("Version=\"3.6.0\"", "Version=\"" + version + "\""));
+            return plant;
+        }
+
         public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -292,8 +300,7 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void VersionPageGivesInterfaceVersionAndPlatform()
         {
-            string plant = Path.GetTempFileName();
-            File.WriteAllText(plant, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml")).Replace("Version=\"3.6.0\"", "Version=\"6.14.2\""));
+            string plant = CompassServerProcess.PlantFile("6.14.2");
             try
             {
                 using (var server = new CompassServerProcess(plant))

@@ -25,7 +25,7 @@ namespace NorsaVex.ImportExport.Tests
         // The ProgID of the in-process server in stubs/OPCDA.NET.
         private const string ProgId = "OpcStandIn.Simulation.1";
 
-        private static OpcDaClient Client(string name, string progId, InputType input, params string[] items)
+        internal static OpcDaClient Client(string name, string progId, InputType input, params string[] items)
         {
             var client = new OpcDaClient {Name = name, ServerPC = Environment.MachineName, OPCServer = progId, UpdateRate = 1, Input = input, AlarmNode = "Alarms"};
             // An array of OPCMeasurementTag, as the plugin's node filter makes it.
@@ -61,12 +61,12 @@ namespace NorsaVex.ImportExport.Tests
             return received;
         }
 
-        private static T Control<T>(Form form, string name) where T : Control
+        internal static T Control<T>(Form form, string name) where T : Control
         {
             return (T) form.Controls.Find(name, true).Single();
         }
 
-        private static void Click(List<MenuItem> menu, string text)
+        internal static void Click(List<MenuItem> menu, string text)
         {
             menu.Single(item => item.Text == text).PerformClick();
         }
@@ -180,6 +180,120 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Empty(received.Values);
             Assert.DoesNotContain(ConnectionState.Connected, received.States);
             Assert.True(log.GetEvents().Count(e => e.RenderedMessage.StartsWith("Try to connect OPC server") && e.RenderedMessage.Contains("Unknown.Server.1")) >= 2);
+        }
+    }
+
+    [Collection("CompassBackend")]
+    public class OpcCompassTests
+    {
+        /// <summary>
+        /// A client made in the OPC dialog on the CVM's database, with two tags mapped to Compass
+        /// measurements of the stand-in's plant.
+        /// </summary>
+        private static OpcDaClient MappedClient(OpcdaPlugin plugin, string cvm)
+        {
+            WhenShown<OPCDialog>(dialog =>
+            {
+                OpcTests.Control<TextBox>(dialog, "cvm").Text = cvm;
+                OpcTests.Control<TextBox>(dialog, "db").Text = "Demo";
+                OpcTests.Control<Button>(dialog, "browseOPC").PerformClick();
+                OpcTests.Control<Button>(dialog, "okbutton").PerformClick();
+            });
+            var client = (OpcDaClient) plugin.CreateNewInstance();
+            client.Tags = OpcTests.Client(null, null, InputType.OPCCallbackRequest, "Plant.Line1.Speed", "Plant.Line2.Flow").Tags;
+            Map(client.Tags[0], "Pump 1 DE", "2");
+            Map(client.Tags[1], "Fan 2 bearing", "1");
+            client.AlarmNode = "Pump 1";
+            return client;
+        }
+
+        private static void Map(MeasurementTag tag, string nodeName, string setupNumber)
+        {
+            tag.Output.Identifiers[0].IdValue = nodeName;
+            tag.Output.Identifiers[1].IdValue = setupNumber;
+        }
+
+        private static IEnumerable<string> Mapping(ImportClient client)
+        {
+            return client.Tags.Cast<OPCMeasurementTag>().Select(t => t.GetOpcTagName() + ";" + t.NodeName + ";" + t.SetupNo);
+        }
+
+        /// <summary>Gives path to a file dialog, confirms the node filter and closes message boxes.</summary>
+        private static bool Answer(Form form, string path)
+        {
+            if (form.GetType().DeclaringType == typeof(CommonDialog))
+            {
+                form.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                form.AcceptButton.PerformClick();
+            }
+            else if (form is NodeFilter)
+                OpcTests.Control<Button>(form, "OK").PerformClick();
+            else
+                form.Close();
+            return true;
+        }
+
+        [Fact]
+        public void TagsMappedToCompassMeasurementsValidateAndAnUnknownNodeIsReported()
+        {
+            // A server of version 6.14 is not a Windows one, so its primary machine state is 3.
+            string plant = CompassServerProcess.PlantFile("6.14.2");
+            using (var server = new CompassServerProcess(plant))
+            {
+                var plugin = new OpcdaPlugin();
+                var client = MappedClient(plugin, server.Cvm);
+                Assert.Empty(plugin.Validate(new List<ImportClient> {client}));
+                Assert.Equal(new[] {server.Cvm + "/Demo/11/3/2", server.Cvm + "/Demo/21/3/1"}, client.Tags.Cast<OPCMeasurementTag>().Select(t => t.Setup.MeasurementKey));
+
+                var unknown = new OPCMeasurementTag();
+                unknown.Input.Identifiers[0].IdValue = "Plant.Line2.Pressure";
+                Map(unknown, "Pump 9", "1");
+                client.Tags = client.Tags.Concat(new[] {unknown}).ToArray();
+                Assert.Equal(new[] {"OPC DA: Error(s) in Tag (OpcStandIn.Simulation.1) line 3 !", " -- Tag Plant.Line2.Pressure: Illegal  NodeId/NodeName Pump 9 used!", " -- Tag Plant.Line2.Pressure: Illegal setup number used!"}, plugin.Validate(new List<ImportClient> {client}));
+            }
+            File.Delete(plant);
+        }
+
+        [Fact]
+        public void TagsGoThroughCsvExportAndImportAndACopyKeepsThemThroughRenameAndRemoval()
+        {
+            string csv = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".csv");
+            using (var server = new CompassServerProcess())
+            {
+                var plugin = new OpcdaPlugin();
+                // The workbook's tree of clients, which the node paths need.
+                var tree = new TreeView();
+                var source = MappedClient(plugin, server.Cvm);
+                var sourceRoot = plugin.GetClientHierachi(source);
+                tree.Nodes.Add(sourceRoot);
+                AnsweringDialogs(() => OpcTests.Click(plugin.ContextMenu(sourceRoot), "Create new NodeFilter"), form => Answer(form, null));
+                AnsweringDialogs(() => OpcTests.Click(plugin.ContextMenu(sourceRoot), "Export tags to .csv file..."), form => Answer(form, csv));
+
+                var target = OpcTests.Client("target", "OpcStandIn.Simulation.1", InputType.OPCCallbackRequest);
+                target.RemoteHostName = server.Cvm;
+                target.RemoteDatabaseName = "Demo";
+                var targetRoot = plugin.GetClientHierachi(target);
+                tree.Nodes.Add(targetRoot);
+                AnsweringDialogs(() => OpcTests.Click(plugin.ContextMenu(targetRoot), "Import tags from .csv file..."), form => Answer(form, csv));
+                Assert.Equal(Mapping(source), Mapping(target));
+
+                // Copied as the workbook does it: Copy, GetClientHierachi, CopyFilter.
+                var copy = (OpcDaClient) plugin.Copy(source);
+                var copyRoot = plugin.GetClientHierachi(copy);
+                tree.Nodes.Add(copyRoot);
+                AnsweringDialogs(() => plugin.CopyFilter(copyRoot), form => Answer(form, null));
+                Assert.Equal("OpcStandIn.Simulation.1_1", copy.Name);
+                Assert.Equal(Mapping(source), Mapping(copy));
+                Assert.NotSame(source.Tags[0], copy.Tags[0]);
+
+                Assert.Equal("renamed", plugin.OnClientRename(source, "renamed").Text);
+                Assert.Equal("renamed", source.FilterKey);
+                plugin.Cleanup(source);
+                Assert.NotSame(sourceRoot, plugin.GetClientHierachi(source));
+                Assert.Same(copyRoot, plugin.GetClientHierachi(copy));
+                Assert.Contains(plugin.ContextMenu(copyRoot), m => m.Text == "Export tags to .csv file...");
+            }
+            File.Delete(csv);
         }
     }
 }

@@ -75,6 +75,25 @@ namespace NorsaVex.ImportExport.Tests
             };
             timer.Start();
         }
+
+        /// <summary>
+        /// Runs action; each modal dialog it opens is given to answer, or else gets its default
+        /// button pressed.
+        /// </summary>
+        public static void AnsweringDialogs(Action action, Func<Form, bool> answer = null)
+        {
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                        if ((answer == null || !answer(form)) && form.AcceptButton != null)
+                            form.AcceptButton.PerformClick();
+                };
+                timer.Start();
+                action();
+            }
+        }
     }
 
     public static class ServerRun

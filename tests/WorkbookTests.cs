@@ -13,6 +13,7 @@ using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.OpcClientModule;
 using NorsaVex.ImportExport.Server;
 using Xunit;
+using static NorsaVex.ImportExport.Tests.Dialogs;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace NorsaVex.ImportExport.Tests
@@ -193,25 +194,6 @@ namespace NorsaVex.ImportExport.Tests
         {
             cell.Value2 = value;
             cell.Worksheet.OnChange(cell);
-        }
-
-        /// <summary>
-        /// Runs action; each modal dialog it opens is given to answer, or else gets its default
-        /// button pressed.
-        /// </summary>
-        private static void AnsweringDialogs(Action action, Func<Form, bool> answer = null)
-        {
-            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
-                        if ((answer == null || !answer(form)) && form.AcceptButton != null)
-                            form.AcceptButton.PerformClick();
-                };
-                timer.Start();
-                action();
-            }
         }
 
         private static void Press(Form form, string button)

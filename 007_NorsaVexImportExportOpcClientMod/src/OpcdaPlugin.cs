@@ -180,8 +180,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
         /// <summary>
         /// Same as GetUniqueName, but it also records the result in names. Example: with "T" and
-        /// "T_1" taken, it returns "T_2" and adds "T_2". Tag names share the list with client
-        /// names, so a tag named like a client gets a suffix.
+        /// "T_1" taken, it returns "T_2" and adds "T_2". Tag nodes pass their key "client/tag", so
+        /// only a repeat within the same client gets a suffix.
         /// </summary>
         private string GetUniqueOpcName(string name)
         {
@@ -388,7 +388,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                         {
                             var node = new OPCTreeNode(tag.GetOpcTagName(), client)
                             {
-                                OPCIdKey = String.Format("{0}/{1}", client.Name, GetUniqueOpcName(tag.GetOpcTagName())),
+                                OPCIdKey = GetUniqueOpcName(String.Format("{0}/{1}", client.Name, tag.GetOpcTagName())),
                                 Tag = tag
                             };
                             // Dictionary.Add throws ArgumentException if a key is already present.
@@ -567,9 +567,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
             var removeOpcTagnodes = new List<string>();
             foreach (var opcNodekey in nodevalues.Keys)
             {
-                // Contains is a substring match, so removing client "A" also drops the nodes of
-                // client "AB" and of any key holding "A" anywhere.
-                if (opcNodekey.Contains(client.Name))
+                // The client's keys are its name or start with "name/".
+                if ((opcNodekey + "/").StartsWith(client.Name + "/"))
                 {
                     removeOpcTagnodes.Add(opcNodekey);
                 }
@@ -642,9 +641,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             var test = new List<string>();
             foreach (var key in nodevalues.Keys)
             {
-                // Substring match: keys of other clients whose names contain this name are renamed
-                // as well.
-                if (key.Contains(client.Name))
+                if ((key + "/").StartsWith(client.Name + "/"))
                     test.Add(key);
             }
             foreach (var oldKeyTag in test)
@@ -1019,7 +1016,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                         {
                             var newNode = new OPCTreeNode(tag.Opc, client)
                             {
-                                OPCIdKey = string.Format("{0}/{1}", client.Name, GetUniqueOpcName(tag.Opc))
+                                OPCIdKey = GetUniqueOpcName(string.Format("{0}/{1}", client.Name, tag.Opc))
                             };
                             var newOpcTag = new OPCMeasurementTag();
                             newOpcTag.Input.Identifiers[0].IdValue = tag.Opc;
