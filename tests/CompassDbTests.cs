@@ -71,7 +71,7 @@ namespace NorsaVex.ImportExport.Tests
             return all;
         }
 
-        static CompassClient ClientWithAllTags(CompassDBMain main, string cvm, out DBTreeNode root)
+        internal static CompassClient ClientWithAllTags(CompassDBMain main, string cvm, out DBTreeNode root)
         {
             var client = (CompassClient)main.CreateNewInstance(cvm, "Demo");
             root = (DBTreeNode)main.GetClientHierachi(client);

@@ -23,9 +23,9 @@ namespace NorsaVex.ImportExport.Tests
     public class OpcTests
     {
         // The ProgID of the in-process server in stubs/OPCDA.NET.
-        private const string ProgId = "OpcStandIn.Simulation.1";
+        internal const string ProgId = "OpcStandIn.Simulation.1";
 
-        private static OpcDaClient Client(string name, string progId, InputType input, params string[] items)
+        internal static OpcDaClient Client(string name, string progId, InputType input, params string[] items)
         {
             var client = new OpcDaClient {Name = name, ServerPC = Environment.MachineName, OPCServer = progId, UpdateRate = 1, Input = input, AlarmNode = "Alarms"};
             // An array of OPCMeasurementTag, as the plugin's node filter makes it.

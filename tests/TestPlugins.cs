@@ -47,12 +47,10 @@ namespace NorsaVex.ImportExport.Tests
                 if (client.RequiredImportType != GetType())
                     continue;
                 ConnectionChanged(client.Name, "", ConnectionState.Connected);
-                DataChangedCallback(new[] { new ScalarDataItem { ClientHandle = Handle(client, 1), Value = 1.5, Timestamp = DateTime.Now }, new ScalarDataItem { ClientHandle = Handle(client, 2), Value = 2, Timestamp = DateTime.Now } });
-                ObjectChangedCallback(new[] { new DataObjectItem { ClientHandle = client.Name, Value = new ScalarDataItem { ClientHandle = Handle(client, 3), Value = 3, Timestamp = DateTime.Now } } });
+                DataChangedCallback(new[] { new ScalarDataItem { ClientHandle = client.Name + ".1", Value = 1.5, Timestamp = DateTime.Now }, new ScalarDataItem { ClientHandle = client.Name + ".2", Value = 2, Timestamp = DateTime.Now } });
+                ObjectChangedCallback(new[] { new DataObjectItem { ClientHandle = client.Name, Value = new ScalarDataItem { ClientHandle = client.Name + ".3", Value = 3, Timestamp = DateTime.Now } } });
             }
         }
-
-        protected virtual string Handle(ImportClient client, int number) { return client.Name + "." + number; }
 
         public event DataHandler DataChangedCallback;
         public event AlarmStateHandler AlarmStateChangedCallback;

@@ -5,6 +5,7 @@ using System.Threading;
 using NorsaVex.CompassServer;
 using NorsaVex.ImportExport.CompassDb;
 using NorsaVex.ImportExport.CompassDb.Data;
+using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.Server;
 using NorsaVex.ImportExport.WebImpExport;
@@ -13,14 +14,6 @@ using Xunit;
 
 namespace NorsaVex.ImportExport.Tests
 {
-    /// <summary>
-    /// The test importer with handles under a Compass key: "client name/1", "/2" and "/3".
-    /// </summary>
-    public class CompassKeyImportPlugin : TestImportPlugin
-    {
-        protected override string Handle(ImportClient client, int number) { return client.Name + "/" + number; }
-    }
-
     /// <summary>
     /// The Compass server stand-in run in this process, so a test sees the alarms it stores.
     /// </summary>
@@ -69,32 +62,32 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void ServerSendsTheImportersValuesToTheCompassServerWhichServesThemBack()
+        public void ServerSendsTheOpcValuesToTheCompassServerAndTheCompassDbImporterReadsThemBack()
         {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             using (var compass = new CompassStandIn())
             {
-                var exporter = Configure(compass);
-                string channel = compass.Cvm + "/Demo/11/3";
-                var def = new ImportExportDefinition
-                {
-                    Exporter = exporter,
-                    Importers = new List<ImportClient> { new SampleImportClient { Name = channel, RequiredImportType = typeof(CompassKeyImportPlugin) } }
-                };
-                string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
-                ClientSetup.SaveBinaryDocument(def, file);
-
+                DBTreeNode root;
+                var compassDb = CompassDbTests.ClientWithAllTags(new CompassDBMain(), compass.Cvm, out root);
+                compassDb.UpdateRate = 1;
+                var opc = OpcTests.Client("opc", OpcTests.ProgId, OpcClientModule.InputType.OPCCallbackRequest, "Plant.Line1.Speed");
+                opc.Tags[0].Output.Identifiers[0].IdValue = compass.Cvm + "/Demo/11/3";
+                ClientSetup.SaveBinaryDocument(new ImportExportDefinition { Exporter = Configure(compass), Importers = new List<ImportClient> { opc } }, file);
                 var server = new CompassExportServer(file);
                 server.Start();
-                var plot = new plotServer { Url = CompassBackend.Instance.PlotUrl(compass.Cvm) };
-                Point[] last = null;
-                for (int i = 0; i < 100 && (last == null || last[1].pVal != 2); i++, Thread.Sleep(100))
-                    last = plot.GetLastMeasurementSet(new[] { channel + "/1", channel + "/2" });
+                for (int i = 0; i < 150 && compass.Plant.Values(compass.Cvm + "/Demo/11/3/1").Count < 2; i++) Thread.Sleep(100);
                 server.Stop();
-                File.Delete(file);
 
-                Assert.Equal(1.5f, last[0].pVal);
-                Assert.Equal(2f, last[1].pVal);
+                var exporter = (FileExportClient)new FileExporter().CreateNewInstance();
+                exporter.SavePath = dir;
+                ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { compassDb } }, file);
+                CompassBackend.Instance.CleanUp(compassDb.CVM, compassDb.Database);
+                string text = ServerRun.ExportedText(file, dir, "/Demo/21/3/1;");
+                Assert.Matches(";" + compass.Cvm + "/Demo/11/3/1;1[45]\\d\\d", text);
             }
+            Directory.Delete(dir, true);
+            File.Delete(file);
         }
 
         [Fact]
