@@ -23,7 +23,7 @@ namespace NorsaVex.ImportExport.Tests
     public class OpcTests
     {
         // The ProgID of the in-process server in stubs/OPCDA.NET.
-        private const string ProgId = "OpcStandIn.Simulation.1";
+        internal const string ProgId = "OpcStandIn.Simulation.1";
 
         internal static OpcDaClient Client(string name, string progId, InputType input, params string[] items)
         {
