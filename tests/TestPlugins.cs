@@ -6,6 +6,10 @@ using System.Threading;
 using System.Windows.Forms;
 using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.Server;
+using Xunit;
+
+// Mono's WinForms is not safe for modal dialogs shown from several test threads at once: the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace NorsaVex.ImportExport.Tests
 {
