@@ -68,12 +68,12 @@ namespace NorsaVex.ImportExport.Tests
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             using (var compass = new CompassStandIn())
             {
-                DBTreeNode root;
-                var compassDb = CompassDbTests.ClientWithAllTags(new CompassDBMain(), compass.Cvm, out root);
-                compassDb.UpdateRate = 1;
                 var opc = OpcTests.Client("opc", OpcTests.ProgId, OpcClientModule.InputType.OPCCallbackRequest, "Plant.Line1.Speed");
                 opc.Tags[0].Output.Identifiers[0].IdValue = compass.Cvm + "/Demo/11/3";
                 ClientSetup.SaveBinaryDocument(new ImportExportDefinition { Exporter = Configure(compass), Importers = new List<ImportClient> { opc } }, file);
+                DBTreeNode root;
+                var compassDb = CompassDbTests.ClientWithAllTags(new CompassDBMain(), compass.Cvm, out root);
+                compassDb.UpdateRate = 1;
                 var server = new CompassExportServer(file);
                 server.Start();
                 for (int i = 0; i < 150 && compass.Plant.Values(compass.Cvm + "/Demo/11/3/1").Count < 2; i++) Thread.Sleep(100);

@@ -141,8 +141,8 @@ namespace NorsaVex.ImportExport.CompassDb
 
         }
         /// <summary>
-        /// Returns null when either part is empty. Otherwise it caches a client-less setup and does
-        /// not load the tree, so its display data starts empty.
+        /// Returns null when either part is empty. Otherwise it caches a client-less setup, filled
+        /// from the server tree like CreateClient's, since they share the "cvm/database" entry.
         /// </summary>
         public SetupInfo GetBackendInfo(string cvm, string database)
         {
@@ -157,6 +157,7 @@ namespace NorsaVex.ImportExport.CompassDb
                 InitBackendVersion(cvm);
                 info = new SetupInfo(null, cvm, database);
                 setupTable.Add(key, info);
+                if (!BypassBackend) info.InitDisplayData(info.GetTreeInfo(database));
             }
             return info;
 
