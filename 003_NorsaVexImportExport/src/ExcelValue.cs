@@ -18,7 +18,7 @@ namespace NorsaVex.ImportExport
         /// </summary>
         public static void Set(Range range, Identifier id)
         {
-            Write(range, (id is ClientCommand) ? id : (object)id.IdValue);
+            Write(range, id);
         }
 
         /// <summary>
