@@ -14,19 +14,13 @@ namespace WSMBT
         WSMBT2_SOCK_DISCONNECTED
     }
 
-    public class WSMBTControl : IDisposable
+    public class WSMBTControl
     {
+        /// <summary>Milliseconds a request waits for the device's answer.</summary>
+        private const int ResponseTimeout = 1000;
         private TcpClient tcp;
         private NetworkStream stream;
         private ushort transactionId;
-
-        /// <summary>Milliseconds a request waits for the device's answer.</summary>
-        public int ResponseTimeout { get; set; }
-
-        public WSMBTControl()
-        {
-            ResponseTimeout = 1000;
-        }
 
         public Result Connect(string ipAddress, int port)
         {
@@ -55,11 +49,6 @@ namespace WSMBT
             if (tcp != null) tcp.Close();
             tcp = null;
             stream = null;
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
 
         public Result ReadHoldingRegisters(byte slaveId, ushort startAddress, ushort count, short[] registers)
