@@ -13,8 +13,8 @@ namespace NorsaVex.ImportExport.Modbus
     public sealed class RequestController
     {
         private static readonly RequestController instance = new RequestController();
-        private readonly Dictionary<string, object> services = new Dictionary<string, object>();
         private readonly ModbusRequestService modbusRequestService = new ModbusRequestService();
+        private volatile bool loaded;
 
         private RequestController()
         {
@@ -27,9 +27,7 @@ namespace NorsaVex.ImportExport.Modbus
 
         public void OnLoad()
         {
-            lock (services)
-                if (!services.ContainsKey(typeof (IModbusRequestService).FullName))
-                    services.Add(typeof (IModbusRequestService).FullName, modbusRequestService);
+            loaded = true;
         }
 
         /// <summary>
@@ -37,10 +35,7 @@ namespace NorsaVex.ImportExport.Modbus
         /// </summary>
         public object GetServiceObject(string name)
         {
-            object service;
-            lock (services)
-                services.TryGetValue(name, out service);
-            return service;
+            return loaded && name == typeof (IModbusRequestService).FullName ? modbusRequestService : null;
         }
 
         public int ActiveRequestCount
