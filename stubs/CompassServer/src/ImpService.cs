@@ -35,9 +35,8 @@ namespace NorsaVex.CompassServer
             var errors = new List<errreturn>();
             for (int i = 0; id.database == plant.Database && i < sa.Length; i++)
             {
-                Channel channel;
                 DateTime stamp = Stamp(sa[i].stamp);
-                if (plant.Find(sa[i].key, out channel) == null) errors.Add(Error(i, errenum.EKEYPROBLEM, "E-KEY-PROBLEM", sa[i].key));
+                if (plant.Find(sa[i].key) == null) errors.Add(Error(i, errenum.EKEYPROBLEM, "E-KEY-PROBLEM", sa[i].key));
                 else if (stamp > DateTime.UtcNow) errors.Add(Error(i, errenum.EFUTURETSTAMP, "E-FUTURE-TSTAMP", sa[i].key));
                 else plant.Store(Plant.Relative(sa[i].key), UnixTime.FromDateTime(stamp), (float)sa[i].val);
             }

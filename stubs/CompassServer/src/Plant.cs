@@ -77,17 +77,13 @@ namespace NorsaVex.CompassServer
                 return values.ContainsKey(Relative(key)) ? new List<Point>(values[Relative(key)]) : new List<Point>();
         }
 
-        public Measurement Find(string key, out Channel channel)
+        public Measurement Find(string key)
         {
-            channel = null;
             foreach (Machine machine in Machines)
                 foreach (Channel c in machine.Channels)
                     foreach (Measurement meas in c.Measurements)
                         if (meas.Key(Database, c) == Relative(key))
-                        {
-                            channel = c;
                             return meas;
-                        }
             return null;
         }
 
@@ -209,8 +205,7 @@ namespace NorsaVex.CompassServer
             var details = new List<NodeDetails>();
             foreach (string key in keys)
             {
-                Channel channel;
-                Measurement meas = plant.Find(key, out channel);
+                Measurement meas = plant.Find(key);
                 details.Add(meas == null ? new NodeDetails { transducer = Transducer.NOTRANSDUCERDEFINED } :
                     new NodeDetails { nodeLine = meas.Line, measName = meas.MeasName, transducer = Transducer.XPUSERTEXTCOMPUTED, compPhysParam = meas.PhysParam, compUnit = meas.Unit, detector = Detector.XPRMS });
             }
@@ -235,8 +230,7 @@ namespace NorsaVex.CompassServer
             var limits = new List<ScalarLimits>();
             foreach (string key in keys)
             {
-                Channel channel;
-                Measurement meas = plant.Find(key, out channel) ?? new Measurement();
+                Measurement meas = plant.Find(key) ?? new Measurement();
                 limits.Add(new ScalarLimits { highHigh = meas.HighHigh, high = meas.High, @ref = meas.Ref, low = meas.Low, lowLow = meas.LowLow });
             }
             return limits.ToArray();
