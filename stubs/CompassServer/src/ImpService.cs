@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using NorsaVex.ImportExport.CompassDb;
+using NorsaVex.ImportExport.WebImpExport;
 using NorsaVex.ImportExport.WebImpExport.Webimp;
 
 namespace NorsaVex.CompassServer
@@ -75,7 +76,7 @@ namespace NorsaVex.CompassServer
 
         static DateTime Stamp(string stamp)
         {
-            return DateTime.ParseExact(stamp, "yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+            return DateTime.ParseExact(stamp, WebImpExporter.CompassDateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
         }
     }
 
