@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using NorsaVex.ImportExport.CompassDb;
 using NorsaVex.ImportExport.IOCore;
 using log4net;
 
@@ -14,11 +15,6 @@ namespace NorsaVex.ImportExport.FileExport
     public class FileExporter : IImportExportPlugin, IExportService
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(FileExporter));
-
-        /// <summary>
-        /// The importers' MeasurementValue.InvalidValue, the marker of a missing measurement.
-        /// </summary>
-        private const float InvalidValue = -1.0e37F;
 
         private readonly object locker = new object();
         private FileExportClient client;
@@ -88,7 +84,7 @@ namespace NorsaVex.ImportExport.FileExport
         public void HandleScalar(ScalarDataItem[] item)
         {
             foreach (var i in item)
-                WriteLine(i.Timestamp, i.ClientHandle, i.Value == InvalidValue ? client.Invalid : i.Value.ToString(CultureInfo.InvariantCulture));
+                WriteLine(i.Timestamp, i.ClientHandle, i.Value == MeasurementValue.InvalidValue ? client.Invalid : i.Value.ToString(CultureInfo.InvariantCulture));
         }
 
         public void HandleAlarm(AlarmStateItem[] item)
