@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using NorsaVex.ImportExport.CompassDb;
+using NorsaVex.ImportExport.WebImpExport;
 using NorsaVex.ImportExport.WebImpExport.Webimp;
 
 namespace NorsaVex.CompassServer
@@ -35,9 +36,8 @@ namespace NorsaVex.CompassServer
             var errors = new List<errreturn>();
             for (int i = 0; id.database == plant.Database && i < sa.Length; i++)
             {
-                Channel channel;
                 DateTime stamp = Stamp(sa[i].stamp);
-                if (plant.Find(sa[i].key, out channel) == null) errors.Add(Error(i, errenum.EKEYPROBLEM, "E-KEY-PROBLEM", sa[i].key));
+                if (plant.Find(sa[i].key) == null) errors.Add(Error(i, errenum.EKEYPROBLEM, "E-KEY-PROBLEM", sa[i].key));
                 else if (stamp > DateTime.UtcNow) errors.Add(Error(i, errenum.EFUTURETSTAMP, "E-FUTURE-TSTAMP", sa[i].key));
                 else plant.Store(Plant.Relative(sa[i].key), UnixTime.FromDateTime(stamp), (float)sa[i].val);
             }
@@ -76,7 +76,7 @@ namespace NorsaVex.CompassServer
 
         static DateTime Stamp(string stamp)
         {
-            return DateTime.ParseExact(stamp, "yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+            return DateTime.ParseExact(stamp, WebImpExporter.CompassDateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
         }
     }
 
