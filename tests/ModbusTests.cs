@@ -92,8 +92,7 @@ namespace NorsaVex.ImportExport.Tests
             string text = "";
             string channel;
             // A 6.x server is not a Windows one: its primary machine state is 3, the one the plant's measurements are under.
-            string plant = Path.GetTempFileName();
-            File.WriteAllText(plant, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml")).Replace("Version=\"3.6.0\"", "Version=\"6.14.2\""));
+            string plant = CompassServerProcess.PlantFile("6.14.2");
             using (var compass = new CompassServerProcess(plant))
             {
                 var tags = PumpTags();

@@ -43,15 +43,6 @@ namespace NorsaVex.ImportExport.Tests
 
     public class WSExportTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Sets the value of a setting in a configuration file, which is replaced at once: other tests read it meanwhile.
         /// </summary>
@@ -106,7 +97,7 @@ namespace NorsaVex.ImportExport.Tests
             busy.Start();
             int port = ((IPEndPoint)busy.LocalEndpoint).Port;
             CompassExportServer server;
-            ClientAccess remote = StartServer(port, FreePort(), out server);
+            ClientAccess remote = StartServer(port, CompassServerProcess.FreePort(), out server);
             try
             {
                 var buffered = remote.GetData("test", new Options { Since = SinceEnum.AllSinceLastRequest, MaxValues = 10 });
@@ -137,7 +128,7 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void ServerServesAgainAfterAStop()
         {
-            int port = FreePort(), remotingPort = FreePort();
+            int port = CompassServerProcess.FreePort(), remotingPort = CompassServerProcess.FreePort();
             CompassExportServer server;
             StartServer(port, remotingPort, out server).GetStatus("test");
             server.Stop();

@@ -45,10 +45,7 @@ namespace NorsaVex.ImportExport.Tests
         {
             using (var compass = new CompassStandIn())
             {
-                var client = (WebImpExportClient)new WebImpExporter().CreateNewInstance();
-                client.Server = compass.Cvm;
-                client.Database = "Demo";
-                client.PlantAlarmNode = "Pump 1";
+                var client = Configure(compass);
 
                 Assert.Equal("http://" + compass.Cvm + "/cgi-bin/compass_ie/3.6/impServer", client.ServiceUrl);
                 Assert.Contains(client.Nodes, node => node.nodeName == "Pump 1");
