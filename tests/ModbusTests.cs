@@ -13,6 +13,7 @@ using ModbusDevice;
 using InputType = NorsaVex.ImportExport.Modbus.InputType;
 using WSMBT;
 using Xunit;
+using static NorsaVex.ImportExport.Tests.Dialogs;
 
 namespace NorsaVex.ImportExport.Tests
 {
@@ -42,32 +43,6 @@ namespace NorsaVex.ImportExport.Tests
                     Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
                     Tag("Speed", "7", "ReadInputRegisters", "Bit32Float", "Motor", "3")
                 };
-        }
-
-        /// <summary>
-        /// Answers each modal form that the calling thread shows: a file dialog gets the file name
-        /// and its Open or Save button, any other form the answer given.
-        /// </summary>
-        internal static System.Windows.Forms.Timer AnswerDialogs(string file, Action<Form> answer)
-        {
-            Form answered = null;
-            var timer = new System.Windows.Forms.Timer {Interval = 100};
-            timer.Tick += (s, e) =>
-            {
-                var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-                if (form == null || form == answered) return;
-                answered = form;
-                if (form.GetType().DeclaringType != typeof (CommonDialog))
-                {
-                    answer(form);
-                    return;
-                }
-                var controls = form.Controls.Cast<Control>().ToList();
-                controls.Last(c => c.GetType() == typeof (ComboBox)).Text = file;
-                ((Button) controls.First(c => c.Text == "Open" || c.Text == "Save")).PerformClick();
-            };
-            timer.Start();
-            return timer;
         }
 
         internal static void WaitFor(Func<bool> condition)
@@ -136,21 +111,24 @@ namespace NorsaVex.ImportExport.Tests
         public void NewClientTakesTheDialogsSettingsUnderAUniqueName()
         {
             var plugin = new ModbusPlugin();
-            using (AnswerDialogs(null, form =>
-                {
-                    form.Controls.Find("deviceName", true)[0].Text = "Pump";
-                    form.Controls.Find("ip", true)[0].Text = "127.0.0.1";
-                    form.Controls.Find("port", true)[0].Text = "5020";
-                    form.DialogResult = DialogResult.OK;
-                }))
-            for (int i = 0; i < 2; i++)
+            AnsweringDialogs(() =>
             {
-                var client = (ModbusClient) plugin.CreateNewInstance();
-                Assert.Equal(i == 0 ? "Pump" : "Pump_1", client.Name);
-                Assert.Equal(5020, client.Port);
-                Assert.Equal("127.0.0.1", client.DeviceIp);
-                Assert.Equal(InputType.Modbus, client.Input);
-            }
+                for (int i = 0; i < 2; i++)
+                {
+                    var client = (ModbusClient) plugin.CreateNewInstance();
+                    Assert.Equal(i == 0 ? "Pump" : "Pump_1", client.Name);
+                    Assert.Equal(5020, client.Port);
+                    Assert.Equal("127.0.0.1", client.DeviceIp);
+                    Assert.Equal(InputType.Modbus, client.Input);
+                }
+            }, form =>
+            {
+                form.Controls.Find("deviceName", true)[0].Text = "Pump";
+                form.Controls.Find("ip", true)[0].Text = "127.0.0.1";
+                form.Controls.Find("port", true)[0].Text = "5020";
+                form.DialogResult = DialogResult.OK;
+                return true;
+            });
         }
 
         [Fact]
@@ -161,11 +139,11 @@ namespace NorsaVex.ImportExport.Tests
             var target = new ModbusClient {Name = "Fan"};
             target.Info = new SetupInfo(target, "127.0.0.1", "db");
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
-            using (AnswerDialogs(file, form => form.Close()))
+            AnsweringDialogs(() =>
             {
                 plugin.ContextMenu(plugin.GetClientHierachi(source)).First(item => item.Text.StartsWith("Export")).PerformClick();
                 plugin.ContextMenu(plugin.GetClientHierachi(target)).First(item => item.Text.StartsWith("Import")).PerformClick();
-            }
+            }, form => Answer(form, file));
             File.Delete(file);
             var tags = target.Tags.Cast<ModbusMeasurementTag>().OrderBy(tag => tag.GetRegName()).ToArray();
             Assert.Equal(2, tags.Length);
@@ -182,14 +160,14 @@ namespace NorsaVex.ImportExport.Tests
             var client = new ModbusClient {Name = "Pump", Tags = PumpTags()};
             var root = plugin.GetClientHierachi(client);
             new TreeView().Nodes.Add(root);
-            using (AnswerDialogs(null, form =>
-                {
-                    var speed = (ImportNode) ((TreeView) form.Controls.Find("treeView1", true)[0]).Nodes[0].Nodes[1];
-                    speed.CheckState = CheckState.Unchecked;
-                    speed.UpdateStateOfRelatedNodes();
-                    ((Button) form.Controls.Find("OK", true)[0]).PerformClick();
-                }))
-                plugin.ContextMenu(root).First(item => item.Text == "Create new NodeFilter").PerformClick();
+            AnsweringDialogs(() => plugin.ContextMenu(root).First(item => item.Text == "Create new NodeFilter").PerformClick(), form =>
+            {
+                var speed = (ImportNode) ((TreeView) form.Controls.Find("treeView1", true)[0]).Nodes[0].Nodes[1];
+                speed.CheckState = CheckState.Unchecked;
+                speed.UpdateStateOfRelatedNodes();
+                Control<Button>(form, "OK").PerformClick();
+                return true;
+            });
             Assert.Equal("Pump", client.FilterKey);
             Assert.Equal(new[] {"Pump/Pressure"}, client.NodeFilter);
             Assert.Equal(new[] {"Pressure"}, client.Tags.Cast<ModbusMeasurementTag>().Select(tag => tag.GetRegName()));

@@ -61,11 +61,6 @@ namespace NorsaVex.ImportExport.Tests
             return received;
         }
 
-        internal static T Control<T>(Form form, string name) where T : Control
-        {
-            return (T) form.Controls.Find(name, true).Single();
-        }
-
         internal static void Click(List<MenuItem> menu, string text)
         {
             menu.Single(item => item.Text == text).PerformClick();
@@ -194,10 +189,10 @@ namespace NorsaVex.ImportExport.Tests
         {
             WhenShown<OPCDialog>(dialog =>
             {
-                OpcTests.Control<TextBox>(dialog, "cvm").Text = cvm;
-                OpcTests.Control<TextBox>(dialog, "db").Text = "Demo";
-                OpcTests.Control<Button>(dialog, "browseOPC").PerformClick();
-                OpcTests.Control<Button>(dialog, "okbutton").PerformClick();
+                Control<TextBox>(dialog, "cvm").Text = cvm;
+                Control<TextBox>(dialog, "db").Text = "Demo";
+                Control<Button>(dialog, "browseOPC").PerformClick();
+                Control<Button>(dialog, "okbutton").PerformClick();
             });
             var client = (OpcDaClient) plugin.CreateNewInstance();
             client.Tags = OpcTests.Client(null, null, InputType.OPCCallbackRequest, "Plant.Line1.Speed", "Plant.Line2.Flow").Tags;
@@ -216,21 +211,6 @@ namespace NorsaVex.ImportExport.Tests
         private static IEnumerable<string> Mapping(ImportClient client)
         {
             return client.Tags.Cast<OPCMeasurementTag>().Select(t => t.GetOpcTagName() + ";" + t.NodeName + ";" + t.SetupNo);
-        }
-
-        /// <summary>Gives path to a file dialog, confirms the node filter and closes message boxes.</summary>
-        private static bool Answer(Form form, string path)
-        {
-            if (form.GetType().DeclaringType == typeof(CommonDialog))
-            {
-                form.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-                form.AcceptButton.PerformClick();
-            }
-            else if (form is NodeFilter)
-                OpcTests.Control<Button>(form, "OK").PerformClick();
-            else
-                form.Close();
-            return true;
         }
 
         [Fact]

@@ -96,6 +96,26 @@ namespace NorsaVex.ImportExport.Tests
                 action();
             }
         }
+
+        /// <summary>Gives path to a file dialog, confirms the node filter and closes message boxes.</summary>
+        public static bool Answer(Form form, string path)
+        {
+            if (form.GetType().DeclaringType == typeof(CommonDialog))
+            {
+                form.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                form.AcceptButton.PerformClick();
+            }
+            else if (form is NodeFilter)
+                Control<Button>(form, "OK").PerformClick();
+            else
+                form.Close();
+            return true;
+        }
+
+        public static T Control<T>(Form form, string name) where T : Control
+        {
+            return (T) form.Controls.Find(name, true).Single();
+        }
     }
 
     public static class ServerRun

@@ -196,11 +196,6 @@ namespace NorsaVex.ImportExport.Tests
             cell.Worksheet.OnChange(cell);
         }
 
-        private static void Press(Form form, string button)
-        {
-            ((Button)form.Controls.Find(button, true).Single()).PerformClick();
-        }
-
         [Fact]
         public void StartLoadsThePluginsAndShowsTheOverviewTree()
         {
@@ -303,8 +298,8 @@ namespace NorsaVex.ImportExport.Tests
             AnsweringDialogs(() => Gui.CreateNewClient(Gui.ImportPlugins.First(p => p is OpcdaPlugin)), form =>
             {
                 if (!(form is OPCDialog)) return false;
-                Press(form, "browseOPC");
-                Press(form, "okbutton");
+                Control<Button>(form, "browseOPC").PerformClick();
+                Control<Button>(form, "okbutton").PerformClick();
                 return true;
             });
             ImportNode node = TopNode.Nodes.Cast<ImportNode>().Last();
@@ -313,7 +308,7 @@ namespace NorsaVex.ImportExport.Tests
             AnsweringDialogs(() => Gui.ContextMenuItems(node).Single(m => m.Text == "Create new NodeFilter").PerformClick(), form =>
             {
                 if (!(form is NodeFilter)) return false;
-                Press(form, "OK");
+                Control<Button>(form, "OK").PerformClick();
                 return true;
             });
             Gui.UpdateSingleSheet(node);
