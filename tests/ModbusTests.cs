@@ -8,7 +8,6 @@ using NorsaVex.ImportExport.CompassDb;
 using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.Modbus;
-using NorsaVex.ImportExport.Server;
 using ModbusDevice;
 using InputType = NorsaVex.ImportExport.Modbus.InputType;
 using WSMBT;
@@ -64,7 +63,7 @@ namespace NorsaVex.ImportExport.Tests
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             var exporter = (FileExportClient) new FileExporter().CreateNewInstance();
             exporter.SavePath = dir;
-            string text = "";
+            string text;
             string channel;
             // A 6.x server is not a Windows one: its primary machine state is 3, the one the plant's measurements are under.
             string plant = CompassServerProcess.PlantFile("6.14.2");
@@ -84,20 +83,12 @@ namespace NorsaVex.ImportExport.Tests
                 ClientSetup.SaveBinaryDocument(new ImportExportDefinition {Exporter = exporter, Importers = new List<ImportClient> {client}}, file);
             }
 
-            var server = new CompassExportServer(file);
-            server.Start();
             try
             {
-                WaitFor(() =>
-                {
-                    if (Directory.Exists(dir))
-                        text = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
-                    return text.Contains(channel + "2;");
-                });
+                text = ServerRun.ExportedText(file, dir, channel + "2;");
             }
             finally
             {
-                server.Stop();
                 device.Stop();
             }
             Assert.Contains(";" + channel + "1;-5", text);

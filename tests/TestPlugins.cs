@@ -122,7 +122,7 @@ namespace NorsaVex.ImportExport.Tests
     {
         /// <summary>
         /// Runs a saved configuration in the server until its export files in dir hold the marker
-        /// (30 s at most) and gives their text.
+        /// (30 s at most) and gives their text, all files joined.
         /// </summary>
         public static string ExportedText(string cxport, string dir, string marker)
         {
@@ -131,8 +131,7 @@ namespace NorsaVex.ImportExport.Tests
             string text = "";
             for (int i = 0; i < 300 && !text.Contains(marker); i++, Thread.Sleep(100))
                 if (Directory.Exists(dir))
-                    foreach (string f in Directory.GetFiles(dir))
-                        text = File.ReadAllText(f);
+                    text = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
             server.Stop();
             return text;
         }
