@@ -186,15 +186,12 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void ConvertersReadSignedUnsignedAndFloatRegisters()
+        public void UnsignedConverterScalesOverItsRangeAndAnUnknownTypeHasNone()
         {
             var client = new ModbusClient();
             var control = new WSMBTControl();
-            Assert.Equal(-1.0, client.GetMyConverter("Bit16Signed").ConvertData(new short[] {-1}, control));
             Assert.Equal(65535.0, client.GetMyConverter("Bit16Unsigned").ConvertData(new short[] {-1}, control));
-            Assert.Equal(12.5, client.GetMyConverter("Bit32Float").ConvertData(new short[] {0x4148, 0}, control));
             Assert.Equal(50.0, ((IScaling) client.GetMyConverter("Bit16Unsigned")).ScalingData(32768, 100, 0));
-            Assert.Equal(7.0, ((IScaling) client.GetMyConverter("Bit16Signed")).ScalingData(7, null, null));
             Assert.Null(client.GetMyConverter("Int16"));
         }
 

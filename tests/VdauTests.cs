@@ -199,9 +199,9 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         /// <summary>
-        /// One run of three clients on the unit: one whose model id differs, one whose first
-        /// velocity is gated on a speed range the unit is outside of and whose second on one it is
-        /// in, and one sending random test values.
+        /// One run of three clients on the unit: one whose model id differs, one whose second
+        /// velocity is gated on a speed range the unit is in (a range it is outside of is
+        /// ServerExportsTheUnitsValuesIntoTheFile's), and one sending random test values.
         /// </summary>
         [Fact]
         public void MismatchAlarmsConditionGatesAndRandomTestSends()
@@ -209,7 +209,6 @@ namespace NorsaVex.ImportExport.Tests
             var mismatch = Client("VDAU mismatch");
             mismatch.PDauModelId = "1234";
             var gated = Client("VDAU gated");
-            TagOf(gated, 1).Condition = new[] { new ConditionParameter { Name = "Stopped", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 0, RangeHigh = 10 } };
             TagOf(gated, 2).Condition = new[] { new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 20, RangeHigh = 40 } };
             var random = Client("VDAU random");
             random.Input = InputType.RandomTest;
@@ -234,7 +233,6 @@ namespace NorsaVex.ImportExport.Tests
                 Assert.Contains(alarms, a => a.AlrmSetEnum.Equals(AlarmSetEnum.ALACLEAR));
                 var values = objects.Where(o => o.Value is ScalarDataItem).GroupBy(o => o.ClientHandle).ToDictionary(g => g.Key, g => ((ScalarDataItem)g.Last().Value).Value);
                 Assert.Equal(new[] { 1, 2, 3 }.Select(v => "127.0.0.1/VDAU gated/" + v + "/3/1"), values.Keys.OrderBy(k => k));
-                Assert.Equal(MeasurementValue.InvalidValue, values["127.0.0.1/VDAU gated/1/3/1"]);
                 Assert.InRange(values["127.0.0.1/VDAU gated/2/3/1"], 20, 21);
                 var sensors = objects.Select(o => o.Value).OfType<CompassBackend.OkValueItem>().ToList();
                 Assert.Contains(sensors, s => s.ClientHandle == "127.0.0.1/VDAU gated/1001/3/1" && s.Ok);
