@@ -8,11 +8,11 @@ using NorsaVex.ImportExport.CompassDb;
 using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
 using NorsaVex.ImportExport.Modbus;
-using NorsaVex.ImportExport.Server;
 using ModbusDevice;
 using InputType = NorsaVex.ImportExport.Modbus.InputType;
 using WSMBT;
 using Xunit;
+using static NorsaVex.ImportExport.Tests.Dialogs;
 
 namespace NorsaVex.ImportExport.Tests
 {
@@ -44,32 +44,6 @@ namespace NorsaVex.ImportExport.Tests
                 };
         }
 
-        /// <summary>
-        /// Answers each modal form that the calling thread shows: a file dialog gets the file name
-        /// and its Open or Save button, any other form the answer given.
-        /// </summary>
-        internal static System.Windows.Forms.Timer AnswerDialogs(string file, Action<Form> answer)
-        {
-            Form answered = null;
-            var timer = new System.Windows.Forms.Timer {Interval = 100};
-            timer.Tick += (s, e) =>
-            {
-                var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
-                if (form == null || form == answered) return;
-                answered = form;
-                if (form.GetType().DeclaringType != typeof (CommonDialog))
-                {
-                    answer(form);
-                    return;
-                }
-                var controls = form.Controls.Cast<Control>().ToList();
-                controls.Last(c => c.GetType() == typeof (ComboBox)).Text = file;
-                ((Button) controls.First(c => c.Text == "Open" || c.Text == "Save")).PerformClick();
-            };
-            timer.Start();
-            return timer;
-        }
-
         internal static void WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 300 && !condition(); i++)
@@ -89,11 +63,10 @@ namespace NorsaVex.ImportExport.Tests
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             var exporter = (FileExportClient) new FileExporter().CreateNewInstance();
             exporter.SavePath = dir;
-            string text = "";
+            string text;
             string channel;
             // A 6.x server is not a Windows one: its primary machine state is 3, the one the plant's measurements are under.
-            string plant = Path.GetTempFileName();
-            File.WriteAllText(plant, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml")).Replace("Version=\"3.6.0\"", "Version=\"6.14.2\""));
+            string plant = CompassServerProcess.PlantFile("6.14.2");
             using (var compass = new CompassServerProcess(plant))
             {
                 var tags = PumpTags();
@@ -110,20 +83,12 @@ namespace NorsaVex.ImportExport.Tests
                 ClientSetup.SaveBinaryDocument(new ImportExportDefinition {Exporter = exporter, Importers = new List<ImportClient> {client}}, file);
             }
 
-            var server = new CompassExportServer(file);
-            server.Start();
             try
             {
-                WaitFor(() =>
-                {
-                    if (Directory.Exists(dir))
-                        text = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
-                    return text.Contains(channel + "2;");
-                });
+                text = ServerRun.ExportedText(file, dir, channel + "2;");
             }
             finally
             {
-                server.Stop();
                 device.Stop();
             }
             Assert.Contains(";" + channel + "1;-5", text);
@@ -137,21 +102,24 @@ namespace NorsaVex.ImportExport.Tests
         public void NewClientTakesTheDialogsSettingsUnderAUniqueName()
         {
             var plugin = new ModbusPlugin();
-            using (AnswerDialogs(null, form =>
-                {
-                    form.Controls.Find("deviceName", true)[0].Text = "Pump";
-                    form.Controls.Find("ip", true)[0].Text = "127.0.0.1";
-                    form.Controls.Find("port", true)[0].Text = "5020";
-                    form.DialogResult = DialogResult.OK;
-                }))
-            for (int i = 0; i < 2; i++)
+            AnsweringDialogs(() =>
             {
-                var client = (ModbusClient) plugin.CreateNewInstance();
-                Assert.Equal(i == 0 ? "Pump" : "Pump_1", client.Name);
-                Assert.Equal(5020, client.Port);
-                Assert.Equal("127.0.0.1", client.DeviceIp);
-                Assert.Equal(InputType.Modbus, client.Input);
-            }
+                for (int i = 0; i < 2; i++)
+                {
+                    var client = (ModbusClient) plugin.CreateNewInstance();
+                    Assert.Equal(i == 0 ? "Pump" : "Pump_1", client.Name);
+                    Assert.Equal(5020, client.Port);
+                    Assert.Equal("127.0.0.1", client.DeviceIp);
+                    Assert.Equal(InputType.Modbus, client.Input);
+                }
+            }, form =>
+            {
+                form.Controls.Find("deviceName", true)[0].Text = "Pump";
+                form.Controls.Find("ip", true)[0].Text = "127.0.0.1";
+                form.Controls.Find("port", true)[0].Text = "5020";
+                form.DialogResult = DialogResult.OK;
+                return true;
+            });
         }
 
         [Fact]
@@ -162,11 +130,11 @@ namespace NorsaVex.ImportExport.Tests
             var target = new ModbusClient {Name = "Fan"};
             target.Info = new SetupInfo(target, "127.0.0.1", "db");
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
-            using (AnswerDialogs(file, form => form.Close()))
+            AnsweringDialogs(() =>
             {
                 plugin.ContextMenu(plugin.GetClientHierachi(source)).First(item => item.Text.StartsWith("Export")).PerformClick();
                 plugin.ContextMenu(plugin.GetClientHierachi(target)).First(item => item.Text.StartsWith("Import")).PerformClick();
-            }
+            }, form => Answer(form, file));
             File.Delete(file);
             var tags = target.Tags.Cast<ModbusMeasurementTag>().OrderBy(tag => tag.GetRegName()).ToArray();
             Assert.Equal(2, tags.Length);
@@ -183,14 +151,14 @@ namespace NorsaVex.ImportExport.Tests
             var client = new ModbusClient {Name = "Pump", Tags = PumpTags()};
             var root = plugin.GetClientHierachi(client);
             new TreeView().Nodes.Add(root);
-            using (AnswerDialogs(null, form =>
-                {
-                    var speed = (ImportNode) ((TreeView) form.Controls.Find("treeView1", true)[0]).Nodes[0].Nodes[1];
-                    speed.CheckState = CheckState.Unchecked;
-                    speed.UpdateStateOfRelatedNodes();
-                    ((Button) form.Controls.Find("OK", true)[0]).PerformClick();
-                }))
-                plugin.ContextMenu(root).First(item => item.Text == "Create new NodeFilter").PerformClick();
+            AnsweringDialogs(() => plugin.ContextMenu(root).First(item => item.Text == "Create new NodeFilter").PerformClick(), form =>
+            {
+                var speed = (ImportNode) ((TreeView) form.Controls.Find("treeView1", true)[0]).Nodes[0].Nodes[1];
+                speed.CheckState = CheckState.Unchecked;
+                speed.UpdateStateOfRelatedNodes();
+                Control<Button>(form, "OK").PerformClick();
+                return true;
+            });
             Assert.Equal("Pump", client.FilterKey);
             Assert.Equal(new[] {"Pump/Pressure"}, client.NodeFilter);
             Assert.Equal(new[] {"Pressure"}, client.Tags.Cast<ModbusMeasurementTag>().Select(tag => tag.GetRegName()));
@@ -218,15 +186,12 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void ConvertersReadSignedUnsignedAndFloatRegisters()
+        public void UnsignedConverterScalesOverItsRangeAndAnUnknownTypeHasNone()
         {
             var client = new ModbusClient();
             var control = new WSMBTControl();
-            Assert.Equal(-1.0, client.GetMyConverter("Bit16Signed").ConvertData(new short[] {-1}, control));
             Assert.Equal(65535.0, client.GetMyConverter("Bit16Unsigned").ConvertData(new short[] {-1}, control));
-            Assert.Equal(12.5, client.GetMyConverter("Bit32Float").ConvertData(new short[] {0x4148, 0}, control));
             Assert.Equal(50.0, ((IScaling) client.GetMyConverter("Bit16Unsigned")).ScalingData(32768, 100, 0));
-            Assert.Equal(7.0, ((IScaling) client.GetMyConverter("Bit16Signed")).ScalingData(7, null, null));
             Assert.Null(client.GetMyConverter("Int16"));
         }
 

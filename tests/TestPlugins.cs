@@ -96,13 +96,33 @@ namespace NorsaVex.ImportExport.Tests
                 action();
             }
         }
+
+        /// <summary>Gives path to a file dialog, confirms the node filter and closes message boxes.</summary>
+        public static bool Answer(Form form, string path)
+        {
+            if (form.GetType().DeclaringType == typeof(CommonDialog))
+            {
+                form.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                form.AcceptButton.PerformClick();
+            }
+            else if (form is NodeFilter)
+                Control<Button>(form, "OK").PerformClick();
+            else
+                form.Close();
+            return true;
+        }
+
+        public static T Control<T>(Form form, string name) where T : Control
+        {
+            return (T) form.Controls.Find(name, true).Single();
+        }
     }
 
     public static class ServerRun
     {
         /// <summary>
         /// Runs a saved configuration in the server until its export files in dir hold the marker
-        /// (30 s at most) and gives their text.
+        /// (30 s at most) and gives their text, all files joined.
         /// </summary>
         public static string ExportedText(string cxport, string dir, string marker)
         {
@@ -111,8 +131,7 @@ namespace NorsaVex.ImportExport.Tests
             string text = "";
             for (int i = 0; i < 300 && !text.Contains(marker); i++, Thread.Sleep(100))
                 if (Directory.Exists(dir))
-                    foreach (string f in Directory.GetFiles(dir))
-                        text = File.ReadAllText(f);
+                    text = string.Concat(Directory.GetFiles(dir).Select(File.ReadAllText));
             server.Stop();
             return text;
         }
