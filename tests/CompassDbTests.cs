@@ -38,7 +38,7 @@ namespace NorsaVex.ImportExport.Tests
         public static string PlantFile(string version)
         {
             string plant = Path.GetTempFileName();
-            File.WriteAllText(plant, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml")).Replace("Version=\"3.6.0\"", "Version=\"" + version + "\""));
+            File.WriteAllText(plant, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml")).Replace("Version=\"6.14.2\"", "Version=\"" + version + "\""));
             return plant;
         }
 
@@ -91,7 +91,8 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void CreatesClientFromDialogForDatabaseOfTheCvm()
         {
-            using (var server = new CompassServerProcess())
+            string plant = CompassServerProcess.PlantFile("3.6.0");
+            using (var server = new CompassServerProcess(plant))
             {
                 var main = new CompassDBMain();
                 WhenShown<CompassDialog>(d =>
@@ -111,6 +112,7 @@ namespace NorsaVex.ImportExport.Tests
                 WhenShown<Form>(box => box.Close());
                 Assert.Null(main.CreateNewInstance(server.Cvm, "Nonexistent"));
             }
+            File.Delete(plant);
         }
 
         [Fact]
@@ -300,10 +302,10 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void VersionPageGivesInterfaceVersionAndPlatform()
         {
-            string plant = CompassServerProcess.PlantFile("6.14.2");
+            string plant = CompassServerProcess.PlantFile("3.6.0");
             try
             {
-                using (var server = new CompassServerProcess(plant))
+                using (var server = new CompassServerProcess())
                 {
                     var check = new CVMCheck(server.Cvm);
                     Assert.False(check.CheckCvm(server.Cvm));
@@ -313,7 +315,7 @@ namespace NorsaVex.ImportExport.Tests
                     Assert.Equal(3, CompassBackend.Instance.GetPrimaryMsIndex());
                     Assert.Equal(string.Format("http://{0}/cgi-bin/compass_ie/6.14/impServer", server.Cvm), CompassBackend.Instance.WebImportUrl(server.Cvm));
                 }
-                using (var server = new CompassServerProcess())
+                using (var server = new CompassServerProcess(plant))
                 {
                     Assert.True(new CVMCheck(server.Cvm).CheckCvm(server.Cvm));
                     Assert.True(CompassBackend.Instance.InitBackendVersion(server.Cvm));

@@ -65,9 +65,7 @@ namespace NorsaVex.ImportExport.Tests
             exporter.SavePath = dir;
             string text;
             string channel;
-            // A 6.x server is not a Windows one: its primary machine state is 3, the one the plant's measurements are under.
-            string plant = CompassServerProcess.PlantFile("6.14.2");
-            using (var compass = new CompassServerProcess(plant))
+            using (var compass = new CompassServerProcess())
             {
                 var tags = PumpTags();
                 tags[0].Output.Identifiers[0].IdValue = tags[1].Output.Identifiers[0].IdValue = "Pump 1 DE";
@@ -95,7 +93,6 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Contains(";" + channel + "2;12.5", text);
             Directory.Delete(dir, true);
             File.Delete(file);
-            File.Delete(plant);
         }
 
         [Fact]

@@ -216,9 +216,7 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void TagsMappedToCompassMeasurementsValidateAndAnUnknownNodeIsReported()
         {
-            // A server of version 6.14 is not a Windows one, so its primary machine state is 3.
-            string plant = CompassServerProcess.PlantFile("6.14.2");
-            using (var server = new CompassServerProcess(plant))
+            using (var server = new CompassServerProcess())
             {
                 var plugin = new OpcdaPlugin();
                 var client = MappedClient(plugin, server.Cvm);
@@ -231,7 +229,6 @@ namespace NorsaVex.ImportExport.Tests
                 client.Tags = client.Tags.Concat(new[] {unknown}).ToArray();
                 Assert.Equal(new[] {"OPC DA: Error(s) in Tag (OpcStandIn.Simulation.1) line 3 !", " -- Tag Plant.Line2.Pressure: Illegal  NodeId/NodeName Pump 9 used!", " -- Tag Plant.Line2.Pressure: Illegal setup number used!"}, plugin.Validate(new List<ImportClient> {client}));
             }
-            File.Delete(plant);
         }
 
         [Fact]

@@ -20,12 +20,13 @@ namespace NorsaVex.ImportExport.Tests
     public sealed class CompassStandIn : IDisposable
     {
         readonly NorsaVex.CompassServer.Server server;
-        public readonly Plant Plant = Plant.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml"));
+        public readonly Plant Plant;
         public readonly int Port;
         public string Cvm { get { return "127.0.0.1:" + Port; } }
 
-        public CompassStandIn(int port = 0)
+        public CompassStandIn(int port = 0, string plantFile = null)
         {
+            Plant = Plant.Load(plantFile ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassPlant.xml"));
             Port = port > 0 ? port : CompassServerProcess.FreePort();
             server = new NorsaVex.CompassServer.Server(Plant, Port);
             server.Start();
@@ -43,7 +44,8 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void ServerAndDatabaseLookTheBackendUpAndValidateChecksTheSetup()
         {
-            using (var compass = new CompassStandIn())
+            string plant = CompassServerProcess.PlantFile("3.6.0");
+            using (var compass = new CompassStandIn(0, plant))
             {
                 var client = Configure(compass);
 
@@ -56,6 +58,7 @@ namespace NorsaVex.ImportExport.Tests
                 client.MaxSendSize = 50;
                 Assert.Equal(new List<string> { "AlarmNode is invalid, please check if spelling is Correct !", "   KeepAliveInterval: 10 - 120 sec.", "   MaxSendSize: 100 - 10000 " }, client.Validate());
             }
+            File.Delete(plant);
         }
 
         [Fact]
