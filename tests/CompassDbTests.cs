@@ -294,6 +294,7 @@ namespace NorsaVex.ImportExport.Tests
                 Assert.Empty(CompassBackend.Instance.GetDatabases(cvm));
                 Assert.Null(main.CreateNewInstance(cvm, "Demo"));
                 Assert.False(main.CheckConfig(new CompassClient { CVM = cvm, Database = "Demo" }));
+                Assert.False(main.CheckConfig(new CompassClient { CVM = "127.0.0.1:1500l", Database = "Demo" }));
             }
             finally { CompassBackend.Instance.CleanUp(cvm, "Demo"); }
             Assert.False(CompassBackend.Instance.BypassBackend);

@@ -47,9 +47,9 @@ namespace NorsaVex.ImportExport.CompassDb
         {
             WebResponse response = null;
             var url = "http://" + cvmUrl + "/Xplorer//version.php";
-            WebRequest request = WebRequest.Create(url);
             try
             {
+                WebRequest request = WebRequest.Create(url);
                 request.Timeout = 20000;
                 request.Method = "GET";
                 response = request.GetResponse();
@@ -132,9 +132,9 @@ namespace NorsaVex.ImportExport.CompassDb
             string url = String.IsNullOrEmpty(cvmUrl)
                              ? "http://dummy/index.html"
                              : "http://" + cvmUrl + "/index.html";
-            WebRequest request = WebRequest.Create(url);
             try
             {
+                WebRequest request = WebRequest.Create(url);
                 request.Timeout = 5000;
                 request.Method = "GET";
                 response = request.GetResponse();
@@ -174,10 +174,11 @@ namespace NorsaVex.ImportExport.CompassDb
             string answer;
             string url = "http://" + cvmUrl + "/Xplorer//version.php";
             // Create a new WebRequest instance with the given uri.
-            WebRequest request = WebRequest.Create(url);
+            WebRequest request = null;
 
             try
             {
+                request = WebRequest.Create(url);
                 request.Timeout = 20000;
                 request.Method = "GET";
                 response = request.GetResponse();
@@ -223,10 +224,11 @@ namespace NorsaVex.ImportExport.CompassDb
                              ? "http://" + gCvmUrl + "/services/" + version + "/about.wsdl"
                              : "http://" + gCvmUrl + "/services/" + versionId + "/about.wsdl";
            
-            WebRequest request = WebRequest.Create(serviceUrl);
+            WebRequest request = null;
             var success = false;
             try
             {
+                request = WebRequest.Create(serviceUrl);
                 request.Timeout = 10000;
                 request.Method = "GET";
                 response = request.GetResponse();
