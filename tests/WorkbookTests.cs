@@ -10,6 +10,7 @@ using Microsoft.Office.Tools.Excel;
 using NorsaVex.ImportExport;
 using NorsaVex.ImportExport.FileExport;
 using NorsaVex.ImportExport.IOCore;
+using NorsaVex.ImportExport.Modbus;
 using NorsaVex.ImportExport.OpcClientModule;
 using NorsaVex.ImportExport.Server;
 using Xunit;
@@ -235,6 +236,7 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal("reload", reload.Value2);
             Assert.Equal(runs + 1, WorkbookTestClient.CommandsRun);
 
+            client.Tags = Enumerable.Range(0, 50).Select(i => new WorkbookTestTag()).ToArray();
             Gui.PrintAllSheets();
             Assert.Equal(1, sheet.PageSetup.FitToPagesTall);
         }
@@ -340,6 +342,33 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Contains(";Speed1/1;", text);
             Gui.DeleteClient(node);
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void ScalingTypedIntoAModbusTagRowReachesTheTag()
+        {
+            Assert.NotNull(workbook.Value);
+            AnsweringDialogs(() => Gui.CreateNewClient(Gui.ImportPlugins.First(p => p is ModbusPlugin)), form =>
+            {
+                form.Controls.Find("deviceName", true)[0].Text = "Scaled";
+                form.Controls.Find("ip", true)[0].Text = "127.0.0.1";
+                form.DialogResult = DialogResult.OK;
+                return true;
+            });
+            ImportNode node = TopNode.Nodes.Cast<ImportNode>().Last();
+            var client = (ModbusClient)node.Client;
+            client.Tags = ModbusTests.PumpTags();
+            Gui.UpdateSingleSheet(node);
+            Edit(ValueCell(workbook.Value.Worksheets[client.Name], "IncludeTagsOnSheet"), "No");
+            Gui.UpdateSingleSheet(node);
+            Excel.Worksheet sheet = workbook.Value.Worksheets[client.Name];
+            var tag = (ModbusMeasurementTag)client.Tags[0];
+            Edit(FirstTagCell(sheet, "RangeHigh"), 100.0);
+            Edit(FirstTagCell(sheet, "RangeLow"), -5.0);
+            Assert.Equal(new double?[] { 100, -5 }, new[] { tag.RangeHigh, tag.RangeLow });
+            Edit(FirstTagCell(sheet, "RangeLow"), null);
+            Assert.Null(tag.RangeLow);
+            Gui.DeleteClient(node);
         }
 
         [Fact]

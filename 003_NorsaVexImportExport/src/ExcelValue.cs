@@ -80,7 +80,9 @@ namespace NorsaVex.ImportExport
             {
                 if (type == null || type == typeof(object)) return value;
                 if (type.IsEnum) return Enum.Parse(type, value.ToString(), true);
-                return System.Convert.ChangeType(value, type, CultureInfo.CurrentCulture);
+                Type underlying = Nullable.GetUnderlyingType(type);
+                if (underlying != null && value == null) return null;
+                return System.Convert.ChangeType(value, underlying ?? type, CultureInfo.CurrentCulture);
             }
             catch (Exception)
             {

@@ -334,10 +334,10 @@ namespace NorsaVex.ImportExport
         {
             CurrentSheet.PageSetup.Zoom = false;
             CurrentSheet.PageSetup.FitToPagesWide = 1;
-            // Uses tagLength modulo 50. For example, 120 gives 20, and the same value is the last
-            // page printed below.
-            CurrentSheet.PageSetup.FitToPagesTall = tagLength % 50;
-            this.CurrentSheet.PrintOut(1, tagLength % 50, 1, true, Missing.Value, false, false, Missing.Value);
+            // 50 tag rows a page: 1 to 50 tags take one page, 120 take three, and the same value is
+            // the last page printed below.
+            CurrentSheet.PageSetup.FitToPagesTall = (tagLength + 49) / 50;
+            this.CurrentSheet.PrintOut(1, (tagLength + 49) / 50, 1, true, Missing.Value, false, false, Missing.Value);
         }
 
         public virtual void ClearDirty()

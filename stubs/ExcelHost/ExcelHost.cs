@@ -55,6 +55,7 @@ namespace ExcelHost
         private WorkbookBase workbook;
         private Excel.Worksheet shown;
         private int shownVersion;
+        private bool changing;
 
         public HostWindow()
         {
@@ -92,7 +93,7 @@ namespace ExcelHost
             }
             sheetChoice.SelectedItem = workbook.ActiveSheet;
             Excel.Worksheet sheet = workbook.ActiveSheet;
-            if (sheet == null || grid.IsCurrentCellInEditMode || (sheet == shown && sheet.Version == shownVersion)) return;
+            if (sheet == null || changing || grid.IsCurrentCellInEditMode || (sheet == shown && sheet.Version == shownVersion)) return;
             shown = sheet;
             shownVersion = sheet.Version;
 
@@ -117,7 +118,7 @@ namespace ExcelHost
                     DataGridViewCell view = grid.Rows[r].Cells[c];
                     view.ReadOnly = sheet.ProtectContents && (cell == null || cell.Locked);
                     if (cell == null) continue;
-                    view.Value = cell.Value;
+                    view.Value = Convert.ToString(cell.Value, CultureInfo.CurrentCulture);
                     if (cell.Color != null && cell.Pattern != Excel.XlPattern.xlPatternNone) view.Style.BackColor = ColorTranslator.FromOle(cell.Color.Value);
                     if (cell.Hyperlink != null) view.Style.ForeColor = Color.Blue;
                     if (cell.Hyperlink != null) view.ToolTipText = cell.Hyperlink.ScreenTip;
@@ -136,7 +137,10 @@ namespace ExcelHost
                 : bool.TryParse(text, out flag) ? (object)flag : text;
             Excel.Range target = shown.Cells[e.RowIndex + 1, e.ColumnIndex + 1];
             target.Value2 = value;
-            shown.OnChange(target);
+            // A Change that opens a dialog runs while the grid still ends its edit: no rebuild till then.
+            changing = true;
+            try { shown.OnChange(target); }
+            finally { changing = false; }
         }
 
         private void CellClicked(object sender, DataGridViewCellEventArgs e)
