@@ -115,6 +115,36 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
+        public void CopyAndRenameOfAClientNamedInItsItemIdsKeepTheTags()
+        {
+            var plugin = new OpcdaPlugin();
+            WhenShown<OPCDialog>(dialog =>
+            {
+                Control<Button>(dialog, "browseOPC").PerformClick();
+                Control<Button>(dialog, "okbutton").PerformClick();
+            });
+            var client = (OpcDaClient) plugin.CreateNewInstance();
+            var tree = new TreeView();
+            var root = plugin.OnClientRename(client, "Line1");
+            tree.Nodes.Add(root);
+            Click(plugin.ContextMenu(root), "Browse...");
+            AnsweringDialogs(() => Click(plugin.ContextMenu(root), "Create new NodeFilter"), form => Answer(form, null));
+            Assert.Equal(6, client.Tags.Length);
+
+            var copy = (OpcDaClient) plugin.Copy(client);
+            var copyRoot = plugin.GetClientHierachi(copy);
+            tree.Nodes.Add(copyRoot);
+            AnsweringDialogs(() => plugin.CopyFilter(copyRoot), form => Answer(form, null));
+            Assert.Contains("Line1_1/Plant.Line1.Speed", copy.NodeFilter);
+            Assert.Equal(6, copy.Tags.Length);
+
+            root = plugin.OnClientRename(client, "Line2");
+            AnsweringDialogs(() => Click(plugin.ContextMenu(root), "Edit NodeFilter"), form => Answer(form, null));
+            Assert.Equal("Line2", client.FilterKey);
+            Assert.Equal(6, client.Tags.Length);
+        }
+
+        [Fact]
         public void ServerExportsTheChangingValuesOfTheStandInAndRandomValues()
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

@@ -376,8 +376,14 @@ namespace NorsaVex.ImportExport.Tests
         {
             WorkbookTestClient client = NewClient();
             string oldName = client.Name;
-            ImportNode renamed = Gui.RenameClient(NodeOf(client), oldName + "x");
-            Assert.Equal(oldName + "x", renamed.Text);
+            // Renamed as the user does: the tree's label edit shows a box, the new name is typed into it.
+            NodeOf(client).BeginEdit();
+            TextBox box = TopNode.TreeView.Controls.OfType<TextBox>().Single();
+            Assert.True(box.Visible);
+            box.Text = oldName + "x";
+            NodeOf(client).EndEdit(false);
+            Assert.Equal(oldName + "x", NodeOf(client).Text);
+            Assert.Equal(oldName + "x", client.Name);
             Excel.Worksheet sheet = workbook.Value.Worksheets[oldName + "x"];
             Assert.Equal(oldName + "x", sheet.Cells[3, 3].Value2);
             Assert.Null(Gui.RenameClient(NodeOf(client), string.Empty));

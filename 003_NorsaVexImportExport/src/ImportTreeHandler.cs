@@ -80,14 +80,11 @@ namespace NorsaVex.ImportExport
 
 		private static void TreeBeforeLabelEdit(object sender, NodeLabelEditEventArgs e)
 		{
-			// Cancel the label edit action, inform the editor.
-			e.CancelEdit = true;
+			// Cancel the label edit action unless the editor may rename the node; set once, as a
+			// cancel ends the edit at once.
 			//Only nodes which is not root or subclasses
-            if (e.Node is ImportNode) 
-            {
-                ImportNode node = e.Node as ImportNode;
-                if (node != null) e.CancelEdit = !MainGuiHandler.Instance.CanEdit(node);	
-            }				
+            ImportNode node = e.Node as ImportNode;
+            e.CancelEdit = node == null || !MainGuiHandler.Instance.CanEdit(node);
 		}
 
 		private void ContextMenu_Popup(object sender, EventArgs e)

@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -246,14 +245,11 @@ namespace NorsaVex.ImportExport.OpcClientModule
             // not add to it. Without this, two copies in a row would get the same name.
             this.names.Add(copy.Name);
 
-            // Regex.Replace treats the old client name as a pattern. Names holding regex
-            // metacharacters such as '.', '(' or '+' may match more or less than the literal text.
-            // Every occurrence is replaced, not only the leading name segment.
-            var newKey = Regex.Replace(copy.FilterKey, instance.Name, copy.Name);
+            var newKey = Rekey(copy.FilterKey, instance.Name, copy.Name);
             copy.FilterKey = newKey;
 
 
-            var keys = copy.NodeFilter.Select(key => Regex.Replace(key, instance.Name, copy.Name)).ToList();
+            var keys = copy.NodeFilter.Select(key => Rekey(key, instance.Name, copy.Name)).ToList();
 
             copy.NodeFilter = keys;
 
@@ -609,11 +605,11 @@ namespace NorsaVex.ImportExport.OpcClientModule
             var tmpClient = client as OpcDaClient;
             if (tmpClient != null)
             {
-                tmpClient.FilterKey = Regex.Replace(tmpClient.FilterKey, tmpClient.Name, newName);
+                tmpClient.FilterKey = Rekey(tmpClient.FilterKey, tmpClient.Name, newName);
                 var newkeys = new List<string>();
                 foreach (string key in tmpClient.NodeFilter)
                 {
-                    var newkey = Regex.Replace(key, tmpClient.Name, newName);
+                    var newkey = Rekey(key, tmpClient.Name, newName);
                     newkeys.Add(newkey);
                 }
                 tmpClient.NodeFilter = newkeys;
@@ -647,14 +643,22 @@ namespace NorsaVex.ImportExport.OpcClientModule
             foreach (var oldKeyTag in test)
             {
                 var oldTreenode = nodevalues[oldKeyTag];
-                var newTag = Regex.Replace(oldTreenode.OPCIdKey, client.Name, newName);
+                var newTag = Rekey(oldTreenode.OPCIdKey, client.Name, newName);
                 oldTreenode.OPCIdKey = newTag;
                 nodevalues.Remove(oldKeyTag);
                 // Adding the renamed key throws if another entry already has that key.
-                var newKeyTag = Regex.Replace(oldKeyTag, client.Name, newName);
+                var newKeyTag = Rekey(oldKeyTag, client.Name, newName);
                 nodevalues.Add(newKeyTag, oldTreenode);
             }
 
+        }
+
+        /// <summary>
+        /// A key "client" or "client/item" of the client oldName under newName; any other key as it is.
+        /// </summary>
+        private static string Rekey(string key, string oldName, string newName)
+        {
+            return (key + "/").StartsWith(oldName + "/") ? newName + key.Substring(oldName.Length) : key;
         }
         #endregion
 
