@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Configuration.Install;
 using System.IO;
@@ -41,17 +42,31 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void InsertModulesWithOpcAndVdauWritesODatabaseOnce()
+        public void InsertModulesWithOpcAndVdauWritesODatabaseOnceAndASecondRunLeavesAConfigTheServerLoads()
         {
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "<configuration />");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CompassExport.exe.config"), file, true);
             var context = new InstallContext();
             context.Parameters["opc"] = "1";
             context.Parameters["vdau"] = "1";
             ManageConf.InsertModules(context, file);
-            var keys = XDocument.Load(file).Descendants("add").Select(a => (string)a.Attribute("key")).ToList();
+            ManageConf.InsertModules(context, file);
+            var keys = XDocument.Load(file).Descendants("IMEXModules").Elements().Select(a => (string)a.Attribute("key")).ToList();
+
+            // The server's plugin loader reads the config in a domain of its own, as CompassExport.exe does.
+            var server = AppDomain.CreateDomain("server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = file });
+            server.DoCallBack(LoadServerPlugins);
+            string plugins = (string)server.GetData("plugins");
+            AppDomain.Unload(server);
             File.Delete(file);
             Assert.Equal(new[] { "I-OPC", "O-Database", "I-VDAU" }, keys);
+            Assert.Equal("OpcdaPlugin,PdauPlugin,WebImpExporter", plugins);
+        }
+
+        private static void LoadServerPlugins()
+        {
+            var plugins = new PluginHandler().LoadPlugins(AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData("plugins", string.Join(",", plugins.Select(p => p.GetType().Name).OrderBy(n => n)));
         }
     }
 }

@@ -90,7 +90,7 @@ namespace NorsaVex.ImportExport.Server
 
             //Source path is linked to service
             FileInfo linkI = new FileInfo(ShortFile);
-            string service = Assembly.GetExecutingAssembly().CodeBase.Substring(0, Assembly.GetExecutingAssembly().CodeBase.Length - 7);
+            string service = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             //Exit if Link already exists
             if (linkI.Exists == true) return;
@@ -100,8 +100,8 @@ namespace NorsaVex.ImportExport.Server
                 //WSH Activex interop
                 WshShellClass wshSC = new WshShellClass();
                 IWshShortcut iws = (IWshShortcut)wshSC.CreateShortcut(linkI.FullName);
-                iws.TargetPath = service + fileI.Name;
-                iws.IconLocation = service + "\\imex_config.ico";
+                iws.TargetPath = Path.Combine(service, fileI.Name);
+                iws.IconLocation = Path.Combine(service, "imex_config.ico");
                 iws.Save();
             }
             catch (Exception e)

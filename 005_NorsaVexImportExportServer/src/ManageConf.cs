@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Linq;
 using System.Configuration.Install;
 
@@ -70,12 +71,19 @@ namespace NorsaVex.ImportExport.Server
 
             //Insert the changes
             PluginLoader.Add(IMEXModules);
-            // Each run appends a new PluginLoader block, even when no module was selected, so
-            // running twice leaves two blocks in the file.
             var elem = doc.Element("configuration");
             // Without a configuration root element nothing is inserted, but the file is still
             // saved.
-            if(elem != null)
+            XElement existing = elem != null ? elem.Elements("PluginLoader").Elements("IMEXModules").FirstOrDefault() : null;
+            if (existing != null)
+            {
+                // A later run (a second install, an upgrade) appends to the one existing list; an
+                // entry of the same key is replaced, so each module is loaded once.
+                var keys = IMEXModules.Elements().Select(e => (string)e.Attribute("key")).ToList();
+                existing.Elements("add").Where(e => keys.Contains((string)e.Attribute("key"))).Remove();
+                existing.Add(IMEXModules.Elements());
+            }
+            else if(elem != null)
                 elem.Add(PluginLoader);
 
             doc.Save(filename);
