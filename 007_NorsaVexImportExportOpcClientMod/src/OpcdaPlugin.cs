@@ -563,8 +563,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             var removeOpcTagnodes = new List<string>();
             foreach (var opcNodekey in nodevalues.Keys)
             {
-                // The client's keys are its name or start with "name/".
-                if ((opcNodekey + "/").StartsWith(client.Name + "/"))
+                if (IsKeyOf(opcNodekey, client.Name))
                 {
                     removeOpcTagnodes.Add(opcNodekey);
                 }
@@ -637,7 +636,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             var test = new List<string>();
             foreach (var key in nodevalues.Keys)
             {
-                if ((key + "/").StartsWith(client.Name + "/"))
+                if (IsKeyOf(key, client.Name))
                     test.Add(key);
             }
             foreach (var oldKeyTag in test)
@@ -654,11 +653,19 @@ namespace NorsaVex.ImportExport.OpcClientModule
         }
 
         /// <summary>
-        /// A key "client" or "client/item" of the client oldName under newName; any other key as it is.
+        /// Whether the key belongs to the client: its name, or "name/item".
+        /// </summary>
+        private static bool IsKeyOf(string key, string clientName)
+        {
+            return (key + "/").StartsWith(clientName + "/");
+        }
+
+        /// <summary>
+        /// A key of the client oldName under newName; any other key as it is.
         /// </summary>
         private static string Rekey(string key, string oldName, string newName)
         {
-            return (key + "/").StartsWith(oldName + "/") ? newName + key.Substring(oldName.Length) : key;
+            return IsKeyOf(key, oldName) ? newName + key.Substring(oldName.Length) : key;
         }
         #endregion
 
