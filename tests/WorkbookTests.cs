@@ -165,11 +165,26 @@ namespace NorsaVex.ImportExport.Tests
 
         private static WorkbookTestClient NewClient()
         {
-            Assert.NotNull(workbook.Value);
-            Gui.CreateNewClient(Gui.ImportPlugins.First(p => p is WorkbookTestImporter));
-            var node = TopNode.Nodes.Cast<ImportNode>().Last();
+            var node = NewNodeOf<WorkbookTestImporter>(null);
             Gui.UpdateSingleSheet(node);
             return (WorkbookTestClient)node.Client;
+        }
+
+        /// <summary>A client of the plugin T made through the Overview, its dialog given to answer.</summary>
+        private static ImportNode NewNodeOf<T>(Func<Form, bool> answer)
+        {
+            Assert.NotNull(workbook.Value);
+            AnsweringDialogs(() => Gui.CreateNewClient(Gui.ImportPlugins.First(p => p is T)), answer);
+            return TopNode.Nodes.Cast<ImportNode>().Last();
+        }
+
+        /// <summary>The client's sheet with its tag rows, which it shows when IncludeTagsOnSheet is No.</summary>
+        private static Excel.Worksheet SheetWithTagRows(ImportNode node)
+        {
+            Gui.UpdateSingleSheet(node);
+            Edit(ValueCell(workbook.Value.Worksheets[node.Client.Name], "IncludeTagsOnSheet"), "No");
+            Gui.UpdateSingleSheet(node);
+            return workbook.Value.Worksheets[node.Client.Name];
         }
 
         private static ImportNode NodeOf(ImportClient client)
@@ -296,15 +311,13 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void ClientOfTheOpcPluginIsMadeEditedValidatedSavedAndRunByTheServer()
         {
-            Assert.NotNull(workbook.Value);
-            AnsweringDialogs(() => Gui.CreateNewClient(Gui.ImportPlugins.First(p => p is OpcdaPlugin)), form =>
+            ImportNode node = NewNodeOf<OpcdaPlugin>(form =>
             {
                 if (!(form is OPCDialog)) return false;
                 Control<Button>(form, "browseOPC").PerformClick();
                 Control<Button>(form, "okbutton").PerformClick();
                 return true;
             });
-            ImportNode node = TopNode.Nodes.Cast<ImportNode>().Last();
             var client = (OpcDaClient)node.Client;
             Gui.ContextMenuItems(node).Single(m => m.Text == "Browse...").PerformClick();
             AnsweringDialogs(() => Gui.ContextMenuItems(node).Single(m => m.Text == "Create new NodeFilter").PerformClick(), form =>
@@ -313,10 +326,7 @@ namespace NorsaVex.ImportExport.Tests
                 Control<Button>(form, "OK").PerformClick();
                 return true;
             });
-            Gui.UpdateSingleSheet(node);
-            Edit(ValueCell(workbook.Value.Worksheets[client.Name], "IncludeTagsOnSheet"), "No");
-            Gui.UpdateSingleSheet(node);
-            Excel.Worksheet sheet = workbook.Value.Worksheets[client.Name];
+            Excel.Worksheet sheet = SheetWithTagRows(node);
             Edit(ValueCell(sheet, "UpdateRate (Sec.)"), 2.0);
             Assert.Equal(2, client.UpdateRate);
             Assert.Equal("Plant.Line1.Speed", FirstTagCell(sheet, "OPC-Tag").Value2);
@@ -347,21 +357,16 @@ namespace NorsaVex.ImportExport.Tests
         [Fact]
         public void ScalingTypedIntoAModbusTagRowReachesTheTag()
         {
-            Assert.NotNull(workbook.Value);
-            AnsweringDialogs(() => Gui.CreateNewClient(Gui.ImportPlugins.First(p => p is ModbusPlugin)), form =>
+            ImportNode node = NewNodeOf<ModbusPlugin>(form =>
             {
                 form.Controls.Find("deviceName", true)[0].Text = "Scaled";
                 form.Controls.Find("ip", true)[0].Text = "127.0.0.1";
                 form.DialogResult = DialogResult.OK;
                 return true;
             });
-            ImportNode node = TopNode.Nodes.Cast<ImportNode>().Last();
             var client = (ModbusClient)node.Client;
             client.Tags = ModbusTests.PumpTags();
-            Gui.UpdateSingleSheet(node);
-            Edit(ValueCell(workbook.Value.Worksheets[client.Name], "IncludeTagsOnSheet"), "No");
-            Gui.UpdateSingleSheet(node);
-            Excel.Worksheet sheet = workbook.Value.Worksheets[client.Name];
+            Excel.Worksheet sheet = SheetWithTagRows(node);
             var tag = (ModbusMeasurementTag)client.Tags[0];
             Edit(FirstTagCell(sheet, "RangeHigh"), 100.0);
             Edit(FirstTagCell(sheet, "RangeLow"), -5.0);
