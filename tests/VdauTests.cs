@@ -68,6 +68,7 @@ namespace NorsaVex.ImportExport.Tests
             exporter.SavePath = dir;
             var client = Client("VDAU server");
             TagOf(client, 1).Condition = new[] { new ConditionParameter { Name = "Stopped", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 0, RangeHigh = 10 } };
+            TagOf(client, 2).NodeKey = null;
             client.UpdateTags(client.Tags);
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { client } }, file);
@@ -77,7 +78,7 @@ namespace NorsaVex.ImportExport.Tests
             File.Delete(file);
 
             Assert.Contains(";127.0.0.1/VDAU server/1/3/1;invalid", text);
-            Assert.Matches(";127.0.0.1/VDAU server/2/3/1;20\\.\\d", text);
+            Assert.DoesNotContain("/VDAU server/2/", text);
             Assert.Matches(";127.0.0.1/VDAU server/3/3/1;30\\.\\d", text);
         }
 
@@ -160,6 +161,8 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal("VDAU renamed/Bearing 1", ((PdauTreeNode)root.Nodes[0]).PdauIdKey);
             Assert.Same(condition, GlobalCondition.Instance.Get(copy).Single());
 
+            foreach (var unmapped in new[] { TagOf(client, 1002), TagOf(client, 2) })
+                unmapped.Output.Identifiers[0].IdValue = unmapped.Output.Identifiers[1].IdValue = "";
             client.UpdateRate = 5;
             client.RemoteHostName = "cvm-a";
             copy.RemoteHostName = "cvm-b";
@@ -169,6 +172,7 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Contains("VDAU: UpdateRate must be min. 10 Sec. (VDAU rules)!", problems);
             Assert.Contains("VDAU: Error(s) in Tag (VDAU rules) line 2 !", problems);
             Assert.DoesNotContain("VDAU: Error(s) in Tag (VDAU rules) line 1 !", problems);
+            Assert.Equal(5, client.Tags.Length);
             Assert.Equal("VDAU rules_1", plugin.Copy(client).Name);
             plugin.Cleanup(second);
             Assert.Equal("VDAU rules_2", plugin.Copy(client).Name);

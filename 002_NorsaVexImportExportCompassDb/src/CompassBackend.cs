@@ -411,13 +411,12 @@ namespace NorsaVex.ImportExport.CompassDb
         readonly string[] parts;
 
         /// <summary>
-        /// A null key throws here, so parts is never null afterwards and the "???" fallbacks apply
-        /// only to short keys.
+        /// A null key leaves parts null, so the getters answer with their fallbacks.
         /// </summary>
         public NodeKey(string key)
         {
             this.key = key;
-            parts = this.key.Split('/');
+            parts = key != null ? key.Split('/') : null;
         }
 
         public string Server { get { return parts != null ? parts[0] : "???"; } }

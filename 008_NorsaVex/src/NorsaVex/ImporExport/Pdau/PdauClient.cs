@@ -491,20 +491,19 @@ namespace NorsaVex.ImporExport.Pdau
             if (Tags != null && Tags.Length > 0)
             {
                 List<PdauTag> clean = new List<PdauTag>();
-                int notDef = 0;
                 foreach (PdauTag tag in Tags)
                 {
                     // A tag with no node name and SetupNo 0 counts as undefined.
                     if (String.IsNullOrEmpty(tag.NodeName) && tag.SetupNo == 0)
                     {
+                        int notDef = 0;
                         foreach (PdauTag ptag in Tags)
                         {
                             if (ptag.PdauVector == tag.PdauVector)
                                 notDef += 1;
                         }
 
-                        // notDef is not reset between tags, so after the first undefined tag with
-                        // a shared vector, later undefined tags are also dropped.
+                        // An undefined tag is dropped when another tag has its vector.
                         if (notDef > 1)
                         {
                             continue;
