@@ -166,20 +166,27 @@ namespace NorsaVex.ImportExport.Tests
         public void RenamedAndCopiedClientsKeepTheirFilterUnderTheirOwnName()
         {
             var plugin = new ModbusPlugin();
-            var client = new ModbusClient {Name = "New", FilterKey = "New", NodeFilter = new List<string> {"New/Pressure"},
-                                           Tags = new MeasurementTag[] {Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2")}};
-            Assert.Equal("Pump", plugin.OnClientRename(client, "Pump").Text);
-            Assert.Equal(new[] {"Pump/Pressure"}, client.NodeFilter);
+            var client = new ModbusClient {Name = "Pump", Port = 15671, SlaveId = 1, FilterKey = "Pump", NodeFilter = new List<string> {"Pump/Pump pressure", "Pump/Main flow"},
+                                           Tags = new MeasurementTag[] {Tag("Pump pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
+                                                                        Tag("Main flow", "101", "ReadHoldingRegisters", "Bit16Signed", "Motor", "3")}};
+            Assert.Equal("Main", plugin.OnClientRename(client, "Main").Text);
+            Assert.Equal(new[] {"Main/Pump pressure", "Main/Main flow"}, client.NodeFilter);
 
             var copy = (ModbusClient) plugin.Copy(client);
-            Assert.Equal("Pump_1", copy.Name);
-            Assert.Equal("Pump_1", copy.FilterKey);
-            Assert.Equal(new[] {"Pump_1/Pressure"}, copy.NodeFilter);
+            Assert.Equal("Main_1", copy.Name);
+            Assert.Equal("Main_1", copy.FilterKey);
+            Assert.Equal(new[] {"Main_1/Pump pressure", "Main_1/Main flow"}, copy.NodeFilter);
+            Assert.Equal(15671, copy.Port);
+            Assert.Equal(1, copy.SlaveId);
             Assert.NotSame(client.Tags[0].Input, copy.Tags[0].Input);
-            Assert.Equal("100", ((ModbusMeasurementTag) copy.Tags[0]).GetRegNo());
+            var root = plugin.GetClientHierachi(copy);
+            new TreeView().Nodes.Add(root);
+            WhenShown<NodeFilter>(filter => filter.DialogResult = DialogResult.OK);
+            plugin.ContextMenu(root).Single(m => m.Text == "Edit NodeFilter").PerformClick();
+            Assert.Equal(new[] {"100", "101"}, copy.Tags.Select(tag => ((ModbusMeasurementTag) tag).GetRegNo()));
 
             plugin.Cleanup(client);
-            Assert.Equal("Pump", plugin.OnClientRename(copy, "Pump").Text);
+            Assert.Equal("Main", plugin.OnClientRename(copy, "Main").Text);
         }
 
         [Fact]

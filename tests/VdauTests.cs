@@ -143,16 +143,23 @@ namespace NorsaVex.ImportExport.Tests
         public void CopyRenameAndValidateKeepNamesAndKeysApart()
         {
             var plugin = new PdauPlugin();
-            var client = Client("VDAU rules");
+            var client = Client("Bearing");
             ((IImportService)plugin).Initialize(new ImportExportDefinition { Importers = new List<ImportClient> { client } }, false);
-            client.FilterKey = "VDAU rules";
-            client.NodeFilter = new List<string> { "VDAU rules/Bearing 1/1" };
+            client.FilterKey = "Bearing";
+            client.NodeFilter = new List<string> { "Bearing/Bearing 1/1" };
+            client.RetryRequest = YesNoType.No;
             var copy = (PdauClient)plugin.Copy(client);
             var second = (PdauClient)plugin.Copy(client);
-            Assert.Equal("VDAU rules_1", copy.Name);
-            Assert.Equal("VDAU rules_2", second.Name);
-            Assert.Equal("VDAU rules_1/Bearing 1/1", copy.NodeFilter.Single());
-            Assert.Equal("VDAU rules/Bearing 1/1", client.NodeFilter.Single());
+            Assert.Equal("Bearing_1", copy.Name);
+            Assert.Equal("Bearing_2", second.Name);
+            Assert.Equal("Bearing_1/Bearing 1/1", copy.NodeFilter.Single());
+            Assert.Equal("Bearing/Bearing 1/1", client.NodeFilter.Single());
+            Assert.Equal(YesNoType.No, copy.RetryRequest);
+            var copyRoot = plugin.GetClientHierachi(copy);
+            new TreeView().Nodes.Add(copyRoot);
+            WhenShown<NodeFilter>(filter => filter.DialogResult = DialogResult.OK);
+            plugin.ContextMenu(copyRoot).Single(m => m.Text == "Edit NodeFilter").PerformClick();
+            Assert.Equal(new[] { 1 }, copy.Tags.Cast<PdauTag>().Select(t => t.PdauVector));
 
             var condition = new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 0, RangeHigh = 1 };
             GlobalCondition.Instance.Update(copy, new List<ConditionParameter> { condition });
@@ -169,13 +176,15 @@ namespace NorsaVex.ImportExport.Tests
             var problems = plugin.Validate(new List<ImportClient> { client, copy });
             Assert.Contains("RemoteHostName must be the same for all Vdau import clients: VDAU renamed is different.", problems);
             Assert.Contains("VDAU: RemoteDatabaseName is missing !", problems);
-            Assert.Contains("VDAU: UpdateRate must be min. 10 Sec. (VDAU rules)!", problems);
-            Assert.Contains("VDAU: Error(s) in Tag (VDAU rules) line 2 !", problems);
-            Assert.DoesNotContain("VDAU: Error(s) in Tag (VDAU rules) line 1 !", problems);
+            Assert.Contains("VDAU: UpdateRate must be min. 10 Sec. (Bearing)!", problems);
+            Assert.Contains("VDAU: Error(s) in Tag (Bearing) line 2 !", problems);
+            Assert.DoesNotContain("VDAU: Error(s) in Tag (Bearing) line 1 !", problems);
             Assert.Equal(5, client.Tags.Length);
-            Assert.Equal("VDAU rules_1", plugin.Copy(client).Name);
+            Assert.Equal("Bearing_1", plugin.Copy(client).Name);
             plugin.Cleanup(second);
-            Assert.Equal("VDAU rules_2", plugin.Copy(client).Name);
+            Assert.Equal("Bearing_2", plugin.Copy(client).Name);
+            plugin.OnClientRename(client, "Main");
+            Assert.Equal("Main/Bearing 1/1", client.NodeFilter.Single());
         }
 
         [Fact]

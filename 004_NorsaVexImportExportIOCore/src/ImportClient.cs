@@ -52,6 +52,22 @@ namespace NorsaVex.ImportExport.IOCore
  
         }
 
+        /// <summary>
+        /// Whether the key belongs to the client: its name, or "name/item".
+        /// </summary>
+        public static bool IsKeyOf(string key, string clientName)
+        {
+            return (key + "/").StartsWith(clientName + "/");
+        }
+
+        /// <summary>
+        /// A key of the client oldName under newName; any other key as it is.
+        /// </summary>
+        public static string Rekey(string key, string oldName, string newName)
+        {
+            return IsKeyOf(key, oldName) ? newName + key.Substring(oldName.Length) : key;
+        }
+
         public virtual void UpdateTags(MeasurementTag[] tags)
         {
             // Stores the array reference itself, so later changes to the caller's array show

@@ -187,6 +187,8 @@ namespace NorsaVex.ImportExport.Modbus
         {
             Name = GetUniqueName(instance.Name),
             DeviceIp = instance.DeviceIp,
+            Port = instance.Port,
+            SlaveId = instance.SlaveId,
             AlarmNode = instance.AlarmNode,
             UpdateRate = instance.UpdateRate,
             Input = instance.Input,
@@ -200,10 +202,9 @@ namespace NorsaVex.ImportExport.Modbus
 
       clientNames.Add(copy.Name);
       // Filter keys start with the client name ("Client/Register"). They are rewritten to the
-      // copy's name so the copy's filter points at its own tree nodes. The old name is used as a
-      // regex pattern.
-      copy.FilterKey = Regex.Replace(copy.FilterKey, instance.Name, copy.Name);
-      var nodeselection = copy.NodeFilter.Select(key => Regex.Replace(key, instance.Name, copy.Name)).ToList();
+      // copy's name so the copy's filter points at its own tree nodes.
+      copy.FilterKey = ImportClient.Rekey(copy.FilterKey, instance.Name, copy.Name);
+      var nodeselection = copy.NodeFilter.Select(key => ImportClient.Rekey(key, instance.Name, copy.Name)).ToList();
       copy.NodeFilter = nodeselection;
 
       return copy;
@@ -370,8 +371,8 @@ namespace NorsaVex.ImportExport.Modbus
       {
         string uniqName = GetUniqueName(newName);
         // update the object keys
-        modbusClient.FilterKey = Regex.Replace(modbusClient.FilterKey, modbusClient.Name, uniqName);
-        var keys = modbusClient.NodeFilter.Select(key => Regex.Replace(key, modbusClient.Name, uniqName)).ToList();
+        modbusClient.FilterKey = ImportClient.Rekey(modbusClient.FilterKey, modbusClient.Name, uniqName);
+        var keys = modbusClient.NodeFilter.Select(key => ImportClient.Rekey(key, modbusClient.Name, uniqName)).ToList();
         modbusClient.NodeFilter = keys;
         clientNames.Remove(modbusClient.Name);
         clientNames.Add(uniqName);

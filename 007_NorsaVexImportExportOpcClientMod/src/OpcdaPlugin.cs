@@ -245,11 +245,11 @@ namespace NorsaVex.ImportExport.OpcClientModule
             // not add to it. Without this, two copies in a row would get the same name.
             this.names.Add(copy.Name);
 
-            var newKey = Rekey(copy.FilterKey, instance.Name, copy.Name);
+            var newKey = ImportClient.Rekey(copy.FilterKey, instance.Name, copy.Name);
             copy.FilterKey = newKey;
 
 
-            var keys = copy.NodeFilter.Select(key => Rekey(key, instance.Name, copy.Name)).ToList();
+            var keys = copy.NodeFilter.Select(key => ImportClient.Rekey(key, instance.Name, copy.Name)).ToList();
 
             copy.NodeFilter = keys;
 
@@ -563,7 +563,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             var removeOpcTagnodes = new List<string>();
             foreach (var opcNodekey in nodevalues.Keys)
             {
-                if (IsKeyOf(opcNodekey, client.Name))
+                if (ImportClient.IsKeyOf(opcNodekey, client.Name))
                 {
                     removeOpcTagnodes.Add(opcNodekey);
                 }
@@ -604,11 +604,11 @@ namespace NorsaVex.ImportExport.OpcClientModule
             var tmpClient = client as OpcDaClient;
             if (tmpClient != null)
             {
-                tmpClient.FilterKey = Rekey(tmpClient.FilterKey, tmpClient.Name, newName);
+                tmpClient.FilterKey = ImportClient.Rekey(tmpClient.FilterKey, tmpClient.Name, newName);
                 var newkeys = new List<string>();
                 foreach (string key in tmpClient.NodeFilter)
                 {
-                    var newkey = Rekey(key, tmpClient.Name, newName);
+                    var newkey = ImportClient.Rekey(key, tmpClient.Name, newName);
                     newkeys.Add(newkey);
                 }
                 tmpClient.NodeFilter = newkeys;
@@ -636,37 +636,22 @@ namespace NorsaVex.ImportExport.OpcClientModule
             var test = new List<string>();
             foreach (var key in nodevalues.Keys)
             {
-                if (IsKeyOf(key, client.Name))
+                if (ImportClient.IsKeyOf(key, client.Name))
                     test.Add(key);
             }
             foreach (var oldKeyTag in test)
             {
                 var oldTreenode = nodevalues[oldKeyTag];
-                var newTag = Rekey(oldTreenode.OPCIdKey, client.Name, newName);
+                var newTag = ImportClient.Rekey(oldTreenode.OPCIdKey, client.Name, newName);
                 oldTreenode.OPCIdKey = newTag;
                 nodevalues.Remove(oldKeyTag);
                 // Adding the renamed key throws if another entry already has that key.
-                var newKeyTag = Rekey(oldKeyTag, client.Name, newName);
+                var newKeyTag = ImportClient.Rekey(oldKeyTag, client.Name, newName);
                 nodevalues.Add(newKeyTag, oldTreenode);
             }
 
         }
 
-        /// <summary>
-        /// Whether the key belongs to the client: its name, or "name/item".
-        /// </summary>
-        private static bool IsKeyOf(string key, string clientName)
-        {
-            return (key + "/").StartsWith(clientName + "/");
-        }
-
-        /// <summary>
-        /// A key of the client oldName under newName; any other key as it is.
-        /// </summary>
-        private static string Rekey(string key, string oldName, string newName)
-        {
-            return IsKeyOf(key, oldName) ? newName + key.Substring(oldName.Length) : key;
-        }
         #endregion
 
         #region IImportService Members

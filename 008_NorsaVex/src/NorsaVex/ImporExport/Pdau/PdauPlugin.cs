@@ -105,13 +105,12 @@ namespace NorsaVex.ImporExport.Pdau
         // again under the renamed client afterwards. Clients without conditions skip both steps.
         var conditionList = GlobalCondition.Instance.Get(c);
         if (conditionList != null) GlobalCondition.Instance.Update(c, new List<ConditionParameter>());
-        // The old name is used as a regex pattern, so every match of it inside the filter key and
-        // node filter keys is replaced with the new name.
-        c.FilterKey = Regex.Replace(c.FilterKey, c.Name, newName);
+        // The filter key and node filter keys of the client are put under the new name.
+        c.FilterKey = ImportClient.Rekey(c.FilterKey, c.Name, newName);
         var list = new List<string>();
         foreach (string key in c.NodeFilter)
         {
-          var s = Regex.Replace(key, c.Name, newName);
+          var s = ImportClient.Rekey(key, c.Name, newName);
           list.Add(s);
         }
         c.NodeFilter = list;
@@ -217,6 +216,7 @@ namespace NorsaVex.ImporExport.Pdau
         UpdateRate = instance.UpdateRate,
         IP = instance.IP,
         Port = instance.Port,
+        RetryRequest = instance.RetryRequest,
         Input = instance.Input,
         NodeFilter = instance.NodeFilter,
         FilterKey = instance.FilterKey,
@@ -237,8 +237,8 @@ namespace NorsaVex.ImporExport.Pdau
       // The copy gets the same filter keys, with the source client's name replaced by the copy's
       // unique name. A new list is built here, so later filter edits on either client do not touch
       // the other.
-      copy.FilterKey = Regex.Replace(copy.FilterKey, instance.Name, copy.Name);
-      List<string> list = copy.NodeFilter.Select(key => Regex.Replace(key, instance.Name, copy.Name)).ToList();
+      copy.FilterKey = ImportClient.Rekey(copy.FilterKey, instance.Name, copy.Name);
+      List<string> list = copy.NodeFilter.Select(key => ImportClient.Rekey(key, instance.Name, copy.Name)).ToList();
       copy.NodeFilter = list;
       return copy;
     }
