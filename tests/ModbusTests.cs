@@ -190,6 +190,17 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
+        public void CopyOfALoadedClientWhoseCvmCheckFailsGetsItsOwnName()
+        {
+            var plugin = new ModbusPlugin();
+            var client = new ModbusClient {Name = "Pump", RequiredImportType = typeof(ModbusPlugin), RemoteHostName = "127.0.0.1:" + CompassServerProcess.FreePort(),
+                                           FilterKey = "Pump", NodeFilter = new List<string>(), Tags = PumpTags()};
+            Assert.False(plugin.Initialize(new ImportExportDefinition {Importers = new List<ImportClient> {client}}, false));
+            CompassBackend.Instance.CleanUp(client.RemoteHostName, null);
+            Assert.Equal("Pump_1", plugin.Copy(client).Name);
+        }
+
+        [Fact]
         public void UnsignedConverterScalesOverItsRangeAndAnUnknownTypeHasNone()
         {
             var client = new ModbusClient();

@@ -115,6 +115,28 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
+        public void AConfigurationLoadedASecondTimeKeepsTheTagsOfItsFilter()
+        {
+            var plugin = new OpcdaPlugin();
+            var client = Client("reload", ProgId, InputType.OPCCallbackRequest, "Plant.Line1.Speed", "Plant.Line2.Flow");
+            client.RequiredImportType = typeof(OpcdaPlugin);
+            client.RemoteHostName = "127.0.0.1:" + CompassServerProcess.FreePort();
+            client.FilterKey = "reload";
+            client.NodeFilter = new List<string> {"reload/Plant.Line1.Speed", "reload/Plant.Line2.Flow"};
+            var loaded = new ImportExportDefinition {Importers = new List<ImportClient> {client}};
+            // Loaded, then loaded again as the workbook does: the first load's client is cleaned up first.
+            ((IImportService) plugin).Initialize(loaded, false);
+            plugin.GetClientHierachi(client);
+            plugin.Cleanup(client);
+            ((IImportService) plugin).Initialize(loaded, false);
+            CompassDb.CompassBackend.Instance.CleanUp(client.RemoteHostName, null);
+            var root = plugin.GetClientHierachi(client);
+            new TreeView().Nodes.Add(root);
+            AnsweringDialogs(() => Click(plugin.ContextMenu(root), "Edit NodeFilter"), form => Answer(form, null));
+            Assert.Equal(new[] {"Plant.Line1.Speed", "Plant.Line2.Flow"}, client.Tags.Cast<OPCMeasurementTag>().Select(t => t.GetOpcTagName()));
+        }
+
+        [Fact]
         public void CopyAndRenameOfAClientNamedInItsItemIdsKeepTheTags()
         {
             var plugin = new OpcdaPlugin();

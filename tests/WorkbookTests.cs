@@ -381,6 +381,11 @@ namespace NorsaVex.ImportExport.Tests
         {
             WorkbookTestClient client = NewClient();
             string oldName = client.Name;
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cxport");
+            Gui.ConfigFile = file;
+            AnsweringDialogs(Gui.SaveConfiguration);
+            foreach (ShowErrors errors in Application.OpenForms.OfType<ShowErrors>().ToList()) errors.Close();
+            File.Delete(file);
             // Renamed as the user does: the tree's label edit shows a box, the new name is typed into it.
             NodeOf(client).BeginEdit();
             TextBox box = TopNode.TreeView.Controls.OfType<TextBox>().Single();
@@ -389,12 +394,15 @@ namespace NorsaVex.ImportExport.Tests
             NodeOf(client).EndEdit(false);
             Assert.Equal(oldName + "x", NodeOf(client).Text);
             Assert.Equal(oldName + "x", client.Name);
+            Assert.True(Gui.ConfigChanged());
             Excel.Worksheet sheet = workbook.Value.Worksheets[oldName + "x"];
             Assert.Equal(oldName + "x", sheet.Cells[3, 3].Value2);
             Assert.Null(Gui.RenameClient(NodeOf(client), string.Empty));
 
             Gui.DeleteClient(NodeOf(client));
             Assert.DoesNotContain(sheet, workbook.Value.Worksheets);
+            Gui.UpdateSheets();
+            Assert.Throws<ArgumentException>(() => workbook.Value.Worksheets[oldName + "x"]);
         }
     }
 }

@@ -244,6 +244,7 @@ namespace NorsaVex.ImportExport
                     {
                         setup.UpdateConfiguration(newclient);
                         config.Importers.Add(newclient);
+                        confighaschanged = true;
                         ImportNode newnode = importer.GetClientHierachi(newclient);
 
                         return newnode;
@@ -376,6 +377,8 @@ namespace NorsaVex.ImportExport
             // remove the client object
             if (config != null)
                 config.Importers.Remove(client);
+            if (activeClient == client)
+                activeClient = null;
 
             if (importer == null || setup == null)
             {
@@ -471,6 +474,7 @@ namespace NorsaVex.ImportExport
                 // GuiImporter.Rename always returns true, so the plugin is always asked to rename.
                 if (setup.Rename(client, newName))
                 {
+                    confighaschanged = true;
                     return importer.OnClientRename(client, newName);
                 }
             }

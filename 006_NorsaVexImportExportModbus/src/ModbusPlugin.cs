@@ -310,16 +310,18 @@ namespace NorsaVex.ImportExport.Modbus
       Log.Debug("Modbus Plugin is initialized.");
       config = io;
 
+      // Every loaded client's name is reserved, whatever its CheckConfig says.
+      foreach (var client in io.Importers)
+        if (!clientNames.Contains(client.Name))
+          clientNames.Add(client.Name);
+
       // Stops at the first client that fails CheckConfig and returns false. Clients handled before
-      // it stay registered in clientNames and instances.
+      // it stay registered in instances.
       foreach (var client in io.Importers)
       {
         // When startServer is true, CheckConfig is skipped for that client.
         if (startServer || CheckConfig(client))
         {
-          if (!clientNames.Contains(client.Name))
-            clientNames.Add(client.Name);
-
           // Handlers are created only for clients whose required type is this plug-in, and only
           // when the server is started. Their events are forwarded to the host through the two
           // callbacks below.

@@ -446,16 +446,17 @@ namespace NorsaVex.ImportExport.OpcClientModule
         bool IImportService.Initialize(ImportExportDefinition io, bool startServer = false)
         {
             config = io;
+            // Every loaded client's name is reserved, whatever its backend check says.
+            foreach (var client in io.Importers)
+                if (!names.Contains(client.Name))
+                    names.Add(client.Name);
+
             foreach (var client in io.Importers)
             {
                 // With startServer false, the first client whose backend check fails stops
-                // initialization and returns false. Clients before it have already been added to
-                // names.
+                // initialization and returns false.
                 if (startServer || CheckConfig(client))
                 {
-                    if (!names.Contains(client.Name))
-                        names.Add(client.Name);
-
                     if (client.RequiredImportType == GetType() && startServer)
                     {
                         var instance = new OPCHandler(this, client as OpcDaClient);
@@ -581,7 +582,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             // entry itself stays in instances.
             CleanupHandler(instance);
 
-            names.Remove(client.Name);
+            names.RemoveAll(name => ImportClient.IsKeyOf(name, client.Name));
         }
 
         public void CleanupHandler(OPCHandler handler)
