@@ -203,6 +203,9 @@ namespace NorsaVex.ImportExport.Tests
                 Assert.Equal(2, main.Validate(new List<ImportClient> { client }).Count);
                 ((DbMeasurementTag)client.Tags[1]).Input.Identifiers[2].IdValue = new NodeKey(((DbMeasurementTag)client.Tags[1]).Setup.MeasurementKey).SetupNo.ToString();
 
+                // A second client of the same database, made while the first one's setup is cached.
+                var second = (CompassClient)main.CreateNewInstance(server.Cvm, "Demo");
+                main.GetClientHierachi(second);
                 string file = Path.GetTempFileName();
                 try
                 {
@@ -212,11 +215,16 @@ namespace NorsaVex.ImportExport.Tests
                     Assert.Equal(client.Tags.Length, loaded.Tags.Length);
                     Assert.Equal(((DbMeasurementTag)client.Tags[1]).Setup.MeasurementKey, ((DbMeasurementTag)loaded.Tags[1]).Setup.MeasurementKey);
                     Assert.Empty(loaded.Validate());
+
+                    main.Cleanup(client);
+                    Assert.False(CompassBackend.Instance.ClientExist(client.InfoKey));
+                    // Saved without the first client, the second one loads with its tree.
+                    ClientSetup.SaveBinaryDocument(new ImportExportDefinition { Importers = new List<ImportClient> { second } }, file);
+                    var loadedSecond = (CompassClient)((ImportExportDefinition)ClientSetup.LoadBinaryDocument(file)).Importers.Single();
+                    Assert.NotEmpty(main.GetClientHierachi(loadedSecond).Nodes);
                 }
                 finally { File.Delete(file); }
 
-                main.Cleanup(client);
-                Assert.False(CompassBackend.Instance.ClientExist(client.InfoKey));
                 Assert.Equal("Demo", main.CreateNewInstance(server.Cvm, "Demo").Name);
             }
         }
@@ -244,6 +252,7 @@ namespace NorsaVex.ImportExport.Tests
                     Assert.True(batches.Count >= 3);
                     Assert.Equal(6, batches[0].Length);
                     Assert.Equal(2.5, batches[0].Single(v => v.ClientHandle == server.Cvm + "/Demo/11/3/1").Value);
+                    Assert.All(batches[0], v => Assert.Equal(DateTimeKind.Utc, v.Timestamp.Kind));
                     Assert.Equal(0, batches[0].Single(v => v.ClientHandle == server.Cvm + "/Demo/20/6/0").Value);
                     Assert.All(batches.Skip(1), b => Assert.Empty(b));
                 }

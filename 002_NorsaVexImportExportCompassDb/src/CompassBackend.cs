@@ -77,7 +77,7 @@ namespace NorsaVex.ImportExport.CompassDb
         }
         public void CreateClientInfo(string infokey, SetupInfo thisInfo)
         {
-            if (!setupTable.ContainsKey(infokey)) setupTable.Add(infokey, thisInfo);
+            if (thisInfo != null && !setupTable.ContainsKey(infokey)) setupTable.Add(infokey, thisInfo);
         }
         /// <summary>
         /// An already deserialized client.Info takes priority and is cached under "cvm/database";

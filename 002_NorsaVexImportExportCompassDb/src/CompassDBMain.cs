@@ -291,8 +291,7 @@ namespace NorsaVex.ImportExport.CompassDb
             var instance = client as CompassDb;
             if (instance != null)
             {
-                if (!CompassBackend.Instance.ClientExist(instance.InfoKey))
-                    instance.Info = CompassBackend.Instance.CreateClient(instance, instance.CVM, instance.Database);
+                instance.Info = CompassBackend.Instance.CreateClient(instance, instance.CVM, instance.Database);
 
                 return CompassBackend.Instance.GetNewHierachi(instance, instance.CVM, instance.Database);
             }

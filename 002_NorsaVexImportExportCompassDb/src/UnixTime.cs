@@ -11,9 +11,9 @@ namespace NorsaVex.ImportExport.CompassDb
  {
     /// <summary>
     /// The timezero for the unix time stamps. This is the first of Jan 1970 at
-    /// midnight
+    /// midnight UTC
     /// </summary>
-    static readonly DateTime unixTimeZero=new DateTime(1970,01,01);
+    static readonly DateTime unixTimeZero=new DateTime(1970,01,01,0,0,0,DateTimeKind.Utc);
 
     /// <summary>
     /// Number of ticks per second.
@@ -70,7 +70,7 @@ namespace NorsaVex.ImportExport.CompassDb
     /// Translate a Unix time stamp into an ordinary datetime.
     /// </summary>
     /// <param name="time">The unix time stamp to convert</param>
-    /// <returns>A converted local time.</returns>
+    /// <returns>The converted time, of kind Utc.</returns>
     public static DateTime ToDateTime(double time) 
     {
 	// Calculate a timespan from the unix time
