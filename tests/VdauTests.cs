@@ -130,6 +130,16 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal(3, condition.Vector);
             Assert.Equal(40f, condition.RangeHigh);
             Assert.Same(condition, GlobalCondition.Instance.Get(client).Single());
+            // The named condition chosen for a second tag and edited there changes for both tags.
+            var second = TagOf(client, 2);
+            WhenShown<ConditionDialog>(dialog =>
+            {
+                dialog.RangeHigh = "10";
+                dialog.AcceptButton.PerformClick();
+            });
+            second.Condition1Command.CallBack("Running", client, second, second.Condition1Command, 0);
+            Assert.Same(condition, second.Condition.Single());
+            Assert.Equal(10f, condition.RangeHigh);
 
             tag.LimitsCommand.CallBack(null, client, tag, tag.LimitsCommand, 4711);
             var limits = Application.OpenForms.OfType<ShowSetup>().Single();
@@ -214,7 +224,8 @@ namespace NorsaVex.ImportExport.Tests
         /// <summary>
         /// One run of three clients on the unit: one whose model id differs, one whose second
         /// velocity is gated on a speed range the unit is in (a range it is outside of is
-        /// ServerExportsTheUnitsValuesIntoTheFile's), and one sending random test values.
+        /// ServerExportsTheUnitsValuesIntoTheFile's) and on a sensor that is OK, and one sending
+        /// random test values.
         /// </summary>
         [Fact]
         public void MismatchAlarmsConditionGatesAndRandomTestSends()
@@ -222,7 +233,8 @@ namespace NorsaVex.ImportExport.Tests
             var mismatch = Client("VDAU mismatch");
             mismatch.PDauModelId = "1234";
             var gated = Client("VDAU gated");
-            TagOf(gated, 2).Condition = new[] { new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 20, RangeHigh = 40 } };
+            TagOf(gated, 2).Condition = new[] { new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 20, RangeHigh = 40 },
+                new ConditionParameter { Name = "Bearing OK", Channel = "Bearing 1", Measurement = "Sensor OK", Vector = PdauObjects.Instance.GetVector(gated.ObjectModel, "Bearing 1", "Sensor OK"), RangeLow = 1, RangeHigh = 3 } };
             var random = Client("VDAU random");
             random.Input = InputType.RandomTest;
             var objects = new List<DataObjectItem>();

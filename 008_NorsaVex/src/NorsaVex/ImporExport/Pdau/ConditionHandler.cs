@@ -75,8 +75,7 @@ namespace NorsaVex.ImporExport.Pdau
                 tagCondition = pdauTag.Condition;
                 isExtended = pdauTag.IsExtended;
                 channels = PdauObjects.Instance.GetChannels(pdauClient.ObjectModel);
-                // Shares the list held by GlobalCondition, so the Remove in ShowDialog changes the
-                // global entry too.
+                // Shares the list held by GlobalCondition.
                 parameters = GlobalCondition.Instance.Get(pdauClient) ?? new List<ConditionParameter>();
                 foreach(ConditionParameter param in parameters)
                 {
@@ -163,9 +162,9 @@ namespace NorsaVex.ImporExport.Pdau
                     {
                         if (con.Name == conditionDialog.ConditionName) param1 = con;
                     }
-                    // Drops the stored entry of the same name from the shared list; Remove on null
-                    // does nothing.
-                    parameters.Remove(param1);
+                    // A stored condition of the same name is edited in place, so every tag that holds
+                    // it takes the change.
+                    if (param1 != null) Condition = param1;
                     Condition.Name = conditionDialog.ConditionName;
                     Condition.Channel = conditionDialog.Channel;
                     Condition.Measurement = conditionDialog.Measurement;

@@ -109,7 +109,8 @@ namespace NorsaVex.ImporExport.Pdau
 
         /// <summary>
         /// Returns 0 when the channel or the measurement is not found. Later matches overwrite
-        /// earlier ones.
+        /// earlier ones. A placeholder output (Index -1, the sensor OK) gives the vector Okindex
+        /// gives it: 1000 plus the channel's position.
         /// </summary>
         public int GetVector(DDAUSetup setup, string channel, string measurement)
         {
@@ -128,7 +129,7 @@ namespace NorsaVex.ImporExport.Pdau
             foreach (var output in outputs)
             {
                 if ((string)output.DescriptorName == measurement)
-                    vector = output.Index;
+                    vector = output.Index == -1 ? 1001 + channels.FindIndex(c => (string)c.Name == channel) : output.Index;
             }
             return vector;
         }
