@@ -336,8 +336,9 @@ namespace NorsaVex.ImportExport
             CurrentSheet.PageSetup.FitToPagesWide = 1;
             // 50 tag rows a page: 1 to 50 tags take one page, 120 take three, and the same value is
             // the last page printed below.
-            CurrentSheet.PageSetup.FitToPagesTall = (tagLength + 49) / 50;
-            this.CurrentSheet.PrintOut(1, (tagLength + 49) / 50, 1, true, Missing.Value, false, false, Missing.Value);
+            int pages = (tagLength + 49) / 50;
+            CurrentSheet.PageSetup.FitToPagesTall = pages;
+            this.CurrentSheet.PrintOut(1, pages, 1, true, Missing.Value, false, false, Missing.Value);
         }
 
         public virtual void ClearDirty()

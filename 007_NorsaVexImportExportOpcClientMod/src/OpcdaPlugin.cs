@@ -652,7 +652,6 @@ namespace NorsaVex.ImportExport.OpcClientModule
             }
 
         }
-
         #endregion
 
         #region IImportService Members

@@ -9,7 +9,6 @@ using System.IO;
 using NorsaVex.ImportExport.CompassDb.Setup;
 using LORVOTRO.XDAU.XMLSetup;
 using System.Text;
-using System.Text.RegularExpressions;
 using log4net;
 namespace NorsaVex.ImporExport.Pdau
 {
