@@ -799,10 +799,17 @@ namespace NorsaVex.ImportExport
                 // save.
                 ConfigFile = wholefilename;
 
-                ClientSetup.SaveBinaryDocument(config, wholefilename);
+                try
+                {
+                    ClientSetup.SaveBinaryDocument(config, wholefilename);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("The configuration could not be saved: " + ex.Message);
+                    return;
+                }
 
-
-                // Dirty markers are reset only after the file is written, so a failed write throws
+                // Dirty markers are reset only after the file is written, so a failed write returns
                 // before the state is cleared.
                 if (ExportSetupHandler != null)
                 {
