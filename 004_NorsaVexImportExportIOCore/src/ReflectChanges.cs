@@ -92,7 +92,7 @@ namespace NorsaVex.ImportExport.IOCore
                                             var v1 = a1.GetValue(i);
                                             var v2 = a2.GetValue(i);
 
-                                            if (v1 != null)
+                                            if (v1 != null && v2 != null)
                                             {
                                                 if (!v1.GetType().IsValueType)
                                                 {
@@ -114,8 +114,13 @@ namespace NorsaVex.ImportExport.IOCore
                                                             changeslist.Add("  --> " + str);
                                                     }
                                                 }
+                                                else if (!v1.Equals(v2))
+                                                {
+                                                    changed = true;
+                                                    changeslist.Add(f.Name + "(" + i + ")");
+                                                }
                                             }
-                                            else
+                                            else if (v1 != null || v2 != null)
                                             {
                                                 changed = true;
                                                 changeslist.Add(f.Name);
