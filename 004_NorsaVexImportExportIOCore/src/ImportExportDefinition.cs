@@ -109,7 +109,7 @@ namespace NorsaVex.ImportExport.IOCore
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Importers != null ? Importers.Count : 0;
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)

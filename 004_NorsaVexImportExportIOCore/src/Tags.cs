@@ -86,7 +86,7 @@ namespace NorsaVex.ImportExport.IOCore
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return IdName != null ? IdName.GetHashCode() : 0;
         }
 
         public object Clone()
@@ -173,7 +173,7 @@ namespace NorsaVex.ImportExport.IOCore
             bool equals = true;
 
             // With both arrays present, tags are equal when the lengths match and identifiers
-            // match pairwise in the same order.
+            // match pairwise in the same order; a tag with an array differs from one without.
             InputTag iotag = obj as InputTag;
             if (iotag != null)
             {
@@ -193,6 +193,8 @@ namespace NorsaVex.ImportExport.IOCore
                     else
                         equals = false;
                 }
+                else if (Identifiers != null || iotag.Identifiers != null)
+                    equals = false;
             }
             else
                 equals = false;
@@ -202,7 +204,11 @@ namespace NorsaVex.ImportExport.IOCore
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 0;
+            if (Identifiers != null)
+                foreach (Identifier id in Identifiers)
+                    hash = hash * 31 + id.GetHashCode();
+            return hash;
         }
 
         #region ISerializable Members
