@@ -53,14 +53,27 @@ namespace NorsaVex.ImportExport.Tests
             ManageConf.InsertModules(context, file);
             var keys = XDocument.Load(file).Descendants("IMEXModules").Elements().Select(a => (string)a.Attribute("key")).ToList();
 
-            // The server's plugin loader reads the config in a domain of its own, as CompassExport.exe does.
+            Assert.Equal(new[] { "I-OPC", "O-Database", "I-VDAU" }, keys);
+            Assert.Equal("OpcdaPlugin,PdauPlugin,WebImpExporter", ServerPlugins(file));
+
+            // A config that lists one module loads that module alone.
+            XDocument doc = XDocument.Load(file);
+            doc.Descendants("IMEXModules").Elements().Skip(1).Remove();
+            doc.Save(file);
+            Assert.Equal("OpcdaPlugin", ServerPlugins(file));
+            File.Delete(file);
+        }
+
+        /// <summary>
+        /// The server's plugin loader reads the config in a domain of its own, as CompassExport.exe does.
+        /// </summary>
+        private static string ServerPlugins(string file)
+        {
             var server = AppDomain.CreateDomain("server", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = file });
             server.DoCallBack(LoadServerPlugins);
             string plugins = (string)server.GetData("plugins");
             AppDomain.Unload(server);
-            File.Delete(file);
-            Assert.Equal(new[] { "I-OPC", "O-Database", "I-VDAU" }, keys);
-            Assert.Equal("OpcdaPlugin,PdauPlugin,WebImpExporter", plugins);
+            return plugins;
         }
 
         private static void LoadServerPlugins()

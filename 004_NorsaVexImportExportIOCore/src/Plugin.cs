@@ -24,7 +24,7 @@ namespace NorsaVex.ImportExport.IOCore
             List<IImportExportPlugin> plugins = new List<IImportExportPlugin>();
             NameValueCollection nvc = Appreader.GetConfiguredPlugins();
 
-            if (nvc.Count > 1)
+            if (nvc.Count > 0)
             {
                 foreach (string key in nvc.AllKeys)
                 {
