@@ -36,9 +36,8 @@ namespace NorsaVex.ImportExport.IOCore
                 {
                     string loadFrom = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configFile);
                     WebRequest r = WebRequest.Create(loadFrom);
-                    WebResponse response = r.GetResponse();
-
-                    XmlConfigurator.Configure(response.GetResponseStream());
+                    using (WebResponse response = r.GetResponse())
+                        XmlConfigurator.Configure(response.GetResponseStream());
                 }
                 catch (Exception ex)
                 {
