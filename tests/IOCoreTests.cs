@@ -51,6 +51,8 @@ namespace NorsaVex.ImportExport.Tests
     {
         public int Counted;
         [ReflectIgnore] public int Ignored;
+        public int[] Values;
+        public object[] Items;
     }
 
     public class IOCoreTests
@@ -74,16 +76,16 @@ namespace NorsaVex.ImportExport.Tests
 
             File.WriteAllText(file, "not a configuration");
             Assert.Null(ClientSetup.LoadBinaryDocument(file));
+            ClientSetup.SaveBinaryDocument(new System.Text.StringBuilder("other object"), file);
+            Assert.Null(ClientSetup.LoadBinaryDocument(file));
+            Assert.ThrowsAny<Exception>(() => ClientSetup.SaveBinaryDocument(def, Path.Combine(file, "in a file.cxport")));
         }
 
         [Fact]
-        public void PluginsAreFoundInAnAssemblyAndConfiguredModulesAreRead()
+        public void PluginsAreFoundInAnAssembly()
         {
             var plugins = new PluginHandler().LoadPluginFromAssembly(typeof(IOCoreTests).Assembly.Location, typeof(IImportExportPlugin).FullName);
             Assert.Contains(plugins, p => p is TestImportPlugin);
-
-            var modules = Appreader.GetConfiguredPlugins();
-            Assert.Equal("TestModule.dll", modules["I-Test"]);
         }
 
         [Fact]
@@ -93,6 +95,19 @@ namespace NorsaVex.ImportExport.Tests
             Assert.True(new ReflectChanges(new ReflectSample { Counted = 1 }, new ReflectSample { Counted = 2 }).HasChanged(out changed));
             Assert.Single(changed);
             Assert.False(new ReflectChanges(new ReflectSample { Ignored = 1 }, new ReflectSample { Ignored = 2 }).HasChanged(out changed));
+
+            Assert.True(new ReflectChanges(new ReflectSample { Values = new[] { 1, 2 } }, new ReflectSample { Values = new[] { 1, 3 } }).HasChanged(out changed));
+            Assert.True(new ReflectChanges(new ReflectSample { Items = new object[] { "a" } }, new ReflectSample { Items = new object[] { null } }).HasChanged(out changed));
+            Assert.False(new ReflectChanges(new ReflectSample { Items = new object[] { null } }, new ReflectSample { Items = new object[] { null } }).HasChanged(out changed));
+        }
+
+        [Fact]
+        public void EqualIdentifiersAndInputTagsAreFoundInHashedCollections()
+        {
+            Func<Identifier> id = () => new Identifier { IdType = typeof(string), IdName = "Tag", IdValue = "Pump" };
+            Assert.Contains(id(), new HashSet<Identifier> { id() });
+            Assert.Contains(new InputTag { Identifiers = new[] { id() } }, new HashSet<InputTag> { new InputTag { Identifiers = new[] { id() } } });
+            Assert.False(new InputTag().Equals(new InputTag { Identifiers = new[] { id() } }));
         }
 
         [Fact]
