@@ -167,6 +167,7 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal(new[] { 1.0, 2.0 }, buffered.Single(item => item.TagName == "t").Data.Select(tag => (double)tag.Value));
             Assert.Equal(9.0, (double)buffered.Single(item => item.TagName == "u").Data.Single().Value);
             Assert.Equal(3.0, (double)access.GetData("test", new Options { Since = SinceEnum.Snapshot }).Single(item => item.TagName == "t").Data.Single().Value);
+            Assert.Equal(3.0, (double)access.GetData("test", new Options { Since = SinceEnum.AllSinceLastRequest, MaxValues = 2 }).Single().Data.Single().Value);
         }
     }
 }

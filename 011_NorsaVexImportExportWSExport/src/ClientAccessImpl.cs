@@ -73,7 +73,7 @@ namespace NorsaVex.ImportExport.WSExport
                     data.AddRange(value.Data);
                     if (data.Count > MaxNumberOfTagData)
                     {
-                        data.RemoveRange(MaxNumberOfTagData, data.Count - MaxNumberOfTagData);
+                        data.RemoveRange(0, data.Count - MaxNumberOfTagData);
                     }
                     currentValue.Data = data.ToArray();
                     dct[value.Key] = currentValue;
@@ -105,12 +105,17 @@ namespace NorsaVex.ImportExport.WSExport
                 {
                     ItemValue[] itemValues = (ItemValue[])this.tags.Clone();
                     this.tags = null;
+                    // Values past MaxValues stay buffered for the next request.
+                    List<ItemValue> rest = new List<ItemValue>();
                     foreach (ItemValue val in itemValues)
                     {
                         Log.Debug(String.Format("Req-> {0} ", val.Key));
                         if (val.Data.Length  > options.MaxValues)
                         {
                             List<TagValue> tvs = new List<TagValue>(val.Data);
+                            ItemValue later = (ItemValue)val.Clone();
+                            later.Data = tvs.GetRange(options.MaxValues, val.Data.Length - options.MaxValues).ToArray();
+                            rest.Add(later);
                             tvs.RemoveRange(options.MaxValues , val.Data.Length - options.MaxValues);
                             val.Data = tvs.ToArray();
                         }
@@ -120,6 +125,8 @@ namespace NorsaVex.ImportExport.WSExport
                         }
 
                     }
+                    if (rest.Count > 0)
+                        this.tags = rest.ToArray();
                     return itemValues;
                 }
                 else return null;
