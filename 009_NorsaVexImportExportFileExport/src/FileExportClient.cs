@@ -85,9 +85,9 @@ namespace NorsaVex.ImportExport.FileExport
         }
         public override int GetHashCode()
         {
-            // This uses the base hash, not the compared properties, so two objects that are equal
-            // here may still give different hash codes.
-            return base.GetHashCode();
+            // Built from compared properties, so two objects that are equal here give the same
+            // hash code.
+            return MaxNumberOfLines ^ TimeInterval;
         }
     }
 }
