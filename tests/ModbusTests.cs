@@ -211,20 +211,23 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void DeviceThatGoesAwayGivesDisconnectedThenConnected()
+        public void DeviceThatGoesAwayGivesDisconnectedThenConnectedAndItsNewValue()
         {
             var device = new Device();
             device.HoldingRegisters[100] = -5;
             device.Start(0);
+            var tag = Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2");
+            tag.DeadBand = 3;
             var client = new ModbusClient
                 {
                     Name = "Pump", DeviceIp = "127.0.0.1", Port = device.Port, SlaveId = 1, UpdateRate = 1,
-                    AlarmNode = "Alarm", Input = InputType.Modbus,
-                    Tags = new MeasurementTag[] {Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2")}
+                    AlarmNode = "Alarm", Input = InputType.Modbus, Tags = new MeasurementTag[] {tag}
                 };
             var plugin = new ModbusPlugin();
             var states = new List<ConnectionState>();
+            var values = new List<double>();
             plugin.ConnectionChanged += (server, alarmnode, state) => { lock (states) states.Add(state); };
+            plugin.DataChangedCallback += data => { lock (values) values.AddRange(data.Select(item => item.Value)); };
             plugin.OnLoad();
             Assert.True(plugin.Initialize(new ImportExportDefinition {Importers = new List<ImportClient> {client}}, true));
             try
@@ -232,9 +235,12 @@ namespace NorsaVex.ImportExport.Tests
                 WaitFor(() => { lock (states) return states.Count == 1; });
                 device.Stop();
                 WaitFor(() => { lock (states) return states.Contains(ConnectionState.Disconnected); });
+                device.HoldingRegisters[100] = 1;
                 device.Start(client.Port);
                 WaitFor(() => { lock (states) return states.Count == 3; });
                 Assert.Equal(new[] {ConnectionState.Connected, ConnectionState.Disconnected, ConnectionState.Connected}, states.ToArray());
+                // 1 is 6 away from the -5 last sent, though within the deadband of the 0 that the lost link read.
+                WaitFor(() => { lock (values) return values.Contains(1); });
             }
             finally
             {

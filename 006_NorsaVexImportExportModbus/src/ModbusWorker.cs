@@ -179,12 +179,13 @@ namespace NorsaVex.ImportExport.Modbus
                 }
                 else
                 {
-                    // On a socket disconnect Value is left unset (0), unlike other failures which
-                    // mark it invalid; both clear IsConnected, so the next Read returns an empty
-                    // list.
+                    // A socket disconnect and any other failure both mark the value invalid, so
+                    // no 0 goes into the deadband history, and both clear IsConnected, so the next
+                    // Read returns an empty list.
                     if(read==WSMBT.Result.WSMBT2_SOCK_DISCONNECTED)
                     {
                         // Communication is terminated by device
+                        res[idx].Value = MeasurementValue.InvalidValue;
                         ModbusConnector.IsConnected = false;
                         Log.Error(string.Format("Reading {0} failed! Connection to {1} is closed.", startReadIdx, client.DeviceIp));
                     }
