@@ -96,6 +96,9 @@ namespace NorsaVex.ImportExport.Modbus
                         job = EmptyJob;
                     else
                         job = (StartMeUp)jobQueue.Dequeue();
+                    // Counted while the queue is still locked, so a job that has left the queue is
+                    // already running by the count that WaitAndShutDown waits on.
+                    Interlocked.Increment(ref noRunningJobs);
                 }
                 return job;
             }
@@ -106,8 +109,14 @@ namespace NorsaVex.ImportExport.Modbus
             while (!stopped)
             {
                 StartMeUp job = NextJob;
-                Interlocked.Increment(ref noRunningJobs);
-                job();
+                try
+                {
+                    job();
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(string.Format("Background job failed: {0}", ex.Message));
+                }
                 Interlocked.Decrement(ref noRunningJobs);
                 Log.Debug(string.Format("Background start next job: Job count is {0}", jobQueue.Count));
             }
