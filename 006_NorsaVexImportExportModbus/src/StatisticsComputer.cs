@@ -109,9 +109,12 @@ namespace NorsaVex.ImportExport.Modbus
                     TimeSpan te = request.timeFinished - request.timeInProgress;
                     sumTimeServer += (long)te.TotalMilliseconds;
                     if (request.FinishedResult == Request.FinishedResults.Ok) noOk++; else noFailed++;
-                    finishedResultQueue.Enqueue(request.FinishedResult);
-                    // Keeps the window at five entries by dropping the oldest result.
-                    if (finishedResultQueue.Count > 5) finishedResultQueue.Dequeue();
+                    lock (finishedResultQueue.SyncRoot)
+                    {
+                        finishedResultQueue.Enqueue(request.FinishedResult);
+                        // Keeps the window at five entries by dropping the oldest result.
+                        if (finishedResultQueue.Count > 5) finishedResultQueue.Dequeue();
+                    }
                     break;
             }
         }
