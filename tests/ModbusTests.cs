@@ -123,7 +123,7 @@ namespace NorsaVex.ImportExport.Tests
         public void TagsExportedToCsvImportIntoAnotherClient()
         {
             var plugin = new ModbusPlugin();
-            var source = new ModbusClient {Name = "Pump", Tags = PumpTags()};
+            var source = new ModbusClient {Name = "Pump", Tags = PumpTags().Append(Tag("Pressure", "101", "ReadHoldingRegisters", "Bit16Signed", "Fan", "1")).ToArray()};
             var target = new ModbusClient {Name = "Fan"};
             target.Info = new SetupInfo(target, "127.0.0.1", "db");
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
@@ -134,11 +134,12 @@ namespace NorsaVex.ImportExport.Tests
             }, form => Answer(form, file));
             File.Delete(file);
             var tags = target.Tags.Cast<ModbusMeasurementTag>().OrderBy(tag => tag.GetRegName()).ToArray();
-            Assert.Equal(2, tags.Length);
+            Assert.Equal(3, tags.Length);
             Assert.Equal(new[] {"Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"},
                          tags[0].Input.Identifiers.Concat(tags[0].Output.Identifiers).Select(id => id.IdValue));
-            Assert.Equal("Bit32Float", tags[1].GetDataType());
-            Assert.Equal(3, tags[1].SetupNo);
+            Assert.Equal("Fan", tags[1].NodeName);
+            Assert.Equal("Bit32Float", tags[2].GetDataType());
+            Assert.Equal(3, tags[2].SetupNo);
         }
 
         [Fact]

@@ -277,8 +277,8 @@ namespace NorsaVex.ImportExport.Modbus
           foreach (ModbusMeasurementTag tag in client.Tags)
           {
             // The key is "client/register name", the same form that NodeFilter and FilterKey
-            // store. Two tags with the same register name would add the same key twice.
-            var modbusTag = new ModbusTreeNode(tag, client){ModbusIdKey = String.Format("{0}/{1}", client.Name, tag.GetRegName()), Tag = tag};
+            // store. A second tag with the same register name gets the next free key.
+            var modbusTag = new ModbusTreeNode(tag, client){ModbusIdKey = GetUniqueName(String.Format("{0}/{1}", client.Name, tag.GetRegName()), nodevalues.Keys), Tag = tag};
             nodevalues.Add(modbusTag.ModbusIdKey, modbusTag);
             node.Nodes.Insert(node.Nodes.Count, modbusTag);
           }
@@ -750,7 +750,7 @@ namespace NorsaVex.ImportExport.Modbus
         // Rows already present on the client are skipped. A match needs the same register name,
         // node name and setup number.
         if (TagExist(client, csvtag)) continue;
-        var tagnode = new ModbusTreeNode(csvtag.TagName, client){ModbusIdKey = String.Format("{0}/{1}", client.Name, GetUniqueName(csvtag.TagName))};
+        var tagnode = new ModbusTreeNode(csvtag.TagName, client){ModbusIdKey = GetUniqueName(String.Format("{0}/{1}", client.Name, csvtag.TagName), nodevalues.Keys)};
         var tag = new ModbusMeasurementTag();
         // Identifier slots must match the order that GetRegName, GetRegNo, GetCommand and
         // GetDataType read. Output slot 0 is the node name and slot 1 is the setup number.
@@ -760,8 +760,8 @@ namespace NorsaVex.ImportExport.Modbus
         tag.Input.Identifiers[3].IdValue = csvtag.DataType;
         tag.Output.Identifiers[0].IdValue = csvtag.NodeName;
         tag.Output.Identifiers[1].IdValue = csvtag.SetupNumber.ToString();
-        // Only tags that get a new tree node are returned and added to the client. A row whose key
-        // already exists just replaces that node's Tag.
+        // The key is free among the tree's keys, so every row gets a new tree node and its tag is
+        // returned and added to the client.
         if (!nodevalues.ContainsKey(tagnode.ModbusIdKey))
         {
           nodevalues.Add(tagnode.ModbusIdKey, tagnode);
@@ -789,16 +789,17 @@ namespace NorsaVex.ImportExport.Modbus
 
     /// <summary>
     /// Appends the lowest free counter. With "Pump" and "Pump_1" taken, "Pump" becomes "Pump_2". A
-    /// name not yet taken comes back unchanged. This only checks clientNames, so callers add the
-    /// result there to reserve it.
+    /// name not yet taken comes back unchanged. This checks clientNames, or the names given, so
+    /// callers add the result there to reserve it.
     /// </summary>
-    private string GetUniqueName(string name)
+    private string GetUniqueName(string name, ICollection<string> names = null)
     {
+      names = names ?? clientNames;
       var nameCounter = 0;
-      if (clientNames.Contains(name))
+      if (names.Contains(name))
       {
         nameCounter++;
-        while (clientNames.Contains(name + "_" + nameCounter))
+        while (names.Contains(name + "_" + nameCounter))
           nameCounter++;
       }
 
