@@ -170,8 +170,10 @@ namespace NorsaVex.ImportExport.Tests
             var client = new ModbusClient {Name = "Pump", Port = 15671, SlaveId = 1, FilterKey = "Pump", NodeFilter = new List<string> {"Pump/Pump pressure", "Pump/Main flow"},
                                            Tags = new MeasurementTag[] {Tag("Pump pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
                                                                         Tag("Main flow", "101", "ReadHoldingRegisters", "Bit16Signed", "Motor", "3")}};
+            plugin.GetClientHierachi(client);
             Assert.Equal("Main", plugin.OnClientRename(client, "Main").Text);
             Assert.Equal(new[] {"Main/Pump pressure", "Main/Main flow"}, client.NodeFilter);
+            Assert.Empty(plugin.GetClientHierachi(new ModbusClient {Name = "Pump"}).Nodes);
 
             var copy = (ModbusClient) plugin.Copy(client);
             Assert.Equal("Main_1", copy.Name);

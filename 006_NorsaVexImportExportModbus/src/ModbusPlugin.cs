@@ -113,7 +113,7 @@ namespace NorsaVex.ImportExport.Modbus
     {
       // Tree node keys are the client name or "name/register". Removing them lets the next
       // GetClientHierachi rebuild the tree instead of returning stale nodes.
-      var items = nodevalues.Keys.Where(key => key.Contains(client.Name)).ToList();
+      var items = nodevalues.Keys.Where(key => ImportClient.IsKeyOf(key, client.Name)).ToList();
       foreach (var item in items)
         nodevalues.Remove(item);
 
@@ -375,6 +375,10 @@ namespace NorsaVex.ImportExport.Modbus
         modbusClient.FilterKey = ImportClient.Rekey(modbusClient.FilterKey, modbusClient.Name, uniqName);
         var keys = modbusClient.NodeFilter.Select(key => ImportClient.Rekey(key, modbusClient.Name, uniqName)).ToList();
         modbusClient.NodeFilter = keys;
+        // The tree cached under the old name goes, so a client that takes that name later gets
+        // its own.
+        foreach (var item in nodevalues.Keys.Where(key => ImportClient.IsKeyOf(key, modbusClient.Name)).ToList())
+          nodevalues.Remove(item);
         clientNames.Remove(modbusClient.Name);
         clientNames.Add(uniqName);
         modbusClient.Name = uniqName;
