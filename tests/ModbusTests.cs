@@ -123,7 +123,7 @@ namespace NorsaVex.ImportExport.Tests
         public void TagsExportedToCsvImportIntoAnotherClient()
         {
             var plugin = new ModbusPlugin();
-            var source = new ModbusClient {Name = "Pump", Tags = PumpTags()};
+            var source = new ModbusClient {Name = "Pump", Tags = PumpTags().Append(Tag("Pressure", "101", "ReadHoldingRegisters", "Bit16Signed", "Fan", "1")).ToArray()};
             var target = new ModbusClient {Name = "Fan"};
             target.Info = new SetupInfo(target, "127.0.0.1", "db");
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
@@ -134,11 +134,12 @@ namespace NorsaVex.ImportExport.Tests
             }, form => Answer(form, file));
             File.Delete(file);
             var tags = target.Tags.Cast<ModbusMeasurementTag>().OrderBy(tag => tag.GetRegName()).ToArray();
-            Assert.Equal(2, tags.Length);
+            Assert.Equal(3, tags.Length);
             Assert.Equal(new[] {"Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"},
                          tags[0].Input.Identifiers.Concat(tags[0].Output.Identifiers).Select(id => id.IdValue));
-            Assert.Equal("Bit32Float", tags[1].GetDataType());
-            Assert.Equal(3, tags[1].SetupNo);
+            Assert.Equal("Fan", tags[1].NodeName);
+            Assert.Equal("Bit32Float", tags[2].GetDataType());
+            Assert.Equal(3, tags[2].SetupNo);
         }
 
         [Fact]
@@ -169,8 +170,10 @@ namespace NorsaVex.ImportExport.Tests
             var client = new ModbusClient {Name = "Pump", Port = 15671, SlaveId = 1, FilterKey = "Pump", NodeFilter = new List<string> {"Pump/Pump pressure", "Pump/Main flow"},
                                            Tags = new MeasurementTag[] {Tag("Pump pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2"),
                                                                         Tag("Main flow", "101", "ReadHoldingRegisters", "Bit16Signed", "Motor", "3")}};
+            plugin.GetClientHierachi(client);
             Assert.Equal("Main", plugin.OnClientRename(client, "Main").Text);
             Assert.Equal(new[] {"Main/Pump pressure", "Main/Main flow"}, client.NodeFilter);
+            Assert.Empty(plugin.GetClientHierachi(new ModbusClient {Name = "Pump"}).Nodes);
 
             var copy = (ModbusClient) plugin.Copy(client);
             Assert.Equal("Main_1", copy.Name);
@@ -211,20 +214,23 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
-        public void DeviceThatGoesAwayGivesDisconnectedThenConnected()
+        public void DeviceThatGoesAwayGivesDisconnectedThenConnectedAndItsNewValue()
         {
             var device = new Device();
             device.HoldingRegisters[100] = -5;
             device.Start(0);
+            var tag = Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2");
+            tag.DeadBand = 3;
             var client = new ModbusClient
                 {
                     Name = "Pump", DeviceIp = "127.0.0.1", Port = device.Port, SlaveId = 1, UpdateRate = 1,
-                    AlarmNode = "Alarm", Input = InputType.Modbus,
-                    Tags = new MeasurementTag[] {Tag("Pressure", "100", "ReadHoldingRegisters", "Bit16Signed", "Motor", "2")}
+                    AlarmNode = "Alarm", Input = InputType.Modbus, Tags = new MeasurementTag[] {tag}
                 };
             var plugin = new ModbusPlugin();
             var states = new List<ConnectionState>();
+            var values = new List<double>();
             plugin.ConnectionChanged += (server, alarmnode, state) => { lock (states) states.Add(state); };
+            plugin.DataChangedCallback += data => { lock (values) values.AddRange(data.Select(item => item.Value)); };
             plugin.OnLoad();
             Assert.True(plugin.Initialize(new ImportExportDefinition {Importers = new List<ImportClient> {client}}, true));
             try
@@ -232,9 +238,12 @@ namespace NorsaVex.ImportExport.Tests
                 WaitFor(() => { lock (states) return states.Count == 1; });
                 device.Stop();
                 WaitFor(() => { lock (states) return states.Contains(ConnectionState.Disconnected); });
+                device.HoldingRegisters[100] = 1;
                 device.Start(client.Port);
                 WaitFor(() => { lock (states) return states.Count == 3; });
                 Assert.Equal(new[] {ConnectionState.Connected, ConnectionState.Disconnected, ConnectionState.Connected}, states.ToArray());
+                // 1 is 6 away from the -5 last sent, though within the deadband of the 0 that the lost link read.
+                WaitFor(() => { lock (values) return values.Contains(1); });
             }
             finally
             {
