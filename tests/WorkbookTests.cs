@@ -78,10 +78,29 @@ namespace NorsaVex.ImportExport.Tests
         {
             var other = obj as WorkbookTestClient;
             return other != null && other.Name == Name && other.UpdateRate == UpdateRate
-                && other.Tags.Select(t => t.Input.Identifiers[0].IdValue).SequenceEqual(Tags.Select(t => t.Input.Identifiers[0].IdValue));
+                && other.Tags.Select(t => t.GetNodeName()).SequenceEqual(Tags.Select(t => t.GetNodeName()));
         }
 
         public override int GetHashCode() { return 0; }
+    }
+
+    /// <summary>A tag with no input and two outputs, and the client whose tags these are.</summary>
+    public class WorkbookOutputTag : WorkbookTestTag
+    {
+        public WorkbookOutputTag()
+        {
+            Input = null;
+            Output = new OutputTag { Identifiers = new[] {
+                new Identifier { IdName = "NodeName", IdType = typeof(string), IdValue = "Speed" },
+                new Identifier { IdName = "SetupNumber", IdType = typeof(int), IdValue = "1" } } };
+        }
+
+        public override string GetNodeName() { return Output.Identifiers[0].IdValue; }
+    }
+
+    public class WorkbookOutputClient : WorkbookTestClient
+    {
+        public override MeasurementTag GetMeasurementObject() { return new WorkbookOutputTag(); }
     }
 
     public class WorkbookTestNode : ImportNode
@@ -254,6 +273,23 @@ namespace NorsaVex.ImportExport.Tests
             client.Tags = Enumerable.Range(0, 50).Select(i => new WorkbookTestTag()).ToArray();
             Gui.PrintAllSheets();
             Assert.Equal(1, sheet.PageSetup.FitToPagesTall);
+        }
+
+        [Fact]
+        public void TagRowWithoutInputShowsEachOutputUnderItsHeader()
+        {
+            Assert.NotNull(workbook.Value);
+            IImportService importer = Gui.ImportPlugins.First(p => p is WorkbookTestImporter);
+            var client = new WorkbookOutputClient
+            {
+                Name = "outputs", RequiredImportType = importer.GetType(), UpdateRate = 10, IncludeTagsOnSheet = YesNoType.No,
+                Tags = new MeasurementTag[] { new WorkbookOutputTag() }
+            };
+            Gui.SetupHandler[importer].UpdateConfiguration(client);
+            Excel.Worksheet sheet = workbook.Value.Worksheets["outputs"];
+            Assert.Equal("Speed", FirstTagCell(sheet, "NodeName").Value2);
+            Assert.Equal("1", FirstTagCell(sheet, "SetupNumber").Value2);
+            Gui.SetupHandler[importer].RemoveImportClient(client);
         }
 
         /// <summary>Chooses the file exporter and sets its save path on its sheet.</summary>

@@ -160,12 +160,12 @@ namespace NorsaVex.ImportExport
                 for (int i = 0; i < tag.Output.Identifiers.Length; i++)
                 {
                     // The output column is 1 + input count + i; with 2 inputs, output 0 goes in
-                    // column 3. With no input, every output is written to column 1.
-                    ExcelValue.Set(Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length + i : 0))] as Range, tag.Output.Identifiers[i]);
+                    // column 3. With no input, output i goes in column 1 + i.
+                    ExcelValue.Set(Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length : 0) + i)] as Range, tag.Output.Identifiers[i]);
                     if (tag.Output.Identifiers[i].IdQualifier == Qualifier.Readonly)
-                        (Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length + i : 0))] as Range).Locked = true;
+                        (Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length : 0) + i)] as Range).Locked = true;
                     else
-                        (Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length + i : 0))] as Range).Locked = tag.IsProtected();
+                        (Tagstart[(3 + tagIndex), (1 + (tag.Input != null ? tag.Input.Identifiers.Length : 0) + i)] as Range).Locked = tag.IsProtected();
                 }
             }
             // Aux range pointing to the input range
