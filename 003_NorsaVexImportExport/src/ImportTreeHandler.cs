@@ -174,15 +174,15 @@ namespace NorsaVex.ImportExport
 		}
 
 		/// <summary>
-		/// Collects every node tagged with a MeasurementTag at any depth, whether or not it is
-		/// checked; the result is in depth-first order.
+		/// Collects every checked node tagged with a MeasurementTag at any depth, also below an
+		/// unchecked node; the result is in depth-first order.
 		/// </summary>
 		private static List<MeasurementTag> Getchecked(TreeNodeCollection nodes)
 		{
 			List<MeasurementTag> strings = new List<MeasurementTag>();
 			foreach (TreeNode node in nodes)
 			{
-                if (node.Tag is MeasurementTag) strings.Add(node.Tag as MeasurementTag);
+                if (node.Checked && node.Tag is MeasurementTag) strings.Add(node.Tag as MeasurementTag);
 				if (node.Nodes != null) strings.AddRange(Getchecked(node.Nodes));
 			}
             return strings;
