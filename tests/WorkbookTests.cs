@@ -49,14 +49,11 @@ namespace NorsaVex.ImportExport.Tests
     {
         public static int CommandsRun;
 
-        public WorkbookTestClient()
-        {
-            Reload = new ClientCommand { IdName = "Reload", IdType = typeof(ClientCommand), CommandText = "reload", CallBack = RunCommand };
-        }
+        public WorkbookTestClient() { }
 
         protected WorkbookTestClient(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
-        public ClientCommand Reload { get; set; }
+        public ClientCommand Reload { get; set; } = new ClientCommand { IdName = "Reload", IdType = typeof(ClientCommand), CommandText = "reload", CallBack = RunCommand };
         public override MeasurementTag GetMeasurementObject() { return new WorkbookTestTag(); }
         public override MeasurementTag GetMeasurementObject(int index) { return Tags[index]; }
         public override string InfoKey { get { return Name; } }
@@ -341,6 +338,17 @@ namespace NorsaVex.ImportExport.Tests
             Gui.ConfigFile = Path.Combine(folder, "second.cxport");
             AnsweringDialogs(Gui.SaveConfiguration);
             Assert.True(first.Equals(ClientSetup.LoadBinaryDocument(Path.Combine(folder, "second.cxport"))));
+
+            // A file without an exporter, loaded while an unfinished exporter is chosen.
+            ChooseFileExporter(null);
+            var withoutExporter = (ImportExportDefinition)ClientSetup.LoadBinaryDocument(Path.Combine(folder, "second.cxport"));
+            withoutExporter.Exporter = null;
+            Gui.SetConfiguration(withoutExporter);
+            Assert.Equal(-1, ((WorksheetBase)workbook.Value.Worksheets["Overview"]).Controls.OfType<ComboBox>().Single(c => c.Name == "exportChoice").SelectedIndex);
+            AnsweringDialogs(Gui.PreValidate);
+            Gui.UpdateSingleSheet(TopNode.Nodes.Cast<ImportNode>().Single(n => n.Client.Name == client.Name));
+            Edit(ValueCell(workbook.Value.Worksheets[client.Name], "UpdateRate (Sec.)"), 30.0);
+            Assert.True(Gui.ConfigChanged());
             Directory.Delete(folder, true);
         }
 

@@ -323,9 +323,12 @@ namespace NorsaVex.ImportExport
         {
             DeleteExportClient();
             if (ExportPlugins.Count > index)
-                exportsetuphandler = new GuiExporter(ExportPlugins[index]);
-            // When index is out of range the previous handler is still set, and
-            // ExportPlugins[index] then throws.
+            {
+                exportinstance = ExportPlugins[index];
+                exportsetuphandler = new GuiExporter(exportinstance);
+            }
+            // When index is past the last exporter, DeleteExportClient has cleared the handler,
+            // so no exporter is created.
             if (ExportSetupHandler != null)
             {
                 ExportClient newexport = ExportSetupHandler.CreateNewExportGui(ExportPlugins[index]);
@@ -346,7 +349,7 @@ namespace NorsaVex.ImportExport
 
         /// <summary>
         /// Always marks the configuration changed, even when there was nothing to delete.
-        /// SetConfiguration resets the flag afterwards.
+        /// SetConfiguration resets the flag afterwards. No exporter is active afterwards.
         /// </summary>
         public void DeleteExportClient()
         {
@@ -355,6 +358,8 @@ namespace NorsaVex.ImportExport
 
             if (exportsetuphandler != null)
                 exportsetuphandler.RemoveExportClient();
+            exportinstance = null;
+            exportsetuphandler = null;
             confighaschanged = true;
         }
 
@@ -615,8 +620,8 @@ namespace NorsaVex.ImportExport
 
         /// <summary>
         /// Returns true when the explicit flag is set or any import or export sheet reports edited
-        /// values. With either plugin list empty or no exporter handler, sheet edits are not
-        /// checked.
+        /// values. With either plugin list empty, sheet edits are not checked; with no exporter
+        /// handler, only the import sheets are.
         /// </summary>
         public bool ConfigChanged()
         {
@@ -624,13 +629,11 @@ namespace NorsaVex.ImportExport
                 return true;
             else if (ImportPlugins.Count == 0 || ExportPlugins.Count == 0)
                 return false;
-            else if (ExportSetupHandler == null)
-                return false;
             else if (ImportPlugins.Select(importer => SetupHandler[importer]).Any(setup => setup.ConfigurationChanged()))
             {
                 return true;
             }
-            else if (ExportSetupHandler.ConfigurationChanged())
+            else if (ExportSetupHandler != null && ExportSetupHandler.ConfigurationChanged())
                 return true;
 
             else
@@ -711,7 +714,8 @@ namespace NorsaVex.ImportExport
             }
 
             // Tells the overview which exporter index is active so its selection matches the
-            // loaded file.
+            // loaded file; it shows none when the file has no exporter.
+            Globals.Overview.InitafterConfigLoad(-1);
             for (int k = 0; k < ExportPlugins.Count; k++)
             {
                 if (exportinstance == ExportPlugins[k])
