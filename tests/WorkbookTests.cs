@@ -49,14 +49,11 @@ namespace NorsaVex.ImportExport.Tests
     {
         public static int CommandsRun;
 
-        public WorkbookTestClient()
-        {
-            Reload = new ClientCommand { IdName = "Reload", IdType = typeof(ClientCommand), CommandText = "reload", CallBack = RunCommand };
-        }
+        public WorkbookTestClient() { }
 
         protected WorkbookTestClient(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
-        public ClientCommand Reload { get; set; }
+        public ClientCommand Reload { get; set; } = new ClientCommand { IdName = "Reload", IdType = typeof(ClientCommand), CommandText = "reload", CallBack = RunCommand };
         public override MeasurementTag GetMeasurementObject() { return new WorkbookTestTag(); }
         public override MeasurementTag GetMeasurementObject(int index) { return Tags[index]; }
         public override string InfoKey { get { return Name; } }
@@ -78,10 +75,29 @@ namespace NorsaVex.ImportExport.Tests
         {
             var other = obj as WorkbookTestClient;
             return other != null && other.Name == Name && other.UpdateRate == UpdateRate
-                && other.Tags.Select(t => t.Input.Identifiers[0].IdValue).SequenceEqual(Tags.Select(t => t.Input.Identifiers[0].IdValue));
+                && other.Tags.Select(t => t.GetNodeName()).SequenceEqual(Tags.Select(t => t.GetNodeName()));
         }
 
         public override int GetHashCode() { return 0; }
+    }
+
+    /// <summary>A tag with no input and two outputs, and the client whose tags these are.</summary>
+    public class WorkbookOutputTag : WorkbookTestTag
+    {
+        public WorkbookOutputTag()
+        {
+            Input = null;
+            Output = new OutputTag { Identifiers = new[] {
+                new Identifier { IdName = "NodeName", IdType = typeof(string), IdValue = "Speed" },
+                new Identifier { IdName = "SetupNumber", IdType = typeof(int), IdValue = "1" } } };
+        }
+
+        public override string GetNodeName() { return Output.Identifiers[0].IdValue; }
+    }
+
+    public class WorkbookOutputClient : WorkbookTestClient
+    {
+        public override MeasurementTag GetMeasurementObject() { return new WorkbookOutputTag(); }
     }
 
     public class WorkbookTestNode : ImportNode
@@ -256,6 +272,23 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal(1, sheet.PageSetup.FitToPagesTall);
         }
 
+        [Fact]
+        public void TagRowWithoutInputShowsEachOutputUnderItsHeader()
+        {
+            Assert.NotNull(workbook.Value);
+            IImportService importer = Gui.ImportPlugins.First(p => p is WorkbookTestImporter);
+            var client = new WorkbookOutputClient
+            {
+                Name = "outputs", RequiredImportType = importer.GetType(), UpdateRate = 10, IncludeTagsOnSheet = YesNoType.No,
+                Tags = new MeasurementTag[] { new WorkbookOutputTag() }
+            };
+            Gui.SetupHandler[importer].UpdateConfiguration(client);
+            Excel.Worksheet sheet = workbook.Value.Worksheets["outputs"];
+            Assert.Equal("Speed", FirstTagCell(sheet, "NodeName").Value2);
+            Assert.Equal("1", FirstTagCell(sheet, "SetupNumber").Value2);
+            Gui.SetupHandler[importer].RemoveImportClient(client);
+        }
+
         /// <summary>Chooses the file exporter and sets its save path on its sheet.</summary>
         private static void ChooseFileExporter(string savePath)
         {
@@ -305,6 +338,17 @@ namespace NorsaVex.ImportExport.Tests
             Gui.ConfigFile = Path.Combine(folder, "second.cxport");
             AnsweringDialogs(Gui.SaveConfiguration);
             Assert.True(first.Equals(ClientSetup.LoadBinaryDocument(Path.Combine(folder, "second.cxport"))));
+
+            // A file without an exporter, loaded while an unfinished exporter is chosen.
+            ChooseFileExporter(null);
+            var withoutExporter = (ImportExportDefinition)ClientSetup.LoadBinaryDocument(Path.Combine(folder, "second.cxport"));
+            withoutExporter.Exporter = null;
+            Gui.SetConfiguration(withoutExporter);
+            Assert.Equal(-1, ((WorksheetBase)workbook.Value.Worksheets["Overview"]).Controls.OfType<ComboBox>().Single(c => c.Name == "exportChoice").SelectedIndex);
+            AnsweringDialogs(Gui.PreValidate);
+            Gui.UpdateSingleSheet(TopNode.Nodes.Cast<ImportNode>().Single(n => n.Client.Name == client.Name));
+            Edit(ValueCell(workbook.Value.Worksheets[client.Name], "UpdateRate (Sec.)"), 30.0);
+            Assert.True(Gui.ConfigChanged());
             Directory.Delete(folder, true);
         }
 
