@@ -146,6 +146,10 @@ namespace NorsaVex.ImportExport.Tests
                 Control<Button>(dialog, "okbutton").PerformClick();
             });
             var client = (OpcDaClient) plugin.CreateNewInstance();
+            // Copied as the workbook does it while it has neither tags nor a filter.
+            var empty = (OpcDaClient) plugin.Copy(client);
+            plugin.CopyFilter(plugin.GetClientHierachi(empty));
+            Assert.Null(empty.Tags);
             var tree = new TreeView();
             var root = plugin.OnClientRename(client, "Line1");
             tree.Nodes.Add(root);

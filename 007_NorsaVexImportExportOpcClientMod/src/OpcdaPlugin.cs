@@ -239,8 +239,9 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 RemoteDatabaseName = instance.RemoteDatabaseName
             };
             // Tags are cloned so that edits to the copy's tags do not reach the source client's
-            // tags.
-            copy.Tags = instance.Tags.Select(tag => tag.Clone() as OPCMeasurementTag).ToArray();
+            // tags; a client without tags gives a copy without tags.
+            if (instance.Tags != null)
+                copy.Tags = instance.Tags.Select(tag => tag.Clone() as OPCMeasurementTag).ToArray();
             // The copy's name is reserved here because GetUniqueName only checks names and does
             // not add to it. Without this, two copies in a row would get the same name.
             this.names.Add(copy.Name);
@@ -261,9 +262,11 @@ namespace NorsaVex.ImportExport.OpcClientModule
             if (node != null)
             {
                 var instance = node.Client as OpcDaClient;
-                // If FilterKey has no entry in nodevalues, node becomes null and the next line
-                // dereferences it.
+                // The filter is reopened from the node stored under the client's FilterKey. If no
+                // node is stored under that key, nothing is shown.
                 node = nodevalues.ContainsKey(instance.FilterKey) ? nodevalues[instance.FilterKey] : null;
+                if (node == null)
+                    return;
                 var nodeFilter = new NodeFilter(node.FilterKey);
                 PutFilterSettings(instance, nodeFilter, node);
                 Showfilter(instance, nodeFilter, node);
