@@ -112,6 +112,16 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Contains("browse/Plant.Line2", client.NodeFilter);
             Assert.DoesNotContain("browse/Plant.Line1", client.NodeFilter);
             Assert.Equal("browse", client.FilterKey);
+
+            // A tag typed twice into the filter joins the tree once.
+            AnsweringDialogs(() => Click(plugin.ContextMenu(root), "Edit NodeFilter"), form =>
+            {
+                Control<TextBox>(form, "newTag").Text = "Plant.Line3.Speed";
+                Control<Button>(form, "addButton").PerformClick();
+                Control<Button>(form, "addButton").PerformClick();
+                return Answer(form, null);
+            });
+            Assert.Single(root.Nodes.Cast<TreeNode>(), n => n.Text == "Plant.Line3.Speed");
         }
 
         [Fact]

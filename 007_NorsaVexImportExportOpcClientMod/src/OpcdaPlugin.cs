@@ -791,6 +791,9 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     {
                         OPCIdKey = string.Format("{0}/{1}", client.Name, GetUniqueName(newTag)),
                     };
+                    // A tag the tree already holds, typed or browsed, is not added a second time.
+                    if (nodevalues.ContainsKey(newNode.OPCIdKey))
+                        return contextNode;
                     nodevalues.Add(newNode.OPCIdKey, newNode);
                     var newOpcTag = new OPCMeasurementTag();
                     newOpcTag.Input.Identifiers[0].IdValue = newTag;
