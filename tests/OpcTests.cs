@@ -227,6 +227,24 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         [Fact]
+        public void APollThatOutlastsTheUpdateRateIsNotOverlappedByTheNextTicks()
+        {
+            int running = 0, most = 0;
+            IImportService plugin = new OpcdaPlugin();
+            // An exporter slower than the update rate of 1 s.
+            plugin.DataChangedCallback += data =>
+            {
+                most = Math.Max(most, Interlocked.Increment(ref running));
+                Thread.Sleep(2500);
+                Interlocked.Decrement(ref running);
+            };
+            Assert.True(plugin.Initialize(new ImportExportDefinition {Importers = new List<ImportClient> {Client("slow", ProgId, InputType.RandomTest, "Random")}}, true));
+            Thread.Sleep(8000);
+            plugin.Stop();
+            Assert.Equal(1, most);
+        }
+
+        [Fact]
         public void RefusedConnectLeavesTheClientDisconnectedAndIsRetried()
         {
             var log = new MemoryAppender();

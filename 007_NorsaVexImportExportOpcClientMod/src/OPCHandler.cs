@@ -181,18 +181,20 @@ namespace NorsaVex.ImportExport.OpcClientModule
         private void Poll(Object state)
         {                                         
             Log.Debug(string.Format("Checking status {0}.", ++invokeCount));
+            var overlapping = false;
 
             // Handle dead lock situation
             try
             {
-                // invokeCount is reset to 0 in finally, so it goes above 1 only while a tick is
-                // still running; overlapping ticks return early.
+                // invokeCount is reset to 0 in finally by the tick that ran, so it goes above 1
+                // only while a tick is still running; overlapping ticks return early and leave it.
                 if (invokeCount > 1000)
                 {
                     Log.Error("Poll detected dead lock");
                     throw new ApplicationException("Poll: try to emergency repair dead lock situation");
                 }
-                if (invokeCount > 1)
+                overlapping = invokeCount > 1;
+                if (overlapping)
                     return;
                 if ((tags == null) || (tags.Length == 0))
                     return;
@@ -254,7 +256,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
             }
             finally
             {
-                invokeCount = 0;
+                if (!overlapping)
+                    invokeCount = 0;
             }
         }
     }
