@@ -68,7 +68,8 @@ namespace NorsaVex.ImportExport.Tests
             var def = new ImportExportDefinition
             {
                 Exporter = exporter,
-                Importers = new List<ImportClient> { new CompassSampleClient { Name = "pump", RequiredImportType = typeof(TestImportPlugin) } }
+                // An OPC client that has no tags yet has no measurement setups to serve.
+                Importers = new List<ImportClient> { new CompassSampleClient { Name = "pump", RequiredImportType = typeof(TestImportPlugin) }, new OpcClientModule.OpcDaClient { Name = "new" } }
             };
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             ClientSetup.SaveBinaryDocument(def, file);

@@ -509,12 +509,12 @@ namespace NorsaVex.ImportExport.OpcClientModule
         }
 
         /// <summary>
-        /// Returns the first tag setup with the given measurement key, or null; throws if Tags is
+        /// Returns the first tag setup with the given measurement key, or null, also while Tags is
         /// null.
         /// </summary>
         public DisplayValue Setup(string nodeKey)
         {
-            foreach (OPCMeasurementTag var in Tags)
+            foreach (OPCMeasurementTag var in Tags ?? new MeasurementTag[0])
                 if (var.Setup != null && var.Setup.MeasurementKey == nodeKey)
                     return var.Setup;
 
@@ -522,9 +522,10 @@ namespace NorsaVex.ImportExport.OpcClientModule
         }
 
         /// <summary>
-        /// Collects the non-null setups of all tags; throws if Tags is null or holds a non-OPC tag.
+        /// Collects the non-null setups of all tags, none while Tags is null; throws if Tags holds
+        /// a non-OPC tag.
         /// </summary>
-        public DisplayValue[] AllSetup { get { return Tags.Cast<OPCMeasurementTag>().Where(tag => tag.Setup != null).Select(tag => tag.Setup).ToArray(); } }
+        public DisplayValue[] AllSetup { get { return (Tags ?? new MeasurementTag[0]).Cast<OPCMeasurementTag>().Where(tag => tag.Setup != null).Select(tag => tag.Setup).ToArray(); } }
 
         [NonSerialized, GuiHidden]
         public OPCTreeNode FilterNode;
