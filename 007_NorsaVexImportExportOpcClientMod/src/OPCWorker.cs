@@ -334,8 +334,9 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     if (WorkerState == OPCWorkerState.Working)
                     {
                         // Forces the server to push current values once, so the callback lists
-                        // fill without waiting for a change.
-                        activeGroup.Refresh2(OPCDATASOURCE.OPC_DS_CACHE, 10, ref RefreshRate);
+                        // fill without waiting for a change. An empty tag list has no group.
+                        if (activeGroup != null)
+                            activeGroup.Refresh2(OPCDATASOURCE.OPC_DS_CACHE, 10, ref RefreshRate);
                     }
                     else
                     {
@@ -396,6 +397,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     WorkerState = OPCWorkerState.Failed;
                     return true;
                 }
+                activeGroup = null;
                 if (server != null)
                 {
                     server.ShutdownRequested -= ServerShutdownRequested;
