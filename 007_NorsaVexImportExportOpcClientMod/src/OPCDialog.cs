@@ -97,8 +97,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     {
                         opcServerBrowser.GetServerList(out servers);
                         // The copy is sorted for display while the static array keeps the order
-                        // the browser returned.
-                        List<String> serversList = new List<string>(servers);
+                        // the browser returned; no list gives an empty copy.
+                        List<String> serversList = new List<string>(servers ?? new String[0]);
                         serversList.Sort();
                         opcList.Items.Clear();
                         if (servers != null && servers.Length > 0)
