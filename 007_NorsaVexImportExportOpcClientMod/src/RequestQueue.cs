@@ -25,7 +25,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             return reqQueue.Count;
         }
 
-        public void Add(Command req)
+        public void Add(OpcRequest req)
         {
             mtx.WaitOne();
             reqQueue.Enqueue(req);
@@ -35,12 +35,16 @@ namespace NorsaVex.ImportExport.OpcClientModule
         public OpcRequest Remove()
         {
             mtx.WaitOne();
-            // Items are stored as Command but read back as OpcRequest, so the cast only succeeds
-            // when the queued object is an OpcRequest.
-            var opcReq = (OpcRequest)reqQueue.Dequeue();
-            mtx.ReleaseMutex();
-
-            return opcReq;
+            // Released also when Dequeue throws on an empty queue, so Add and Remove on other
+            // threads do not wait for ever.
+            try
+            {
+                return (OpcRequest)reqQueue.Dequeue();
+            }
+            finally
+            {
+                mtx.ReleaseMutex();
+            }
         }
     }
 }
