@@ -14,10 +14,9 @@ namespace NorsaVex.ImportExport.OpcClientModule
         }
         public static void GetOleKey(string paramKey)
         {
-            // The key is opened writable, which needs rights to change HKLM; without them
-            // OpenSubKey throws instead of returning null.
+            // The key is opened read-only, which any account that may read HKLM can do.
             string Key = "SOFTWARE\\Microsoft\\Ole";
-            Microsoft.Win32.RegistryKey registrykey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Key, true);
+            Microsoft.Win32.RegistryKey registrykey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Key, false);
             Byte[] bool1 = registrykey != null ? (Byte[])registrykey.GetValue(paramKey) : null;
         }
 
@@ -217,7 +216,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 int[] types = outParams["Types"] as int[];
 
                 // Search them until we find the one we're interested in.
-                for (int i = 0; i < names.Length; i++)
+                // A key without values gives no name array, and so no match.
+                for (int i = 0; names != null && i < names.Length; i++)
                 {
                     // The name comparison is ordinal and case-sensitive, but registry names are
                     // not, so a differently cased name falls through to REG_SZ.
@@ -273,8 +273,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
             ManagementBaseObject StatusParameters =
                       StatRegProv.GetMethodParameters("GetStringValue");
-            // 2 is the low part of the HKEY_LOCAL_MACHINE handle that StdRegProv takes as hDefKey.
-            StatusParameters["hDefKey"] = 2;
+            // StdRegProv takes the full HKEY_LOCAL_MACHINE handle as hDefKey.
+            StatusParameters["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
           
             StatusParameters["sSubKeyName"] = Key;
             StatusParameters["sValueName"] = Value;
@@ -503,7 +503,7 @@ ManagementBaseObject StatusReturn =
                 ManagementScope scope = new ManagementScope(@"\\arbitraryhost\root\default", Conn); //ManagementScope object has the root path and the connection information.
                 scope.Connect(); //Make the connection                
 
-                ManagementClass RegProv = new ManagementClass("StdRegProv"); //ManagementClass is used to display the requested registry key values from the specified remote machine.
+                ManagementClass RegProv = new ManagementClass(scope, new ManagementPath("StdRegProv"), null); //ManagementClass is used to display the requested registry key values from the specified remote machine.
                 //Create a Registry key
                 ManagementBaseObject inParams = RegProv.GetMethodParameters("CreateKey");
                 // 0x80000002 is the HKEY_LOCAL_MACHINE handle, the same as 2147483650.
@@ -522,8 +522,8 @@ ManagementBaseObject StatusReturn =
                 ManagementBaseObject getDWORDoutParams = RegProv.InvokeMethod("GetDWORDValue", getDWORDParams, null); //To Get the DWORD value
 
                 System.Console.WriteLine("GetDWORDValue returned " + (uint)getDWORDoutParams["returnValue"] + " ");
-                // The cast throws if the value does not exist, because uValue is then null.
-                System.Console.WriteLine((uint)getDWORDoutParams["uValue"]);
+                // uValue is null, and so written as an empty line, if the value does not exist.
+                System.Console.WriteLine(getDWORDoutParams["uValue"]);
 
                 //Set the string value
                 ManagementBaseObject setStringparams = RegProv.GetMethodParameters("SetStringValue");
