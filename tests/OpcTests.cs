@@ -112,6 +112,16 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Contains("browse/Plant.Line2", client.NodeFilter);
             Assert.DoesNotContain("browse/Plant.Line1", client.NodeFilter);
             Assert.Equal("browse", client.FilterKey);
+
+            // A tag typed twice into the filter joins the tree once.
+            AnsweringDialogs(() => Click(plugin.ContextMenu(root), "Edit NodeFilter"), form =>
+            {
+                Control<TextBox>(form, "newTag").Text = "Plant.Line3.Speed";
+                Control<Button>(form, "addButton").PerformClick();
+                Control<Button>(form, "addButton").PerformClick();
+                return Answer(form, null);
+            });
+            Assert.Single(root.Nodes.Cast<TreeNode>(), n => n.Text == "Plant.Line3.Speed");
         }
 
         [Fact]
@@ -146,6 +156,10 @@ namespace NorsaVex.ImportExport.Tests
                 Control<Button>(dialog, "okbutton").PerformClick();
             });
             var client = (OpcDaClient) plugin.CreateNewInstance();
+            // Copied as the workbook does it while it has neither tags nor a filter.
+            var empty = (OpcDaClient) plugin.Copy(client);
+            plugin.CopyFilter(plugin.GetClientHierachi(empty));
+            Assert.Null(empty.Tags);
             var tree = new TreeView();
             var root = plugin.OnClientRename(client, "Line1");
             tree.Nodes.Add(root);
@@ -210,6 +224,24 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal(alarmenum.AWIBAD, alarms["Plant.Line2.Flow/1"].AlarmEnum);
             Assert.Equal(alarmenum.AWIUNCERTAIN, alarms["Plant.Line2.Pressure/1"].AlarmEnum);
             Assert.Equal(AlarmSetEnum.ALASPIKE, alarms["Plant.Line2.Flow/1"].AlrmSetEnum);
+        }
+
+        [Fact]
+        public void APollThatOutlastsTheUpdateRateIsNotOverlappedByTheNextTicks()
+        {
+            int running = 0, most = 0;
+            IImportService plugin = new OpcdaPlugin();
+            // An exporter slower than the update rate of 1 s.
+            plugin.DataChangedCallback += data =>
+            {
+                most = Math.Max(most, Interlocked.Increment(ref running));
+                Thread.Sleep(2500);
+                Interlocked.Decrement(ref running);
+            };
+            Assert.True(plugin.Initialize(new ImportExportDefinition {Importers = new List<ImportClient> {Client("slow", ProgId, InputType.RandomTest, "Random")}}, true));
+            Thread.Sleep(8000);
+            plugin.Stop();
+            Assert.Equal(1, most);
         }
 
         [Fact]
