@@ -222,7 +222,8 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         /// <summary>
-        /// One run of three clients on the unit: one whose model id differs, one whose second
+        /// One run of three clients on the unit: one whose model id differs (polled each second and
+        /// reported disconnected once the unit stops answering), one whose second
         /// velocity is gated on a speed range the unit is in (a range it is outside of is
         /// ServerExportsTheUnitsValuesIntoTheFile's) and on a sensor that is OK, and one sending
         /// random test values.
@@ -232,6 +233,7 @@ namespace NorsaVex.ImportExport.Tests
         {
             var mismatch = Client("VDAU mismatch");
             mismatch.PDauModelId = "1234";
+            mismatch.UpdateRate = 1;
             var gated = Client("VDAU gated");
             TagOf(gated, 2).Condition = new[] { new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 20, RangeHigh = 40 },
                 new ConditionParameter { Name = "Bearing OK", Channel = "Bearing 1", Measurement = "Sensor OK", Vector = PdauObjects.Instance.GetVector(gated.ObjectModel, "Bearing 1", "Sensor OK"), RangeLow = 1, RangeHigh = 3 } };
@@ -247,7 +249,10 @@ namespace NorsaVex.ImportExport.Tests
             plugin.Initialize(new ImportExportDefinition { Importers = new List<ImportClient> { mismatch, gated, random } }, true);
             // The first poll of each client comes 5 s after the start.
             var deadline = DateTime.Now.AddSeconds(30);
-            while (DateTime.Now < deadline && (objects.Count(o => o.Value is GenericAlarmItem) < 2 || objects.Count(o => o.Value is CompassBackend.OkValueItem) < 2 || scalars.Count == 0))
+            while (DateTime.Now < deadline && (objects.Count(o => o.Value is GenericAlarmItem) < 2 || objects.Count(o => o.Value is CompassBackend.OkValueItem) < 2 || scalars.Count == 0 || !states.Contains("VDAU mismatch Connected")))
+                Thread.Sleep(200);
+            device.Stop();
+            while (DateTime.Now < deadline && !states.Contains("VDAU mismatch Disconnected"))
                 Thread.Sleep(200);
             plugin.Stop();
 
@@ -266,7 +271,10 @@ namespace NorsaVex.ImportExport.Tests
             lock (scalars)
                 Assert.Contains(scalars, s => s.ClientHandle == "Shaft/1" && s.Value >= 0 && s.Value < 1);
             lock (states)
+            {
                 Assert.Contains("VDAU gated Connected", states);
+                Assert.Contains("VDAU mismatch Disconnected", states);
+            }
         }
     }
 }

@@ -139,8 +139,8 @@ namespace NorsaVex.ImporExport.Pdau
 
         private void DoHttpRequest()
         {
-            // A failed or throwing status check skips the whole read, so no values are published
-            // for this cycle.
+            // A failed status check skips the whole read, so no values are published for this
+            // cycle; a unit that does not answer throws, as the read below does.
             if (!CheckStatus()) return;
 
             var scalars = new List<DataObjectItem>();
@@ -241,10 +241,10 @@ namespace NorsaVex.ImporExport.Pdau
                 AlarmEnum = alarmenum.AWIPDAUCHECKSUMERROR,
                 AlrmSetEnum = AlarmSetEnum.ALACLEAR
             };
+            // A unit that does not answer throws on to Poll, which reports it disconnected.
+            DeviceObject statusResponse = statusChecker.DoStatusRequest();
             try
             {
-                DeviceObject statusResponse = statusChecker.DoStatusRequest();
-
                 // A model id mismatch makes the read be skipped. A date mismatch below only warns,
                 // and the data is still read.
                 if (statusResponse.ModelId != pdauClient.PDauModelId)

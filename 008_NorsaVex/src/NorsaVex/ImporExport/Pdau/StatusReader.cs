@@ -36,9 +36,9 @@ namespace NorsaVex.ImporExport.Pdau
         }
 
         /// <summary>
-        /// Any failure, including timeout, unreachable unit or an unexpected page, is logged and
-        /// yields a DeviceObject with empty ModelId and Date, so callers must treat empty as
-        /// unknown.
+        /// Any failure is logged. A unit that does not answer (timeout, unreachable) throws the
+        /// WebException on; an unexpected page yields a DeviceObject with empty ModelId and Date,
+        /// so callers must treat empty as unknown.
         /// </summary>
         public DeviceObject DoStatusRequest()
         {
@@ -49,6 +49,7 @@ namespace NorsaVex.ImporExport.Pdau
             catch(Exception e)
             {
                 log.Error("Error reading status from VDAU... : " + e.Message);
+                if (e is WebException) throw;
                 return new DeviceObject { ModelId = string.Empty, Date = string.Empty };
             }
         }
