@@ -86,8 +86,14 @@ namespace NorsaVex.ImportExport.Tests
         public void NewClientGetsTheChosenSetupFileAndItsTree()
         {
             var plugin = new PdauPlugin();
+            // A template folder that also holds a file that is not well-formed.
+            string broken = Path.Combine(new ResourcePaths().MonitoringTemplateDirectory, "Broken");
+            Directory.CreateDirectory(broken);
+            File.WriteAllText(Path.Combine(broken, "Broken.xml"), "<DDAUSetup>");
             WhenShown<PdauDialog>(dialog => dialog.AcceptButton.PerformClick());
-            var client = (PdauClient)plugin.CreateNewInstance();
+            PdauClient client;
+            try { client = (PdauClient)plugin.CreateNewInstance(); }
+            finally { Directory.Delete(broken, true); }
 
             Assert.Equal("VDAU-Demo", client.PDauMeasurementsetupName);
             Assert.Equal("4711", client.PDauModelId);
@@ -140,6 +146,16 @@ namespace NorsaVex.ImportExport.Tests
             second.Condition1Command.CallBack("Running", client, second, second.Condition1Command, 0);
             Assert.Same(condition, second.Condition.Single());
             Assert.Equal(10f, condition.RangeHigh);
+            // A condition saved with no channel and empty ranges has no vector and no bounds.
+            var third = TagOf(client, 3);
+            AnsweringDialogs(() => third.Condition1Command.CallBack("-", client, third, third.Condition1Command, 0), form =>
+            {
+                var dialog = form as ConditionDialog;
+                if (dialog == null) form.Close(); else dialog.ConditionName = "Stopped";
+                return dialog == null;
+            });
+            Assert.Equal(0, third.Condition.Single().Vector);
+            Assert.True(float.IsNaN(third.Condition.Single().RangeLow) && float.IsNaN(third.Condition.Single().RangeHigh));
 
             tag.LimitsCommand.CallBack(null, client, tag, tag.LimitsCommand, 4711);
             var limits = Application.OpenForms.OfType<ShowSetup>().Single();
@@ -195,6 +211,12 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal("Bearing_2", plugin.Copy(client).Name);
             plugin.OnClientRename(client, "Main");
             Assert.Equal("Main/Bearing 1/1", client.NodeFilter.Single());
+            // The rename of "Bearing" leaves the renamed copy's "Bearing 1" node, its filter root.
+            copy.FilterKey = "VDAU renamed/Bearing 1";
+            new TreeView().Nodes.Add(root);
+            WhenShown<NodeFilter>(filter => filter.DialogResult = DialogResult.OK);
+            plugin.ContextMenu(root).Single(m => m.Text == "Edit NodeFilter").PerformClick();
+            Assert.Equal(copy.FilterKey, copy.FilterNode.PdauIdKey);
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Windows.Forms;
@@ -123,9 +122,8 @@ namespace NorsaVex.ImporExport.Pdau
                     myInput = channel;
             }
 
-            // Outputs returns null for an unknown channel, so the foreach that follows throws a
-            // NullReferenceException.
-            List<ACDCOutput> outputs = Outputs(setup, myInput);
+            // Outputs returns null for an unknown channel, which has no outputs and so gives 0.
+            List<ACDCOutput> outputs = Outputs(setup, myInput) ?? new List<ACDCOutput>();
             foreach (var output in outputs)
             {
                 if ((string)output.DescriptorName == measurement)
@@ -183,14 +181,14 @@ namespace NorsaVex.ImporExport.Pdau
         }
 
         /// <summary>
-        /// Removes every key that contains the client name as a substring, so other clients whose
-        /// names contain it are removed too.
+        /// Removes the keys of the client (its name and the keys under it); other clients whose
+        /// names or channels contain it keep theirs.
         /// </summary>
         public void CleanUp(PdauClient client)
         {
             List<string> removekeys = new List<string>();
             foreach (var key in nodevalues.Keys)
-                if (key.Contains(client.Name)) removekeys.Add(key);
+                if (ImportClient.IsKeyOf(key, client.Name)) removekeys.Add(key);
 
             foreach (var key in removekeys)
                 nodevalues.Remove(key);
@@ -199,22 +197,20 @@ namespace NorsaVex.ImporExport.Pdau
         {
             List<string> removekeys = new List<string>();
             foreach (var key in nodevalues.Keys)
-                if (key.Contains(client.Name)) removekeys.Add(key);
+                if (ImportClient.IsKeyOf(key, client.Name)) removekeys.Add(key);
 
             foreach (var key in removekeys)
             {
                 var value = nodevalues[key];
                 nodevalues.Remove(key);
-                // Regex.Replace treats the client name as a pattern, so regex characters in a name
-                // change the match.
-                string newkey = Regex.Replace(key, client.Name, newName);
+                string newkey = ImportClient.Rekey(key, client.Name, newName);
                 nodevalues.Add(newkey, value);
             }
         }
         
         /// <summary>
-        /// Scans only the direct subfolders of the template directory. Files that fail to
-        /// deserialize come back as null and are skipped.
+        /// Scans only the direct subfolders of the template directory. Files that fail to parse
+        /// or deserialize come back as null and are skipped.
         /// </summary>
         public List<DDAUSetup> SearchforPdauFiles()
         {
@@ -309,17 +305,17 @@ namespace NorsaVex.ImporExport.Pdau
             // Setting XmlResolver to null keeps external entities and DTDs from being resolved
             // while the file is parsed.
             doc.XmlResolver = null;
-            doc.LoadXml(xmlLines);
             T result;
             result = default(T);
             StreamWriter writers = new StreamWriter(new MemoryStream());
             writers.AutoFlush = true;
-            writers.Write(doc.OuterXml);
-            writers.BaseStream.Position = 0;
             try
             {
-                // Any deserialization failure is logged and default(T) is returned, so callers
-                // must handle null.
+                // A file that is not well-formed or fails to deserialize is logged and default(T)
+                // is returned, so callers must handle null.
+                doc.LoadXml(xmlLines);
+                writers.Write(doc.OuterXml);
+                writers.BaseStream.Position = 0;
                 result = (T)new XmlSerializer(typeof(T)).Deserialize(writers.BaseStream);
             }
             catch
