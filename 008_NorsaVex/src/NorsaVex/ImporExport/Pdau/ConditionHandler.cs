@@ -170,15 +170,15 @@ namespace NorsaVex.ImporExport.Pdau
                     Condition.Measurement = conditionDialog.Measurement;
                     try
                     {
-                    // An unparsable value leaves the previous bound in Condition after the message
-                    // box.
+                    // An empty or unparsable value leaves that side unbounded (NaN, the unset bound
+                    // of ConditionParameter.Validate) and says so.
                     Condition.RangeHigh = float.Parse(conditionDialog.RangeHigh);
                             
                     }
                     catch
                     {
-
-                        MessageBox.Show(" bla");
+                        Condition.RangeHigh = float.NaN;
+                        MessageBox.Show(string.Format("Range high \"{0}\" is not a number: condition {1} has no high bound.", conditionDialog.RangeHigh, Condition.Name));
                     }
                     try
                     {
@@ -187,8 +187,8 @@ namespace NorsaVex.ImporExport.Pdau
                     }
                     catch
                     {
-
-                        MessageBox.Show(" bla");
+                        Condition.RangeLow = float.NaN;
+                        MessageBox.Show(string.Format("Range low \"{0}\" is not a number: condition {1} has no low bound.", conditionDialog.RangeLow, Condition.Name));
                     }
                     // Vector comes from the setup's channel and measurement, so it follows the
                     // dialog choice, not the user.
