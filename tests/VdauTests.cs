@@ -196,6 +196,8 @@ namespace NorsaVex.ImportExport.Tests
 
             foreach (var unmapped in new[] { TagOf(client, 1002), TagOf(client, 2) })
                 unmapped.Output.Identifiers[0].IdValue = unmapped.Output.Identifiers[1].IdValue = "";
+            // The unmapped row of tag 2 that a condition's Expand adds goes; tag 2 stays.
+            client.Tags = client.Tags.Concat(new[] { (PdauTag)TagOf(client, 2).Clone() }).ToArray();
             client.UpdateRate = 5;
             client.RemoteHostName = "cvm-a";
             copy.RemoteHostName = "cvm-b";

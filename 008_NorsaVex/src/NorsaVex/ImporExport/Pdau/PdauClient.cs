@@ -499,12 +499,14 @@ namespace NorsaVex.ImporExport.Pdau
                         int notDef = 0;
                         foreach (PdauTag ptag in Tags)
                         {
-                            if (ptag.PdauVector == tag.PdauVector)
+                            if (ptag.PdauVector == tag.PdauVector && (clean.Contains(ptag) ||
+                                !String.IsNullOrEmpty(ptag.NodeName) || ptag.SetupNo != 0))
                                 notDef += 1;
                         }
 
-                        // An undefined tag is dropped when another tag has its vector.
-                        if (notDef > 1)
+                        // An undefined tag is dropped when another tag with its vector stays: a
+                        // defined one, or an undefined one kept before it.
+                        if (notDef > 0)
                         {
                             continue;
                         }
