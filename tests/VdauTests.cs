@@ -58,7 +58,8 @@ namespace NorsaVex.ImportExport.Tests
 
         /// <summary>
         /// A saved configuration of one client whose first velocity is gated on a speed range the
-        /// unit is outside of, run by the server into the file exporter.
+        /// unit is outside of and of one client without tags yet, run by the server into the file
+        /// exporter.
         /// </summary>
         [Fact]
         public void ServerExportsTheUnitsValuesIntoTheFile()
@@ -71,7 +72,7 @@ namespace NorsaVex.ImportExport.Tests
             TagOf(client, 2).NodeKey = null;
             client.UpdateTags(client.Tags);
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
-            ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { client } }, file);
+            ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { client, new PdauClient { Name = "VDAU untagged" } } }, file);
 
             string text = ServerRun.ExportedText(file, dir, "/3/3/1;");
             Directory.Delete(dir, true);

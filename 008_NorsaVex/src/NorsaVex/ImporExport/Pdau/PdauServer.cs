@@ -79,7 +79,9 @@ namespace NorsaVex.ImporExport.Pdau
         private void PreCheckTagsForInvalidKeys()
         {
             // Only marks tags as invalid through ValidTagKey and never removes them, so later
-            // loops must skip tags whose ValidTagKey is false.
+            // loops must skip tags whose ValidTagKey is false. A client without tags, which Poll
+            // skips, has none to mark.
+            if (tags == null) return;
             foreach (PdauTag tag in tags)
             {
                 var nodekey = new NodeKey(tag.Setup != null ? tag.Setup.MeasurementKey : tag.NodeKey);
