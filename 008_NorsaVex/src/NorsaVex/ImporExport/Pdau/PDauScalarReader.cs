@@ -93,12 +93,14 @@ namespace NorsaVex.ImporExport.Pdau
             WebRequest request1 = WebRequest.Create(request);
             request1.Timeout = Timeout;
             response = String.Empty;
-            WebResponse response1 = request1.GetResponse();
-            Stream dataStream = response1.GetResponseStream();
-            // The response is read as ASCII, so any bytes outside ASCII become '?'.
-            var reader = new StreamReader(dataStream, Encoding.ASCII);
-            response = reader.ReadToEnd();
-            response1.Close();
+            // The response is closed also when reading it fails, so its connection is released.
+            using (WebResponse response1 = request1.GetResponse())
+            {
+                Stream dataStream = response1.GetResponseStream();
+                // The response is read as ASCII, so any bytes outside ASCII become '?'.
+                var reader = new StreamReader(dataStream, Encoding.ASCII);
+                response = reader.ReadToEnd();
+            }
             List<string> contents = GetContents(response, TdPattern);
             return Parseresponse(contents);
         }

@@ -63,11 +63,12 @@ namespace NorsaVex.ImporExport.Pdau
             req.Timeout = Timeout;
 
             response = string.Empty;
-            WebResponse resp = req.GetResponse();
-
-            Stream answer = resp.GetResponseStream();
-            response = new StreamReader(answer, Encoding.ASCII).ReadToEnd();
-            resp.Close();
+            // The response is closed also when reading it fails, so its connection is released.
+            using (WebResponse resp = req.GetResponse())
+            {
+                Stream answer = resp.GetResponseStream();
+                response = new StreamReader(answer, Encoding.ASCII).ReadToEnd();
+            }
 
             List<string> tableContents = GetContents(response, TdPattern);
 
