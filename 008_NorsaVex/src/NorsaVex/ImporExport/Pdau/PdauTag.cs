@@ -93,9 +93,7 @@ namespace NorsaVex.ImporExport.Pdau
             PdauVector = info.GetInt32("PdauVector");
             Setup = (DisplayValue)info.GetValue("Setup", typeof(DisplayValue));
             Limits = (ScalarLimits)info.GetValue("Limits", typeof(ScalarLimits));
-            // DeadBand is saved as a double but read back with GetSingle, so a restored value can
-            // lose precision against the saved one.
-            DeadBand = info.GetSingle("DeadBand");
+            DeadBand = info.GetDouble("DeadBand");
             Measurement = info.GetString("Measurement");
             PhysicalParameter = info.GetString("PhysicalParameter");
             Unit = info.GetString("Unit");
@@ -233,9 +231,8 @@ namespace NorsaVex.ImporExport.Pdau
             t.PhysicalParameter = string.Empty;
 
             t.InitCommands();
-            // This clears IsExtended on the source tag, not on the clone; the clone keeps the
-            // value it copied.
-            IsExtended = false;
+            // The clone is a new row that has not been expanded; the source keeps its flag.
+            t.IsExtended = false;
             return t;
         }
 
