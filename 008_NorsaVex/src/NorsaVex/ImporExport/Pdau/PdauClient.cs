@@ -786,7 +786,7 @@ namespace NorsaVex.ImporExport.Pdau
         [GuiHidden]
         public bool SetupDefined
         {
-            // Forces AllSetup to be evaluated, which throws if Tags is null.
+            // Forces AllSetup to be evaluated; a client without tags has none.
             get { return (AllSetup.Length > 0); ; }
         }
 
@@ -829,7 +829,7 @@ namespace NorsaVex.ImporExport.Pdau
             get
             {
 
-                return (from tag in this.Tags.Cast<PdauTag>() where (tag.Setup != null) select tag.Setup).ToArray();
+                return (from tag in (this.Tags ?? new MeasurementTag[0]).Cast<PdauTag>() where (tag.Setup != null) select tag.Setup).ToArray();
             }
         }
 
