@@ -140,6 +140,7 @@ namespace NorsaVex.ImporExport.Pdau
         pdauServer.ResetConnection();
         pdauServer.ConnectionChanged -= ServerConnectionChanged;
         pdauServer.DataChangedCallBack -= ServerDataChangedCallBack;
+        pdauServer.DataObjectChangedCallBack -= ServerDataObjectChangedCallBack;
       }
       if (instances.ContainsKey(client)) instances.Remove(client);
       names.Remove(client.Name);
@@ -359,11 +360,11 @@ namespace NorsaVex.ImporExport.Pdau
           vlist.AddRange(((i as PdauClient)).Validate());
           // The first non-empty host name becomes the reference. Every Pdau client that differs
           // from it adds one message. The database name is checked the same way.
-          if (hostname == string.Empty) hostname = (i as PdauClient).RemoteHostName;
-          if (hostname != string.Empty && (i as PdauClient).RemoteHostName != hostname)
+          if (string.IsNullOrEmpty(hostname)) hostname = (i as PdauClient).RemoteHostName;
+          if (!string.IsNullOrEmpty(hostname) && (i as PdauClient).RemoteHostName != hostname)
             vlist.Add(string.Format("RemoteHostName must be the same for all Vdau import clients: {0} is different.", i.Name));
-          if (databasename == string.Empty) databasename = (i as PdauClient).RemoteDatabaseName;
-          if (databasename != string.Empty && (i as PdauClient).RemoteDatabaseName != databasename)
+          if (string.IsNullOrEmpty(databasename)) databasename = (i as PdauClient).RemoteDatabaseName;
+          if (!string.IsNullOrEmpty(databasename) && (i as PdauClient).RemoteDatabaseName != databasename)
             vlist.Add(string.Format("RemoteDatabaseName must be the same for all Vdau import clients: {0} is different.", i.Name));
         }
       }
