@@ -58,7 +58,8 @@ namespace NorsaVex.ImportExport.Tests
 
         /// <summary>
         /// A saved configuration of one client whose first velocity is gated on a speed range the
-        /// unit is outside of, run by the server into the file exporter.
+        /// unit is outside of and of one client without tags yet, run by the server into the file
+        /// exporter.
         /// </summary>
         [Fact]
         public void ServerExportsTheUnitsValuesIntoTheFile()
@@ -71,7 +72,7 @@ namespace NorsaVex.ImportExport.Tests
             TagOf(client, 2).NodeKey = null;
             client.UpdateTags(client.Tags);
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
-            ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { client } }, file);
+            ClientSetup.SaveBinaryDocument(new ImportExportDefinition { VersionId = "1", Exporter = exporter, Importers = new List<ImportClient> { client, new PdauClient { Name = "VDAU untagged" } } }, file);
 
             string text = ServerRun.ExportedText(file, dir, "/3/3/1;");
             Directory.Delete(dir, true);
@@ -86,8 +87,14 @@ namespace NorsaVex.ImportExport.Tests
         public void NewClientGetsTheChosenSetupFileAndItsTree()
         {
             var plugin = new PdauPlugin();
+            // A template folder that also holds a file that is not well-formed.
+            string broken = Path.Combine(new ResourcePaths().MonitoringTemplateDirectory, "Broken");
+            Directory.CreateDirectory(broken);
+            File.WriteAllText(Path.Combine(broken, "Broken.xml"), "<DDAUSetup>");
             WhenShown<PdauDialog>(dialog => dialog.AcceptButton.PerformClick());
-            var client = (PdauClient)plugin.CreateNewInstance();
+            PdauClient client;
+            try { client = (PdauClient)plugin.CreateNewInstance(); }
+            finally { Directory.Delete(broken, true); }
 
             Assert.Equal("VDAU-Demo", client.PDauMeasurementsetupName);
             Assert.Equal("4711", client.PDauModelId);
@@ -140,6 +147,16 @@ namespace NorsaVex.ImportExport.Tests
             second.Condition1Command.CallBack("Running", client, second, second.Condition1Command, 0);
             Assert.Same(condition, second.Condition.Single());
             Assert.Equal(10f, condition.RangeHigh);
+            // A condition saved with no channel and empty ranges has no vector and no bounds.
+            var third = TagOf(client, 3);
+            AnsweringDialogs(() => third.Condition1Command.CallBack("-", client, third, third.Condition1Command, 0), form =>
+            {
+                var dialog = form as ConditionDialog;
+                if (dialog == null) form.Close(); else dialog.ConditionName = "Stopped";
+                return dialog == null;
+            });
+            Assert.Equal(0, third.Condition.Single().Vector);
+            Assert.True(float.IsNaN(third.Condition.Single().RangeLow) && float.IsNaN(third.Condition.Single().RangeHigh));
 
             tag.LimitsCommand.CallBack(null, client, tag, tag.LimitsCommand, 4711);
             var limits = Application.OpenForms.OfType<ShowSetup>().Single();
@@ -180,6 +197,8 @@ namespace NorsaVex.ImportExport.Tests
 
             foreach (var unmapped in new[] { TagOf(client, 1002), TagOf(client, 2) })
                 unmapped.Output.Identifiers[0].IdValue = unmapped.Output.Identifiers[1].IdValue = "";
+            // The unmapped row of tag 2 that a condition's Expand adds goes; tag 2 stays.
+            client.Tags = client.Tags.Concat(new[] { (PdauTag)TagOf(client, 2).Clone() }).ToArray();
             client.UpdateRate = 5;
             client.RemoteHostName = "cvm-a";
             copy.RemoteHostName = "cvm-b";
@@ -195,6 +214,12 @@ namespace NorsaVex.ImportExport.Tests
             Assert.Equal("Bearing_2", plugin.Copy(client).Name);
             plugin.OnClientRename(client, "Main");
             Assert.Equal("Main/Bearing 1/1", client.NodeFilter.Single());
+            // The rename of "Bearing" leaves the renamed copy's "Bearing 1" node, its filter root.
+            copy.FilterKey = "VDAU renamed/Bearing 1";
+            new TreeView().Nodes.Add(root);
+            WhenShown<NodeFilter>(filter => filter.DialogResult = DialogResult.OK);
+            plugin.ContextMenu(root).Single(m => m.Text == "Edit NodeFilter").PerformClick();
+            Assert.Equal(copy.FilterKey, copy.FilterNode.PdauIdKey);
         }
 
         [Fact]
@@ -222,7 +247,8 @@ namespace NorsaVex.ImportExport.Tests
         }
 
         /// <summary>
-        /// One run of three clients on the unit: one whose model id differs, one whose second
+        /// One run of three clients on the unit: one whose model id differs (polled each second and
+        /// reported disconnected once the unit stops answering), one whose second
         /// velocity is gated on a speed range the unit is in (a range it is outside of is
         /// ServerExportsTheUnitsValuesIntoTheFile's) and on a sensor that is OK, and one sending
         /// random test values.
@@ -232,6 +258,7 @@ namespace NorsaVex.ImportExport.Tests
         {
             var mismatch = Client("VDAU mismatch");
             mismatch.PDauModelId = "1234";
+            mismatch.UpdateRate = 1;
             var gated = Client("VDAU gated");
             TagOf(gated, 2).Condition = new[] { new ConditionParameter { Name = "Running", Channel = "Shaft", Measurement = "Speed", Vector = 3, RangeLow = 20, RangeHigh = 40 },
                 new ConditionParameter { Name = "Bearing OK", Channel = "Bearing 1", Measurement = "Sensor OK", Vector = PdauObjects.Instance.GetVector(gated.ObjectModel, "Bearing 1", "Sensor OK"), RangeLow = 1, RangeHigh = 3 } };
@@ -247,7 +274,10 @@ namespace NorsaVex.ImportExport.Tests
             plugin.Initialize(new ImportExportDefinition { Importers = new List<ImportClient> { mismatch, gated, random } }, true);
             // The first poll of each client comes 5 s after the start.
             var deadline = DateTime.Now.AddSeconds(30);
-            while (DateTime.Now < deadline && (objects.Count(o => o.Value is GenericAlarmItem) < 2 || objects.Count(o => o.Value is CompassBackend.OkValueItem) < 2 || scalars.Count == 0))
+            while (DateTime.Now < deadline && (objects.Count(o => o.Value is GenericAlarmItem) < 2 || objects.Count(o => o.Value is CompassBackend.OkValueItem) < 2 || scalars.Count == 0 || !states.Contains("VDAU mismatch Connected")))
+                Thread.Sleep(200);
+            device.Stop();
+            while (DateTime.Now < deadline && !states.Contains("VDAU mismatch Disconnected"))
                 Thread.Sleep(200);
             plugin.Stop();
 
@@ -266,7 +296,10 @@ namespace NorsaVex.ImportExport.Tests
             lock (scalars)
                 Assert.Contains(scalars, s => s.ClientHandle == "Shaft/1" && s.Value >= 0 && s.Value < 1);
             lock (states)
+            {
                 Assert.Contains("VDAU gated Connected", states);
+                Assert.Contains("VDAU mismatch Disconnected", states);
+            }
         }
     }
 }

@@ -499,12 +499,14 @@ namespace NorsaVex.ImporExport.Pdau
                         int notDef = 0;
                         foreach (PdauTag ptag in Tags)
                         {
-                            if (ptag.PdauVector == tag.PdauVector)
+                            if (ptag.PdauVector == tag.PdauVector && (clean.Contains(ptag) ||
+                                !String.IsNullOrEmpty(ptag.NodeName) || ptag.SetupNo != 0))
                                 notDef += 1;
                         }
 
-                        // An undefined tag is dropped when another tag has its vector.
-                        if (notDef > 1)
+                        // An undefined tag is dropped when another tag with its vector stays: a
+                        // defined one, or an undefined one kept before it.
+                        if (notDef > 0)
                         {
                             continue;
                         }
@@ -784,7 +786,7 @@ namespace NorsaVex.ImporExport.Pdau
         [GuiHidden]
         public bool SetupDefined
         {
-            // Forces AllSetup to be evaluated, which throws if Tags is null.
+            // Forces AllSetup to be evaluated; a client without tags has none.
             get { return (AllSetup.Length > 0); ; }
         }
 
@@ -827,7 +829,7 @@ namespace NorsaVex.ImporExport.Pdau
             get
             {
 
-                return (from tag in this.Tags.Cast<PdauTag>() where (tag.Setup != null) select tag.Setup).ToArray();
+                return (from tag in (this.Tags ?? new MeasurementTag[0]).Cast<PdauTag>() where (tag.Setup != null) select tag.Setup).ToArray();
             }
         }
 
