@@ -68,8 +68,8 @@ namespace NorsaVex.ImportExport.Tests
             var def = new ImportExportDefinition
             {
                 Exporter = exporter,
-                // An OPC client that has no tags yet has no measurement setups to serve.
-                Importers = new List<ImportClient> { new CompassSampleClient { Name = "pump", RequiredImportType = typeof(TestImportPlugin) }, new OpcClientModule.OpcDaClient { Name = "new" } }
+                // OPC and Modbus clients that have no tags yet have no measurement setups to serve.
+                Importers = new List<ImportClient> { new CompassSampleClient { Name = "pump", RequiredImportType = typeof(TestImportPlugin) }, new OpcClientModule.OpcDaClient { Name = "new" }, new Modbus.ModbusClient { Name = "new2" } }
             };
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             ClientSetup.SaveBinaryDocument(def, file);

@@ -120,8 +120,9 @@ namespace NorsaVex.ImportExport.Modbus
 
         public DisplayValue[] AllSetup
         {
-            // Every tag must be a ModbusMeasurementTag, or Cast throws InvalidCastException.
-            get { return Tags.Cast<ModbusMeasurementTag>().Where(tag => tag.Setup != null).Select(tag => tag.Setup).ToArray(); }
+            // Every tag must be a ModbusMeasurementTag, or Cast throws InvalidCastException. A
+            // client without tags has none.
+            get { return (Tags ?? new MeasurementTag[0]).Cast<ModbusMeasurementTag>().Where(tag => tag.Setup != null).Select(tag => tag.Setup).ToArray(); }
         }
 
         #endregion NonSerialized
@@ -244,11 +245,12 @@ namespace NorsaVex.ImportExport.Modbus
         public ClientCommand ClearDb { get; set; }
 
         /// <summary>
-        /// Returns the first tag setup whose measurement key matches, or null if none does.
+        /// Returns the first tag setup whose measurement key matches, or null if none does, also
+        /// while Tags is null.
         /// </summary>
         public DisplayValue Setup(string nodeKey)
         {
-            foreach (ModbusMeasurementTag tag in Tags)
+            foreach (ModbusMeasurementTag tag in Tags ?? new MeasurementTag[0])
             {
                 if (tag.Setup != null && tag.Setup.MeasurementKey == nodeKey)
                     return tag.Setup;
