@@ -179,6 +179,10 @@ namespace NorsaVex.ImportExport.Tests
                 Assert.Equal(new object[] { true, "cvm:1", "Demo", "Pump 1 DE", "Running", 2 }, decode(lines[4]));
                 Assert.Equal(new object[] { false, "", "", "", "", -1 }, decode(lines[5]));
                 Assert.Equal(0, decode("a;b;c;d;x")[5]);
+
+                // A file that cannot be created is reported instead of ending the export.
+                WhenShown<Form>(box => box.Close());
+                new FileHandler().SaveCSVLines(Path.Combine(file, "list.csv"), lines);
             }
             finally { File.Delete(file); }
         }

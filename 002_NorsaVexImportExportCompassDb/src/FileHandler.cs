@@ -12,11 +12,12 @@ namespace NorsaVex.ImportExport.CompassDb
 
         /// <summary>
         /// The file holds a header block, then the given lines, then a footer block. If
-        /// CreateExportFile failed, stream can be unset or left from an earlier call.
+        /// CreateExportFile failed, it has told the user and nothing is written.
         /// </summary>
         public void SaveCSVLines(string fileName, IEnumerable<string> items)
         {
             CreateExportFile(fileName);
+            if (stream == null) return;
 
               foreach(var item in items)
                 stream.WriteLine(item);
@@ -47,9 +48,10 @@ namespace NorsaVex.ImportExport.CompassDb
                 stream.WriteLine("### Compass Export CSV File");
                 stream.WriteLine("###");
             }
-            catch
+            catch (Exception e)
             {
-                // Do nothing here, but customize as needed by the UI.
+                stream = null;
+                MessageBox.Show("The csv file could not be created: " + e.Message);
             }
         }
 
