@@ -107,6 +107,7 @@ namespace NorsaVex.ImportExport.Tests
                 Assert.Equal(server.Cvm, client.CVM);
                 Assert.True(client.ClassicDb);
                 Assert.Equal(InputType.SoapRequest, client.Input);
+                Assert.False(client.SetupDefined);
                 Assert.Equal(string.Format("http://{0}/cgi-bin/compass_ie/3.6/plotServer", server.Cvm), client.Service);
                 Assert.Equal("Demo", CompassBackend.Instance.GetDatabases(server.Cvm).Single().DBName);
                 WhenShown<Form>(box => box.Close());

@@ -723,7 +723,7 @@ namespace NorsaVex.ImportExport.CompassDb
 
         public DisplayValue Setup(string nodeKey)
         {
-            foreach (DbMeasurementTag tag in Tags)
+            foreach (DbMeasurementTag tag in Tags ?? new MeasurementTag[0])
             {
                 if (tag.Setup != null && tag.Setup.MeasurementKey == nodeKey) return tag.Setup;
             }
@@ -735,7 +735,7 @@ namespace NorsaVex.ImportExport.CompassDb
             get
             {
                 List<DisplayValue> setups = new List<DisplayValue>();
-                foreach (DbMeasurementTag tag in Tags)
+                foreach (DbMeasurementTag tag in Tags ?? new MeasurementTag[0])
                 {
                     if (tag.Setup != null) setups.Add(tag.Setup);
                 }
