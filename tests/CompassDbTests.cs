@@ -201,6 +201,8 @@ namespace NorsaVex.ImportExport.Tests
                 var copy = (CompassClient)main.Copy(client);
                 Assert.Equal("Demo_1", copy.Name);
                 Assert.Equal(client.Service, copy.Service);
+                copy.UpdateTags(client.Tags);
+                Assert.Equal(client.Tags, copy.Tags);
                 copy.UpdateRate = 601;
                 copy.CVM = null;
                 Assert.Equal(2, main.Validate(new List<ImportClient> { copy }).Count);

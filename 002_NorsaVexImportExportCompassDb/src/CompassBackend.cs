@@ -626,7 +626,7 @@ namespace NorsaVex.ImportExport.CompassDb
                 }
                 Tags = updatedtags.ToArray();
             }
-            else base.UpdateTags(Tags);
+            else base.UpdateTags(measTags);
         }
 
         public List<string> Validate()
