@@ -222,6 +222,17 @@ namespace NorsaVex.ImportExport.Tests
                     Assert.Equal(client.Tags.Length, loaded.Tags.Length);
                     Assert.Equal(((DbMeasurementTag)client.Tags[1]).Setup.MeasurementKey, ((DbMeasurementTag)loaded.Tags[1]).Setup.MeasurementKey);
                     Assert.Empty(loaded.Validate());
+                    Assert.True(loaded.Equals(client));
+                    // As in a session that never reached the server: no machine-state enum of its own.
+                    CompassBackend.Instance.MSEnumTable.Remove(server.Cvm);
+                    Assert.Empty(loaded.Validate());
+                    AnsweringDialogs(() => main.ContextMenu(root).Single(m => m.Text.StartsWith("Export")).PerformClick(), f => Answer(f, file + ".csv"));
+                    AnsweringDialogs(() => main.ContextMenu(root).Single(m => m.Text.StartsWith("Import")).PerformClick(), f =>
+                    {
+                        if (f is Filter) f.DialogResult = DialogResult.OK;
+                        return f is Filter || Answer(f, file + ".csv");
+                    });
+                    Assert.Contains(client.Tags, t => ((DbMeasurementTag)t).Setup.MeasurementKey == server.Cvm + "/Demo/11/3/2");
 
                     main.Cleanup(client);
                     Assert.False(CompassBackend.Instance.ClientExist(client.InfoKey));
@@ -230,7 +241,7 @@ namespace NorsaVex.ImportExport.Tests
                     var loadedSecond = (CompassClient)((ImportExportDefinition)ClientSetup.LoadBinaryDocument(file)).Importers.Single();
                     Assert.NotEmpty(main.GetClientHierachi(loadedSecond).Nodes);
                 }
-                finally { File.Delete(file); }
+                finally { File.Delete(file); File.Delete(file + ".csv"); }
 
                 Assert.Equal("Demo", main.CreateNewInstance(server.Cvm, "Demo").Name);
             }

@@ -676,9 +676,8 @@ namespace NorsaVex.ImportExport.CompassDb
         }
 
         /// <summary>
-        /// Compares fields by reflection, then tag sets. The Tags.Equals step is a reference
-        /// comparison of arrays, so two separate arrays already count as unequal before the count
-        /// and membership checks run.
+        /// Compares fields by reflection, then tag sets. The same array is equal at once; separate
+        /// arrays are equal when they have the same count and each tag has a match by Input.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -692,8 +691,8 @@ namespace NorsaVex.ImportExport.CompassDb
                 if (changed) return false;
                 if ((Tags != null && comp.Tags == null) || (Tags == null && comp.Tags != null)) return false;
                 if (Tags != null && comp.Tags != null)
-                    if (!Tags.Equals(comp.Tags))
-                        return false;
+                    if (Tags.Equals(comp.Tags))
+                        return true;
                 if (Tags == null && comp.Tags == null) return true;
                 if (Tags != null && comp.Tags != null)
                 {
@@ -835,8 +834,7 @@ namespace NorsaVex.ImportExport.CompassDb
         }
         /// <summary>
         /// Prefers the enum built for this tag's server. If that server's version was never
-        /// initialized, the dictionary indexer throws KeyNotFoundException rather than falling
-        /// back.
+        /// initialized, it falls back to the base enum.
         /// </summary>
         public override Type GetRuntimeEnum(string typeName)
         {
@@ -845,7 +843,7 @@ namespace NorsaVex.ImportExport.CompassDb
             if (measTag != null && measTag.Setup != null)
             {
                 string cvm = new NodeKey(measTag.Setup.KeyIdentifier).Server;
-                runtime = CompassBackend.Instance.MSEnumTable[cvm];
+                CompassBackend.Instance.MSEnumTable.TryGetValue(cvm, out runtime);
             }
             if (runtime != null) return runtime;
             return base.GetRuntimeEnum(typeName);

@@ -638,9 +638,9 @@ namespace NorsaVex.ImportExport.CompassDb
                             else
                             {
                                 // The machine state text is parsed against the enum registered for
-                                // its server, falling back to MachineState when none is
+                                // its server, falling back to GenericMachineStateType when none is
                                 // registered.
-                                var enumtype = CompassBackend.Instance.MSEnumTable.ContainsKey(exportrent.Server) ? CompassBackend.Instance.MSEnumTable[exportrent.Server] : typeof(MachineState);
+                                var enumtype = CompassBackend.Instance.MSEnumTable.ContainsKey(exportrent.Server) ? CompassBackend.Instance.MSEnumTable[exportrent.Server] : typeof(IOCore.GenericMachineStateType);
 
                                 try
                                 {
