@@ -367,6 +367,8 @@ namespace NorsaVex.ImportExport.Tests
                 List<string> names = states.GetUserDefinedNames(server.Cvm);
                 Assert.Equal(new[] { "Stopped", "Turning", "RunUp", "Running", "CoastDown", "Otherwise", "AllStates", "(Invalid)", "(Primary)" }, names);
                 Assert.Equal("U", states.ShortName(2));
+                new MachineState();
+                Assert.Equal("AllStates", states.AsString(6));
             }
             Assert.Equal(9, states.GetUserDefinedNames("127.0.0.1:" + CompassServerProcess.FreePort()).Count);
         }

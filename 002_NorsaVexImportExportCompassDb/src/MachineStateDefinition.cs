@@ -44,11 +44,11 @@ namespace NorsaVex.ImportExport.CompassDb
       /// </summary>
       const int NameCount = 9;
       /// <summary>
-      /// Both tables are static but rebuilt by every constructor call, so creating a new
-      /// MachineState discards names previously loaded from a server.
+      /// Each instance builds its own tables, so creating a new MachineState keeps the names
+      /// another instance loaded from a server.
       /// </summary>
-      static Hashtable UserDefinedNames;
-      static Hashtable UserShortNames;
+      Hashtable UserDefinedNames;
+      Hashtable UserShortNames;
 
       /// <summary>
       /// Instanciate a machine state. It will initialize the enumartion etc.
