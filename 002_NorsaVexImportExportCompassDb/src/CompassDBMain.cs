@@ -764,13 +764,14 @@ namespace NorsaVex.ImportExport.CompassDb
             {
                 dbInstance = dBinstance;
                 this.parent = parent;
-                // The first poll comes one period after construction, once the host has wired the
-                // events. Poll returns early only while Tags is null or empty. UpdateRate is in
-                // seconds, so the default of 30 gives a 30000 ms period.
-                pollTimer = new System.Threading.Timer(Poll, null, dBinstance.UpdateRate * 1000, dBinstance.UpdateRate * 1000);
                 request = dBinstance.Service;
                 reader = new DBreader(dbInstance);
                 Running = false;
+                // The timer starts last, once reader and Running are set. The first poll comes one
+                // period after construction, once the host has wired the events. Poll returns early
+                // only while Tags is null or empty. UpdateRate is in seconds, so the default of 30
+                // gives a 30000 ms period.
+                pollTimer = new System.Threading.Timer(Poll, null, dBinstance.UpdateRate * 1000, dBinstance.UpdateRate * 1000);
             }
 
             public event IOCore.ConnectEventHandler ConnectionChanged;
