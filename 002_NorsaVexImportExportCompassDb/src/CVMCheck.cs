@@ -96,13 +96,13 @@ namespace NorsaVex.ImportExport.CompassDb
                     foreach (string versionLine in versionLines)
                     {
                         string[] versions = versionLine.Split('.');
-                        // Any space-separated token with exactly three dot-separated parts counts
-                        // as a version, and the last such token on the page wins. A part that is
-                        // not an integer makes int.Parse throw; callers catch this.
-                        if (versions.Length == 3)
+                        // Any space-separated token with exactly three dot-separated integer parts
+                        // counts as a version, and the last such token on the page wins. Other
+                        // tokens are skipped, so the rest of the page is still checked.
+                        int major, minor, build;
+                        if (versions.Length == 3 && int.TryParse(versions[0], out major) && int.TryParse(versions[1], out minor) && int.TryParse(versions[2], out build))
                         {
-                            correctVersion = new Version(int.Parse(versions[0]), int.Parse(versions[1]),
-                                                         int.Parse(versions[2]));
+                            correctVersion = new Version(major, minor, build);
                             // Only major and minor are kept, so "6.14.2" gives "6.14".
                             versionId = correctVersion.Major + "." + correctVersion.Minor;
                         }

@@ -525,10 +525,9 @@ namespace NorsaVex.ImportExport.CompassDb
         {
             if (isBig)
             {
-                // These restore values must match the designer layout of treeView1; groupBox1
-                // comes back 299 wide, not the designer's 307.
+                // These restore values must match the designer layout of groupBox1 and treeView1.
                 groupBox1.Location = new Point(7, 7);
-                groupBox1.Size = new Size(299, 140);
+                groupBox1.Size = new Size(307, 140);
                 treeView1.Location = new Point(14, 19);
                 treeView1.Size = new Size(276, 115);
                 isBig = false;

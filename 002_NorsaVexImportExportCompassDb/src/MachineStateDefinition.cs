@@ -146,9 +146,8 @@ namespace NorsaVex.ImportExport.CompassDb
       /// <returns>returns true if the id is illegal otherwise return false</returns>
       bool illegal(int index)
       {
-	 // The upper test uses greater-than, so index equal to NameCount (9) passes as legal and is
-	 // then handled by Enum.Parse on the value 9.
-	 return index<0 || index>NameCount;
+	 // The legal indexes are 0 to NameCount-1 (8).
+	 return index<0 || index>=NameCount;
       }
 
 

@@ -105,8 +105,8 @@ namespace NorsaVex.ImportExport.CompassDb
     /// <returns>A time string with the format</returns>
     public static string Format2String(DateTime dt, string formatstring)
     {
-	// Uses the current culture, which can change separators such as ':' in custom formats.
-	return dt.ToString(formatstring);
+	// The invariant culture keeps the fixed format's calendar and separators under any culture.
+	return dt.ToString(formatstring, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>
