@@ -107,6 +107,7 @@ namespace NorsaVex.ImportExport.Tests
                 Assert.Equal(server.Cvm, client.CVM);
                 Assert.True(client.ClassicDb);
                 Assert.Equal(InputType.SoapRequest, client.Input);
+                Assert.False(client.SetupDefined);
                 Assert.Equal(string.Format("http://{0}/cgi-bin/compass_ie/3.6/plotServer", server.Cvm), client.Service);
                 Assert.Equal("Demo", CompassBackend.Instance.GetDatabases(server.Cvm).Single().DBName);
                 WhenShown<Form>(box => box.Close());
@@ -179,6 +180,10 @@ namespace NorsaVex.ImportExport.Tests
                 Assert.Equal(new object[] { true, "cvm:1", "Demo", "Pump 1 DE", "Running", 2 }, decode(lines[4]));
                 Assert.Equal(new object[] { false, "", "", "", "", -1 }, decode(lines[5]));
                 Assert.Equal(0, decode("a;b;c;d;x")[5]);
+
+                // A file that cannot be created is reported instead of ending the export.
+                WhenShown<Form>(box => box.Close());
+                new FileHandler().SaveCSVLines(Path.Combine(file, "list.csv"), lines);
             }
             finally { File.Delete(file); }
         }
@@ -196,6 +201,8 @@ namespace NorsaVex.ImportExport.Tests
                 var copy = (CompassClient)main.Copy(client);
                 Assert.Equal("Demo_1", copy.Name);
                 Assert.Equal(client.Service, copy.Service);
+                copy.UpdateTags(client.Tags);
+                Assert.Equal(client.Tags, copy.Tags);
                 copy.UpdateRate = 601;
                 copy.CVM = null;
                 Assert.Equal(2, main.Validate(new List<ImportClient> { copy }).Count);
@@ -215,6 +222,17 @@ namespace NorsaVex.ImportExport.Tests
                     Assert.Equal(client.Tags.Length, loaded.Tags.Length);
                     Assert.Equal(((DbMeasurementTag)client.Tags[1]).Setup.MeasurementKey, ((DbMeasurementTag)loaded.Tags[1]).Setup.MeasurementKey);
                     Assert.Empty(loaded.Validate());
+                    Assert.True(loaded.Equals(client));
+                    // As in a session that never reached the server: no machine-state enum of its own.
+                    CompassBackend.Instance.MSEnumTable.Remove(server.Cvm);
+                    Assert.Empty(loaded.Validate());
+                    AnsweringDialogs(() => main.ContextMenu(root).Single(m => m.Text.StartsWith("Export")).PerformClick(), f => Answer(f, file + ".csv"));
+                    AnsweringDialogs(() => main.ContextMenu(root).Single(m => m.Text.StartsWith("Import")).PerformClick(), f =>
+                    {
+                        if (f is Filter) f.DialogResult = DialogResult.OK;
+                        return f is Filter || Answer(f, file + ".csv");
+                    });
+                    Assert.Contains(client.Tags, t => ((DbMeasurementTag)t).Setup.MeasurementKey == server.Cvm + "/Demo/11/3/2");
 
                     main.Cleanup(client);
                     Assert.False(CompassBackend.Instance.ClientExist(client.InfoKey));
@@ -223,7 +241,7 @@ namespace NorsaVex.ImportExport.Tests
                     var loadedSecond = (CompassClient)((ImportExportDefinition)ClientSetup.LoadBinaryDocument(file)).Importers.Single();
                     Assert.NotEmpty(main.GetClientHierachi(loadedSecond).Nodes);
                 }
-                finally { File.Delete(file); }
+                finally { File.Delete(file); File.Delete(file + ".csv"); }
 
                 Assert.Equal("Demo", main.CreateNewInstance(server.Cvm, "Demo").Name);
             }
@@ -349,6 +367,8 @@ namespace NorsaVex.ImportExport.Tests
                 List<string> names = states.GetUserDefinedNames(server.Cvm);
                 Assert.Equal(new[] { "Stopped", "Turning", "RunUp", "Running", "CoastDown", "Otherwise", "AllStates", "(Invalid)", "(Primary)" }, names);
                 Assert.Equal("U", states.ShortName(2));
+                new MachineState();
+                Assert.Equal("AllStates", states.AsString(6));
             }
             Assert.Equal(9, states.GetUserDefinedNames("127.0.0.1:" + CompassServerProcess.FreePort()).Count);
         }

@@ -44,11 +44,11 @@ namespace NorsaVex.ImportExport.CompassDb
       /// </summary>
       const int NameCount = 9;
       /// <summary>
-      /// Both tables are static but rebuilt by every constructor call, so creating a new
-      /// MachineState discards names previously loaded from a server.
+      /// Each instance builds its own tables, so creating a new MachineState keeps the names
+      /// another instance loaded from a server.
       /// </summary>
-      static Hashtable UserDefinedNames;
-      static Hashtable UserShortNames;
+      Hashtable UserDefinedNames;
+      Hashtable UserShortNames;
 
       /// <summary>
       /// Instanciate a machine state. It will initialize the enumartion etc.
@@ -146,9 +146,8 @@ namespace NorsaVex.ImportExport.CompassDb
       /// <returns>returns true if the id is illegal otherwise return false</returns>
       bool illegal(int index)
       {
-	 // The upper test uses greater-than, so index equal to NameCount (9) passes as legal and is
-	 // then handled by Enum.Parse on the value 9.
-	 return index<0 || index>NameCount;
+	 // The legal indexes are 0 to NameCount-1 (8).
+	 return index<0 || index>=NameCount;
       }
 
 
