@@ -68,8 +68,8 @@ namespace NorsaVex.ImportExport.Tests
             var def = new ImportExportDefinition
             {
                 Exporter = exporter,
-                // OPC and Modbus clients that have no tags yet have no measurement setups to serve.
-                Importers = new List<ImportClient> { new CompassSampleClient { Name = "pump", RequiredImportType = typeof(TestImportPlugin) }, new OpcClientModule.OpcDaClient { Name = "new" }, new Modbus.ModbusClient { Name = "new2" } }
+                // OPC, Modbus and VDAU clients that have no tags yet have no measurement setups to serve.
+                Importers = new List<ImportClient> { new CompassSampleClient { Name = "pump", RequiredImportType = typeof(TestImportPlugin) }, new OpcClientModule.OpcDaClient { Name = "new" }, new Modbus.ModbusClient { Name = "new2" }, new ImporExport.Pdau.PdauClient { Name = "new3" } }
             };
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".cxport");
             ClientSetup.SaveBinaryDocument(def, file);

@@ -809,12 +809,12 @@ namespace NorsaVex.ImporExport.Pdau
         }
 
         /// <summary>
-        /// Returns the first tag setup whose measurement key matches, or null if there is none.
-        /// Tags must not be null.
+        /// Returns the first tag setup whose measurement key matches, or null if there is none,
+        /// also while Tags is null.
         /// </summary>
         public DisplayValue Setup(string nodeKey)
         {
-            foreach (PdauTag tag in this.Tags)
+            foreach (PdauTag tag in this.Tags ?? new MeasurementTag[0])
             {
                 if (tag.Setup != null)
                     if (tag.Setup.MeasurementKey == nodeKey)
