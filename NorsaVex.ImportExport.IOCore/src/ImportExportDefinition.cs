@@ -29,7 +29,7 @@ namespace NorsaVex.ImportExport.IOCore
 
         public ImportExportDefinition(SerializationInfo info, StreamingContext context)
         {
-            VersionId = (string)info.GetString("VersionId");
+            VersionId = info.GetString("VersionId");
 
             try
             {
@@ -50,7 +50,7 @@ namespace NorsaVex.ImportExport.IOCore
             }
             try
             {
-                Validated = (bool)info.GetBoolean("Validated");
+                Validated = info.GetBoolean("Validated");
             }
             catch (Exception)
             {

@@ -43,7 +43,7 @@ namespace NorsaVex.ImportExport
             var currentProcessFriendlyName = AppDomain.CurrentDomain.FriendlyName;
             // The file name joins correctly with or without a trailing separator. For example,
             // "C:\App" and "C:\App\" both give "C:\App\ImportExport.dll.config".
-            string basepath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase as String;
+            string basepath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
             // The chained assignment also writes this path into the AppDomain setup information.
             configMap.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile = System.IO.Path.Combine(basepath, "ImportExport.dll.config");
 
