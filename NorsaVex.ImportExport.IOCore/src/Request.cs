@@ -236,10 +236,9 @@ namespace NorsaVex.ImportExport.IOCore
 
         public override string ToString()
         {
-            string txt = GetShortType() + ": " + state.ToString().ToUpper() + " " + "Timestamps: " + timeInitialized.ToString()
+            return GetShortType() + ": " + state.ToString().ToUpper() + " " + "Timestamps: " + timeInitialized.ToString()
                          + " -> " + timeQueued.ToString() + " -> " + timeInProgress.ToString() + " -> "
                          + timeFinished.ToString();
-            return txt;
         }
 
         public event DelegateForRequest FinishedEvent;

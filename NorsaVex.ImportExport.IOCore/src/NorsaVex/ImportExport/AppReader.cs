@@ -68,8 +68,7 @@ namespace NorsaVex.ImportExport
             {
                 Configuration config = GetConfigfile();
                 var section = (AppSettingsSection)config.GetSection("appSettings");
-                var infoSettings = section.Settings;
-                return infoSettings;
+                return section.Settings;
             }
             catch (Exception ex)
             {
@@ -96,8 +95,7 @@ namespace NorsaVex.ImportExport
                 var infoSettings = section.Settings;
                 // A missing key makes the indexer return null, so .Value throws. The catch then
                 // returns string.Empty, which looks the same as a key with an empty value.
-                string appvalue = infoSettings[key].Value;
-                return appvalue;
+                return infoSettings[key].Value;
             }
             catch (Exception ex)
             {
