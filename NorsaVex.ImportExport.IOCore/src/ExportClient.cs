@@ -19,14 +19,14 @@ namespace NorsaVex.ImportExport.IOCore
         #region methods
         public virtual Identifier CreateIdentifier(PropertyInfo propertyInfo)
         {
-            var i = new Identifier { IdName = propertyInfo.Name, IdType = propertyInfo.PropertyType, IdValue = "Undefined" };
+            var ident = new Identifier { IdName = propertyInfo.Name, IdType = propertyInfo.PropertyType, IdValue = "Undefined" };
             if(Attr.HasHeaderAttribute(propertyInfo))
-                i.IdQualifier = Qualifier.Header;
+                ident.IdQualifier = Qualifier.Header;
             else if (Attr.HasReadOnlyAttribute(propertyInfo))
-                i.IdQualifier = Qualifier.Readonly;
+                ident.IdQualifier = Qualifier.Readonly;
             else
-                i.IdQualifier = Qualifier.Normal;
-            return i;
+                ident.IdQualifier = Qualifier.Normal;
+            return ident;
         }
 
         public override bool Equals(object obj)

@@ -30,9 +30,9 @@ namespace NorsaVex.ImportExport.IOCore
                 {
                     string baseDir = AppDomain.CurrentDomain.BaseDirectory;
 
-                    List<IImportExportPlugin> assy = LoadPluginFromAssembly(Path.Combine(baseDir, nvc[key]), typeof(IImportExportPlugin).FullName);
-                    if(assy != null)
-                        plugins.AddRange(assy);
+                    List<IImportExportPlugin> assemblyPlugins = LoadPluginFromAssembly(Path.Combine(baseDir, nvc[key]), typeof(IImportExportPlugin).FullName);
+                    if(assemblyPlugins != null)
+                        plugins.AddRange(assemblyPlugins);
                 }
             }
             else  // its empty, get all files in directory instead
