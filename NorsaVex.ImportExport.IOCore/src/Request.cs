@@ -63,9 +63,9 @@ namespace NorsaVex.ImportExport.IOCore
 
         public delegate void DelegateForRequest(Request request);
 
-        private delegate void beginThing(DateTime timestamp);
+        private delegate void BeginOfRequestHandler(DateTime timestamp);
 
-        private delegate void endThing(FinishedResults result, DateTime timestamp);
+        private delegate void EndOfRequestHandler(FinishedResults result, DateTime timestamp);
 
         #endregion
 
@@ -264,7 +264,7 @@ namespace NorsaVex.ImportExport.IOCore
                 // Re-invokes this method on the synchronising thread and waits up to five minutes.
                 // On timeout only a console line is written, and the marshalled call may still run
                 // later.
-                IAsyncResult ar = sync.BeginInvoke(new endThing(endOfRequest), new object[] { result, timestamp });
+                IAsyncResult ar = sync.BeginInvoke(new EndOfRequestHandler(endOfRequest), new object[] { result, timestamp });
                 Thread.Sleep(0);
                 ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(5), false);
                 if (!ar.IsCompleted) Console.WriteLine("Request is not completed");
@@ -296,7 +296,7 @@ namespace NorsaVex.ImportExport.IOCore
             ISynchronizeInvoke sync = Global.threadsyn;
             if (asyncRequest && sync.InvokeRequired)
             {
-                IAsyncResult ar = sync.BeginInvoke(new beginThing(beginOfRequest), new object[] { timestamp });
+                IAsyncResult ar = sync.BeginInvoke(new BeginOfRequestHandler(beginOfRequest), new object[] { timestamp });
                 Thread.Sleep(0);
                 ar.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(5), false);
                 if (!ar.IsCompleted) Console.WriteLine("Somethng happens");
