@@ -43,7 +43,7 @@ namespace NorsaVex.ImportExport
             var currentProcessFriendlyName = AppDomain.CurrentDomain.FriendlyName;
             // The file name joins correctly with or without a trailing separator. For example,
             // "C:\App" and "C:\App\" both give "C:\App\ImportExport.dll.config".
-            string basepath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase as String;
+            string basepath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
             // The chained assignment also writes this path into the AppDomain setup information.
             configMap.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile = System.IO.Path.Combine(basepath, "ImportExport.dll.config");
 
@@ -68,8 +68,7 @@ namespace NorsaVex.ImportExport
             {
                 Configuration config = GetConfigfile();
                 var section = (AppSettingsSection)config.GetSection("appSettings");
-                var infoSettings = section.Settings;
-                return infoSettings;
+                return section.Settings;
             }
             catch (Exception ex)
             {
@@ -96,8 +95,7 @@ namespace NorsaVex.ImportExport
                 var infoSettings = section.Settings;
                 // A missing key makes the indexer return null, so .Value throws. The catch then
                 // returns string.Empty, which looks the same as a key with an empty value.
-                string appvalue = infoSettings[key].Value;
-                return appvalue;
+                return infoSettings[key].Value;
             }
             catch (Exception ex)
             {
