@@ -17,7 +17,7 @@ namespace NorsaVex.ImportExport.Modbus
         private readonly ModbusWorker worker = new ModbusWorker();
         private readonly Timer pollTimer;
         private readonly object pollLock = new object();
-        private bool running;
+        private bool isConnected;
 
         public ModbusHandler(ModbusPlugin plugin, ModbusClient client)
         {
@@ -40,7 +40,7 @@ namespace NorsaVex.ImportExport.Modbus
 
         public void ResetConnection()
         {
-            running = false;
+            isConnected = false;
         }
 
         private void DoRandomRequest()
@@ -86,9 +86,9 @@ namespace NorsaVex.ImportExport.Modbus
         /// </summary>
         private void SetConnection(bool connected)
         {
-            if (connected == running)
+            if (connected == isConnected)
                 return;
-            running = connected;
+            isConnected = connected;
             var state = connected ? ConnectionState.Connected : ConnectionState.Disconnected;
             Log.InfoFormat("{0}: ConnectionStateChange {1}", client.Name, state);
             if (ConnectionChanged != null)
