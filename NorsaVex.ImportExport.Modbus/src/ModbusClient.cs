@@ -166,12 +166,12 @@ namespace NorsaVex.ImportExport.Modbus
         {
             // Loads ModbusImportModule.dll from the application base directory. If the file is
             // missing, this throws and construction of the client fails.
-            string walkingDir = AppDomain.CurrentDomain.BaseDirectory;
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
             string fileName = "ModbusImportModule.dll";
-            string path = Path.Combine(walkingDir, fileName);
+            string path = Path.Combine(baseDir, fileName);
 
-            Assembly openCore = Assembly.LoadFrom(path);
-            Type[] types = openCore.GetTypes(); //get all the types in the assembly
+            Assembly moduleAssembly = Assembly.LoadFrom(path);
+            Type[] types = moduleAssembly.GetTypes(); //get all the types in the assembly
 
             dataConverter = new List<IModbusDataConverter>();
 
@@ -515,10 +515,10 @@ namespace NorsaVex.ImportExport.Modbus
         private static Identifier Runtest(object value, ImportClient client, MeasurementTag tag, Identifier identifier, int hWnd)
         {
             Process myProcess = new Process();
-            string tempPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModbusTestApplication.exe");
+            string testAppPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ModbusTestApplication.exe");
 
-            if (File.Exists(tempPath))
-                myProcess.StartInfo.FileName = tempPath;
+            if (File.Exists(testAppPath))
+                myProcess.StartInfo.FileName = testAppPath;
             else
             {
                 string dirName = AppDomain.CurrentDomain.BaseDirectory;
@@ -529,8 +529,8 @@ namespace NorsaVex.ImportExport.Modbus
                     dirName = dirName.Trim(Path.DirectorySeparatorChar);
 
                 dirName = Path.GetDirectoryName(dirName);
-                tempPath = Path.Combine(dirName, "Compass 6000 Import Export Test Applications", "ModbusTestApplication.exe");
-                myProcess.StartInfo.FileName = tempPath;
+                testAppPath = Path.Combine(dirName, "Compass 6000 Import Export Test Applications", "ModbusTestApplication.exe");
+                myProcess.StartInfo.FileName = testAppPath;
             }
             
             myProcess.Start();
