@@ -447,10 +447,10 @@ namespace NorsaVex.ImportExport.Modbus
     {
       // A client counts as configured only if it has setup data and the backend accepts its CVM
       // version.
-      var restSetup = client as ICompassSetup;
-      if (restSetup != null)
+      var compassSetup = client as ICompassSetup;
+      if (compassSetup != null)
       {
-        if (CompassBackend.Instance.InitBackendVersion(restSetup.CVM))
+        if (CompassBackend.Instance.InitBackendVersion(compassSetup.CVM))
         {
           return true;
         }
@@ -563,14 +563,14 @@ namespace NorsaVex.ImportExport.Modbus
 
     private void ImportCsvClick(object sender, EventArgs args)
     {
-      var fbd = new OpenFileDialog {Filter = "Modbus .csv Import files (*.csv)|*.csv", Multiselect = false, InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal)};
-      if (fbd.ShowDialog() != DialogResult.OK)
+      var ofd = new OpenFileDialog {Filter = "Modbus .csv Import files (*.csv)|*.csv", Multiselect = false, InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal)};
+      if (ofd.ShowDialog() != DialogResult.OK)
         return;
       var csvFile = string.Empty;
       List<string> csvlines;
       try
       {
-        csvFile = fbd.FileName;
+        csvFile = ofd.FileName;
         var handle = new FileHandler();
         csvlines = handle.LoadCSVLines(csvFile);
       }
@@ -662,7 +662,7 @@ namespace NorsaVex.ImportExport.Modbus
 
       foreach (var item in allCheckedTags)
       {
-        var testIdentifier = false;
+        var matchFound = false;
         if (client.Tags != null)
         {
           foreach (MeasurementTag tag in client.Tags)
@@ -670,12 +670,12 @@ namespace NorsaVex.ImportExport.Modbus
             if (tag.Input.Equals(item.Input))
             {
               retTags.Add((ModbusMeasurementTag) tag);
-              testIdentifier = true;
+              matchFound = true;
             }
           }
         }
 
-        if (!testIdentifier)
+        if (!matchFound)
           newTags.Add(item);
       }
       retTags.AddRange(newTags);
@@ -719,10 +719,10 @@ namespace NorsaVex.ImportExport.Modbus
       {
         foreach (var decoder in decoders)
         {
-          string ichannel = info.GetChannelKey(decoder.NodeName);
+          string channelKey = info.GetChannelKey(decoder.NodeName);
           var modbusTag = String.Format("{0}/{1}", instance.Name, decoder.TagName);
           // An empty channel key means the node name is not in the database.
-          if (ichannel == String.Empty)
+          if (channelKey == String.Empty)
           {
             unknowntags.Add(decoder);
           }
