@@ -775,7 +775,7 @@ namespace NorsaVex.ImportExport.Modbus
         }
         else
         {
-          tagnode = (ModbusTreeNode)nodevalues[tagnode.ModbusIdKey];
+          tagnode = nodevalues[tagnode.ModbusIdKey];
           tagnode.Tag = tag;
         }
       }

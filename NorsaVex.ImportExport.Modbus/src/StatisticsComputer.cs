@@ -63,7 +63,7 @@ namespace NorsaVex.ImportExport.Modbus
                     }
                     // Count is read after the lock is released, so it can differ from the count
                     // used while summing.
-                    return (double)sum / (double)finishedResultQueue.Count;
+                    return (double)sum / finishedResultQueue.Count;
                 }
             }
         }
