@@ -42,9 +42,7 @@ namespace NorsaVex.ImportExport.Modbus
             if (rangeHigh != null || rangeLow != null)
             {
                 //f(x)=((high-low)/65536)*x+low
-                double? x = (((rangeHigh - rangeLow) / 65536) * regsterValue) + rangeLow;
-
-                return x;
+                return (((rangeHigh - rangeLow) / 65536) * regsterValue) + rangeLow;
             }
             else
                 return regsterValue;

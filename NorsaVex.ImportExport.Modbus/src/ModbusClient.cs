@@ -112,10 +112,7 @@ namespace NorsaVex.ImportExport.Modbus
         public List<string> ChannelNames
         {
             // Always returns an empty list.
-            get { List<string> names = new List<string>();
-                            
-            return names;
-            }
+            get { return new List<string>(); }
         }
 
         public DisplayValue[] AllSetup

@@ -530,14 +530,12 @@ namespace NorsaVex.ImportExport.Modbus
           // accepts comma, semicolon and tab, so those files import again.
           var listSeparator = Thread.CurrentThread.CurrentCulture.TextInfo.ListSeparator;
           var handler = new FileHandler();
-          var csvlines = new List<string>();
-          var csvlist = new List<string>{
+          var csvlines = new List<string>{
                        String.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}{9}{10}", "Register Name", listSeparator, "Start Register",
                                      listSeparator,
                                      "Modbus Command", listSeparator, "Data Type",
                                      listSeparator, "Node Name", listSeparator,
                                      "Setup Number")};
-          csvlines = csvlist;
           // The casts assume every tag on a Modbus client is a ModbusMeasurementTag.
           csvlines.AddRange(instance.Tags.Select(
                                                  tag =>
