@@ -350,7 +350,7 @@ ManagementBaseObject StatusReturn =
         /// Adds an allow ACE with mask 7 for SYSTEM unless the DACL already has an ACE for that
         /// SID; the match is on SID only, not on mask.
         /// </summary>
-        static void Dosomeexamplecodefrombillgates(byte[] data)
+        static void AddSystemAceIfMissing(byte[] data)
         {
             byte[] securityDescriptor = new byte[data.Length];
             string file = "My User or Group";
@@ -440,7 +440,7 @@ ManagementBaseObject StatusReturn =
         /// Builds a descriptor owned by Administrators that grants mask 11 to Administrators and
         /// interactive users.
         /// </summary>
-        static void Dosomething()
+        static void BuildOleAccessDescriptor()
         {
             //
             // Write ACL to an OLE SD that denies End-User Activation and access to various users   
@@ -486,7 +486,7 @@ ManagementBaseObject StatusReturn =
             descriptor.GetBinaryForm(data, 0);
         }
 
-        void Dosomethingtosetupforfirewall()
+        void SetupFirewall()
         {
         }
         #region Nested type: EditRemoteRegistry
