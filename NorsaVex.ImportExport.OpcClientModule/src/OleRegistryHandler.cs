@@ -17,7 +17,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             // The key is opened read-only, which any account that may read HKLM can do.
             string Key = "SOFTWARE\\Microsoft\\Ole";
             Microsoft.Win32.RegistryKey registrykey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Key, false);
-            Byte[] bool1 = registrykey != null ? (Byte[])registrykey.GetValue(paramKey) : null;
+            Byte[] value = registrykey != null ? (Byte[])registrykey.GetValue(paramKey) : null;
         }
 
         /// <summary>
@@ -94,14 +94,14 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
             ManagementScope Scope = new ManagementScope("\\\\" + servername + "\\root\\default", conn);
             ManagementPath Path = new ManagementPath("StdRegProv");
-            ManagementClass StatRegProv;
-            StatRegProv = new ManagementClass(Scope, Path, null);
+            ManagementClass stdRegProv;
+            stdRegProv = new ManagementClass(Scope, Path, null);
 
 
 
-            object var = GetValue(StatRegProv, RegHive.HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Ole", parameter);
+            object value = GetValue(stdRegProv, RegHive.HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Ole", parameter);
 
-            return var;
+            return value;
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             inParams["sSubKeyName"] = sSubKeyName;
             inParams["sValueName"] = sValueName;
 
-            object var = null;
+            object value = null;
             ManagementBaseObject outParams= null ;
             switch (regType)
             {
@@ -127,7 +127,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     outParams = mc.InvokeMethod("GetStringValue", inParams, null);
                     if (Convert.ToUInt32(outParams["ReturnValue"]) == 0)
                     {
-                        var = outParams["sValue"];
+                        value = outParams["sValue"];
                     }
                     else
                     {
@@ -138,7 +138,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     outParams = mc.InvokeMethod("GetExpandedStringValue", inParams, null);
                     if (Convert.ToUInt32(outParams["ReturnValue"]) == 0)
                     {
-                        var = outParams["sValue"];
+                        value = outParams["sValue"];
                     }
                     else
                     {
@@ -149,7 +149,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     outParams = mc.InvokeMethod("GetMultiStringValue", inParams, null);
                     if (Convert.ToUInt32(outParams["ReturnValue"]) == 0)
                     {
-                        var = outParams["sValue"];
+                        value = outParams["sValue"];
                     }
                     else
                     {
@@ -160,7 +160,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     outParams = mc.InvokeMethod("GetDWORDValue", inParams, null);
                     if (Convert.ToUInt32(outParams["ReturnValue"]) == 0)
                     {
-                        var = outParams["uValue"];
+                        value = outParams["uValue"];
                     }
                     else
                     {
@@ -173,7 +173,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     {
                         // Binary data comes back in uValue as a byte array, like DWORD, rather
                         // than in sValue.
-                        var = outParams["uValue"] as Byte[];
+                        value = outParams["uValue"] as Byte[];
                     }
                     else
                     {
@@ -181,7 +181,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     }
                     break;
             }
-            return var;
+            return value;
         }
 
 
@@ -265,25 +265,25 @@ namespace NorsaVex.ImportExport.OpcClientModule
             catch
             {
             }
-            ManagementClass StatRegProv = new ManagementClass(Scope,
+            ManagementClass stdRegProv = new ManagementClass(Scope,
                       new ManagementPath("DEFAULT:StdRegProv"),
                       new ObjectGetOptions());
 
             object result = null;
 
             ManagementBaseObject StatusParameters =
-                      StatRegProv.GetMethodParameters("GetStringValue");
+                      stdRegProv.GetMethodParameters("GetStringValue");
             // StdRegProv takes the full HKEY_LOCAL_MACHINE handle as hDefKey.
             StatusParameters["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
           
             StatusParameters["sSubKeyName"] = Key;
             StatusParameters["sValueName"] = Value;
 ManagementBaseObject StatusReturn =
-                StatRegProv.InvokeMethod("GetBinaryValue", StatusParameters, null);
+                stdRegProv.InvokeMethod("GetBinaryValue", StatusParameters, null);
 
             
             StatusReturn =
-                StatRegProv.InvokeMethod("GetBinaryValue", StatusParameters, null);
+                stdRegProv.InvokeMethod("GetBinaryValue", StatusParameters, null);
 
 
 
@@ -353,7 +353,7 @@ ManagementBaseObject StatusReturn =
         static void AddSystemAceIfMissing(byte[] data)
         {
             byte[] securityDescriptor = new byte[data.Length];
-            string file = "My User or Group";
+            string accountName = "My User or Group";
             //
             // Add an ACE to the DACL only if it doesn't already exist
             //
@@ -376,12 +376,12 @@ ManagementBaseObject StatusReturn =
             IdentityReference identityReference =
                 ntAccount.Translate(typeof(SecurityIdentifier));
 
-            // The format has one placeholder, filled with file; the second message is thrown with
+            // The format has one placeholder, filled with accountName; the second message is thrown with
             // its placeholder unfilled.
             if (identityReference == null)
             {
                 string msg = string.Format(
-                    "The IdentityReference of NTAccount '{0}' is null.", file);
+                    "The IdentityReference of NTAccount '{0}' is null.", accountName);
                 throw new Exception(msg);
             }
 
