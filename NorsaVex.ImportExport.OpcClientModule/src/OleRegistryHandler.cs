@@ -82,7 +82,6 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
            
             //Get a value from host::
-            string servername = hostname;
 
             ConnectionOptions conn = new ConnectionOptions();
             conn.Impersonation = ImpersonationLevel.Impersonate;
@@ -92,16 +91,14 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
             //store it in object
 
-            ManagementScope Scope = new ManagementScope("\\\\" + servername + "\\root\\default", conn);
+            ManagementScope Scope = new ManagementScope("\\\\" + hostname + "\\root\\default", conn);
             ManagementPath Path = new ManagementPath("StdRegProv");
             ManagementClass stdRegProv;
             stdRegProv = new ManagementClass(Scope, Path, null);
 
 
 
-            object value = GetValue(stdRegProv, RegHive.HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Ole", parameter);
-
-            return value;
+            return GetValue(stdRegProv, RegHive.HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Ole", parameter);
         }
 
         /// <summary>
@@ -288,7 +285,6 @@ ManagementBaseObject StatusReturn =
 
 
 
-            uint a = Convert.ToUInt32(StatusReturn["ReturnValue"]);
             // The read result is kept only in a local and is not returned.
             if (Convert.ToUInt32(StatusReturn["ReturnValue"]) == 0)
             {
