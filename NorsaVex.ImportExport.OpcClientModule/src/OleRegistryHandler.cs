@@ -67,10 +67,10 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 // of this access mask varies based on the ObjectType GUID. 
                 // 
 
-                if ((commonAce.AccessMask & 2) != 0) Debug.WriteLine(ComRights.ExecuteLocal);
-                if ((commonAce.AccessMask & 4) != 0) Debug.WriteLine(ComRights.ExecuteRemote);
-                if ((commonAce.AccessMask & 8) != 0) Debug.WriteLine(ComRights.ActivateLocal);
-                if ((commonAce.AccessMask & 16) != 0) Debug.WriteLine(ComRights.ActivateRemote);
+                if ((commonAce.AccessMask & (int)ComRights.ExecuteLocal) != 0) Debug.WriteLine(ComRights.ExecuteLocal);
+                if ((commonAce.AccessMask & (int)ComRights.ExecuteRemote) != 0) Debug.WriteLine(ComRights.ExecuteRemote);
+                if ((commonAce.AccessMask & (int)ComRights.ActivateLocal) != 0) Debug.WriteLine(ComRights.ActivateLocal);
+                if ((commonAce.AccessMask & (int)ComRights.ActivateRemote) != 0) Debug.WriteLine(ComRights.ActivateRemote);
             }
         }
         /// <summary>
@@ -503,7 +503,7 @@ ManagementBaseObject StatusReturn =
                 //Create a Registry key
                 ManagementBaseObject inParams = RegProv.GetMethodParameters("CreateKey");
                 // 0x80000002 is the HKEY_LOCAL_MACHINE handle, the same as 2147483650.
-                inParams["hDefKey"] = 0x80000002;
+                inParams["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
                 inParams["sSubKeyName"] = @"Software\Test";
 
                 ManagementBaseObject outParams = RegProv.InvokeMethod("CreateKey", inParams, null);
@@ -512,7 +512,7 @@ ManagementBaseObject StatusReturn =
 
                 ManagementBaseObject getDWORDParams = RegProv.GetMethodParameters("GetDWORDValue");
                 //Default value for HKEY_LOCAL_MACHINE is 2147483650
-                getDWORDParams["hDefKey"] = 0x80000002;
+                getDWORDParams["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
                 getDWORDParams["sSubKeyName"] = @"Software\Test";
                 getDWORDParams["sValueName"] = @"testDWORDvalue";
                 ManagementBaseObject getDWORDoutParams = RegProv.InvokeMethod("GetDWORDValue", getDWORDParams, null); //To Get the DWORD value
@@ -523,7 +523,7 @@ ManagementBaseObject StatusReturn =
 
                 //Set the string value
                 ManagementBaseObject setStringparams = RegProv.GetMethodParameters("SetStringValue");
-                setStringparams["hDefKey"] = 0x80000002;
+                setStringparams["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
                 setStringparams["sSubKeyName"] = @"Software\Test";
                 setStringparams["sValueName"] = @"TestStringValue";
                 setStringparams["sValue"] = "Hello World!";
