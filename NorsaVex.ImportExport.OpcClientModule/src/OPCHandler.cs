@@ -45,9 +45,6 @@ namespace NorsaVex.ImportExport.OpcClientModule
             pollInterval = client.UpdateRate*1000;
             // First tick after 5 seconds, then every UpdateRate seconds.
             pollTimer = new Timer(timerDelegate, autoEvent, 5000, pollInterval);
-
-            var hier = (log4net.Repository.Hierarchy.Hierarchy) LogManager.GetRepository();
-            var rootLogger = (log4net.Repository.Hierarchy.RootLogger) hier.Root;
         }
 
         public event ConnectEventHandler ConnectionChanged;

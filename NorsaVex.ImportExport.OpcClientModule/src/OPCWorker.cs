@@ -390,9 +390,8 @@ namespace NorsaVex.ImportExport.OpcClientModule
             if (activeGroup != null)
             {
                 activeGroup.DataChanged -= DataChangedHandler;
-                int hr;
                 // remove the group
-                if (HRESULTS.Failed(hr = activeGroup.Remove(true)))
+                if (HRESULTS.Failed(activeGroup.Remove(true)))
                 {
                     WorkerState = OPCWorkerState.Failed;
                     return true;

@@ -246,13 +246,10 @@ namespace NorsaVex.ImportExport.OpcClientModule
             // not add to it. Without this, two copies in a row would get the same name.
             this.names.Add(copy.Name);
 
-            var newKey = ImportClient.Rekey(copy.FilterKey, instance.Name, copy.Name);
-            copy.FilterKey = newKey;
+            copy.FilterKey = ImportClient.Rekey(copy.FilterKey, instance.Name, copy.Name);
 
 
-            var keys = copy.NodeFilter.Select(key => ImportClient.Rekey(key, instance.Name, copy.Name)).ToList();
-
-            copy.NodeFilter = keys;
+            copy.NodeFilter = copy.NodeFilter.Select(key => ImportClient.Rekey(key, instance.Name, copy.Name)).ToList();
 
             return copy;
         }
