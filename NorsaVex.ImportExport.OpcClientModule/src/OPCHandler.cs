@@ -66,7 +66,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
         private void DoRandomRequest()
         {
-            var cmdArray = new System.Collections.ArrayList();
+            var dataItems = new System.Collections.ArrayList();
             var rnd = new Random();
             foreach (OPCMeasurementTag t in tags)
             {
@@ -78,11 +78,11 @@ namespace NorsaVex.ImportExport.OpcClientModule
                                Value = rnd.NextDouble()
                            };
 
-                cmdArray.Add(item);
+                dataItems.Add(item);
             }
-            if (cmdArray.Count > 0)
+            if (dataItems.Count > 0)
                 if (DataChangedCallBack != null)
-                    DataChangedCallBack((ScalarDataItem[]) cmdArray.ToArray(typeof (ScalarDataItem)));
+                    DataChangedCallBack((ScalarDataItem[]) dataItems.ToArray(typeof (ScalarDataItem)));
         }
 
         private void DoReadRequest()
@@ -102,10 +102,10 @@ namespace NorsaVex.ImportExport.OpcClientModule
             List<DataObjectItem> alarmList = worker.GetAlarmList();
             var filteredMeasurementList = new List<ScalarDataItem>();
             var filteredAlarmList = new List<DataObjectItem>();
-            string s = Appreader.GetApplicationValue("OPCOffsetTimeAcceptLevel");
+            string offsetSetting = Appreader.GetApplicationValue("OPCOffsetTimeAcceptLevel");
             double offsettime = 3;
-            if (!string.IsNullOrWhiteSpace(s))
-                if (!double.TryParse(s, out offsettime))
+            if (!string.IsNullOrWhiteSpace(offsetSetting))
+                if (!double.TryParse(offsetSetting, out offsettime))
                     offsettime = 3;
             if (measurementList.Count > 0)
             {

@@ -323,7 +323,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             client = opcclient;
 
             // hard disconnect                
-            int RefreshRate = 0;
+            int cancelId = 0;
             if (!Stop())
             {
                 Log.Debug("Stop succeeded");
@@ -336,7 +336,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                         // Forces the server to push current values once, so the callback lists
                         // fill without waiting for a change. An empty tag list has no group.
                         if (activeGroup != null)
-                            activeGroup.Refresh2(OPCDATASOURCE.OPC_DS_CACHE, 10, ref RefreshRate);
+                            activeGroup.Refresh2(OPCDATASOURCE.OPC_DS_CACHE, 10, ref cancelId);
                     }
                     else
                     {

@@ -514,9 +514,9 @@ namespace NorsaVex.ImportExport.OpcClientModule
         /// </summary>
         public DisplayValue Setup(string nodeKey)
         {
-            foreach (OPCMeasurementTag var in Tags ?? new MeasurementTag[0])
-                if (var.Setup != null && var.Setup.MeasurementKey == nodeKey)
-                    return var.Setup;
+            foreach (OPCMeasurementTag tag in Tags ?? new MeasurementTag[0])
+                if (tag.Setup != null && tag.Setup.MeasurementKey == nodeKey)
+                    return tag.Setup;
 
             return null;
         }

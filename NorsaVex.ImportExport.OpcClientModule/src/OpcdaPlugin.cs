@@ -315,7 +315,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
             foreach (var tag in stagedImportTags)
             {
-                var dualtest = false;
+                var alreadyKnown = false;
                 if (client.Tags != null)
                     foreach (var t in client.Tags)
                     {
@@ -324,10 +324,10 @@ namespace NorsaVex.ImportExport.OpcClientModule
                         if (t.Input.Equals(tag.Input))
                         {
                             reSort.Add((OPCMeasurementTag)t);
-                            dualtest = true;
+                            alreadyKnown = true;
                         }
                     }
-                if (!dualtest)
+                if (!alreadyKnown)
                     newList.Add(tag);
             }
             reSort.AddRange(newList);
@@ -634,13 +634,13 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
         private void CleanUpNodevalues(OpcDaClient client, string newName)
         {
-            var test = new List<string>();
+            var keysToRekey = new List<string>();
             foreach (var key in nodevalues.Keys)
             {
                 if (ImportClient.IsKeyOf(key, client.Name))
-                    test.Add(key);
+                    keysToRekey.Add(key);
             }
-            foreach (var oldKeyTag in test)
+            foreach (var oldKeyTag in keysToRekey)
             {
                 var oldTreenode = nodevalues[oldKeyTag];
                 var newTag = ImportClient.Rekey(oldTreenode.OPCIdKey, client.Name, newName);
