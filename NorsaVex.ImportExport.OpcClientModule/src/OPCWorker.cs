@@ -459,7 +459,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                         if (alarmList.ContainsKey(compassKey))
                             alarmList.Remove(compassKey);
 
-                        var measurementGoodItem = new ScalarDataItem();
+                        var measurementItem = new ScalarDataItem();
 
                         // Alarm handling
 
@@ -468,33 +468,33 @@ namespace NorsaVex.ImportExport.OpcClientModule
                         {
                             case OPC_QUALITY_STATUS.GOOD:
                                 // dataitem:
-                                measurementGoodItem.Value = Convert.ToDouble(items[i].DataValue);
-                                if (double.IsNaN(measurementGoodItem.Value))
+                                measurementItem.Value = Convert.ToDouble(items[i].DataValue);
+                                if (double.IsNaN(measurementItem.Value))
                                 {
                                     // add early warning message
                                     Log.Warn(string.Format("Unexpected NaN from OPC server even if Quality is Good: itemhandle ({0})", compassKey));
-                                    measurementGoodItem.Value = MeasurementValue.InvalidValue;
+                                    measurementItem.Value = MeasurementValue.InvalidValue;
                                 }
                                 // With LocalTimestamp set the server's timestamp is used,
                                 // otherwise the receive time in UTC; HandleCallBackData compares
                                 // these against UtcNow.
-                                measurementGoodItem.Timestamp = client.LocalTimestamp == YesNoType.Yes
+                                measurementItem.Timestamp = client.LocalTimestamp == YesNoType.Yes
                                     ? items[i].TimeStampNet
                                     : DateTime.Now.ToUniversalTime();
-                                measurementGoodItem.ClientHandle = compassKey;
+                                measurementItem.ClientHandle = compassKey;
                                 break;
                             case OPC_QUALITY_STATUS.UNCERTAIN:
                                 // dataitem:
-                                measurementGoodItem.Value = Convert.ToDouble(items[i].DataValue);
-                                if (double.IsNaN(measurementGoodItem.Value))
+                                measurementItem.Value = Convert.ToDouble(items[i].DataValue);
+                                if (double.IsNaN(measurementItem.Value))
                                 {
                                     Log.Warn(string.Format("Unexpected NaN from OPC (Quality is Uncertain): itemhandle ({0})", compassKey));
-                                    measurementGoodItem.Value = MeasurementValue.InvalidValue;
+                                    measurementItem.Value = MeasurementValue.InvalidValue;
                                 }
-                                measurementGoodItem.Timestamp = client.LocalTimestamp == YesNoType.Yes
+                                measurementItem.Timestamp = client.LocalTimestamp == YesNoType.Yes
                                     ? items[i].TimeStampNet
                                     : DateTime.Now.ToUniversalTime();
-                                measurementGoodItem.ClientHandle = compassKey;
+                                measurementItem.ClientHandle = compassKey;
                                 // alarmitem
                                 var alarmItem = new GenericAlarmItem
                                 {
@@ -511,16 +511,16 @@ namespace NorsaVex.ImportExport.OpcClientModule
                                 };
                                 alarmList.Add(compassKey, thisalarmDataObject);
                                 Log.Warn(string.Format("Quality is UNCERTAIN: itemhandle ({0})",
-                                    measurementGoodItem.ClientHandle));
+                                    measurementItem.ClientHandle));
                                 break;
                             case OPC_QUALITY_STATUS.BAD:
                             case OPC_QUALITY_STATUS.COMM_FAILURE:
                                 // dataitem
-                                measurementGoodItem.Value = MeasurementValue.InvalidValue;
-                                measurementGoodItem.Timestamp = client.LocalTimestamp == YesNoType.Yes
+                                measurementItem.Value = MeasurementValue.InvalidValue;
+                                measurementItem.Timestamp = client.LocalTimestamp == YesNoType.Yes
                                     ? items[i].TimeStampNet
                                     : DateTime.Now.ToUniversalTime();
-                                measurementGoodItem.ClientHandle = compassKey;
+                                measurementItem.ClientHandle = compassKey;
                                 // alarmitem
                                 var alarmItem1 = new GenericAlarmItem
                                 {
@@ -537,10 +537,10 @@ namespace NorsaVex.ImportExport.OpcClientModule
                                 };
                                 alarmList.Add(compassKey, thisalarmDataObject1);
                                 Log.Warn(string.Format("Quality is BAD: itemhandle ({0})",
-                                    measurementGoodItem.ClientHandle));
+                                    measurementItem.ClientHandle));
                                 break;
                         }
-                        callBackList.Add(compassKey, measurementGoodItem);
+                        callBackList.Add(compassKey, measurementItem);
                     }
                     catch (Exception ex)
                     {
