@@ -17,7 +17,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             // The key is opened read-only, which any account that may read HKLM can do.
             string Key = "SOFTWARE\\Microsoft\\Ole";
             Microsoft.Win32.RegistryKey registrykey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Key, false);
-            Byte[] bool1 = registrykey != null ? (Byte[])registrykey.GetValue(paramKey) : null;
+            Byte[] value = registrykey != null ? (Byte[])registrykey.GetValue(paramKey) : null;
         }
 
         /// <summary>
@@ -67,10 +67,10 @@ namespace NorsaVex.ImportExport.OpcClientModule
                 // of this access mask varies based on the ObjectType GUID. 
                 // 
 
-                if ((commonAce.AccessMask & 2) != 0) Debug.WriteLine(ComRights.ExecuteLocal);
-                if ((commonAce.AccessMask & 4) != 0) Debug.WriteLine(ComRights.ExecuteRemote);
-                if ((commonAce.AccessMask & 8) != 0) Debug.WriteLine(ComRights.ActivateLocal);
-                if ((commonAce.AccessMask & 16) != 0) Debug.WriteLine(ComRights.ActivateRemote);
+                if ((commonAce.AccessMask & (int)ComRights.ExecuteLocal) != 0) Debug.WriteLine(ComRights.ExecuteLocal);
+                if ((commonAce.AccessMask & (int)ComRights.ExecuteRemote) != 0) Debug.WriteLine(ComRights.ExecuteRemote);
+                if ((commonAce.AccessMask & (int)ComRights.ActivateLocal) != 0) Debug.WriteLine(ComRights.ActivateLocal);
+                if ((commonAce.AccessMask & (int)ComRights.ActivateRemote) != 0) Debug.WriteLine(ComRights.ActivateRemote);
             }
         }
         /// <summary>
@@ -82,7 +82,6 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
            
             //Get a value from host::
-            string servername = hostname;
 
             ConnectionOptions conn = new ConnectionOptions();
             conn.Impersonation = ImpersonationLevel.Impersonate;
@@ -92,16 +91,14 @@ namespace NorsaVex.ImportExport.OpcClientModule
 
             //store it in object
 
-            ManagementScope Scope = new ManagementScope("\\\\" + servername + "\\root\\default", conn);
+            ManagementScope Scope = new ManagementScope("\\\\" + hostname + "\\root\\default", conn);
             ManagementPath Path = new ManagementPath("StdRegProv");
-            ManagementClass StatRegProv;
-            StatRegProv = new ManagementClass(Scope, Path, null);
+            ManagementClass stdRegProv;
+            stdRegProv = new ManagementClass(Scope, Path, null);
 
 
 
-            object var = GetValue(StatRegProv, RegHive.HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Ole", parameter);
-
-            return var;
+            return GetValue(stdRegProv, RegHive.HKEY_LOCAL_MACHINE, "SOFTWARE\\Microsoft\\Ole", parameter);
         }
 
         /// <summary>
@@ -119,7 +116,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
             inParams["sSubKeyName"] = sSubKeyName;
             inParams["sValueName"] = sValueName;
 
-            object var = null;
+            object value = null;
             ManagementBaseObject outParams= null ;
             switch (regType)
             {
@@ -127,7 +124,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     outParams = mc.InvokeMethod("GetStringValue", inParams, null);
                     if (Convert.ToUInt32(outParams["ReturnValue"]) == 0)
                     {
-                        var = outParams["sValue"];
+                        value = outParams["sValue"];
                     }
                     else
                     {
@@ -138,7 +135,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     outParams = mc.InvokeMethod("GetExpandedStringValue", inParams, null);
                     if (Convert.ToUInt32(outParams["ReturnValue"]) == 0)
                     {
-                        var = outParams["sValue"];
+                        value = outParams["sValue"];
                     }
                     else
                     {
@@ -149,7 +146,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     outParams = mc.InvokeMethod("GetMultiStringValue", inParams, null);
                     if (Convert.ToUInt32(outParams["ReturnValue"]) == 0)
                     {
-                        var = outParams["sValue"];
+                        value = outParams["sValue"];
                     }
                     else
                     {
@@ -160,7 +157,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     outParams = mc.InvokeMethod("GetDWORDValue", inParams, null);
                     if (Convert.ToUInt32(outParams["ReturnValue"]) == 0)
                     {
-                        var = outParams["uValue"];
+                        value = outParams["uValue"];
                     }
                     else
                     {
@@ -173,7 +170,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     {
                         // Binary data comes back in uValue as a byte array, like DWORD, rather
                         // than in sValue.
-                        var = outParams["uValue"] as Byte[];
+                        value = outParams["uValue"] as Byte[];
                     }
                     else
                     {
@@ -181,7 +178,7 @@ namespace NorsaVex.ImportExport.OpcClientModule
                     }
                     break;
             }
-            return var;
+            return value;
         }
 
 
@@ -265,30 +262,29 @@ namespace NorsaVex.ImportExport.OpcClientModule
             catch
             {
             }
-            ManagementClass StatRegProv = new ManagementClass(Scope,
+            ManagementClass stdRegProv = new ManagementClass(Scope,
                       new ManagementPath("DEFAULT:StdRegProv"),
                       new ObjectGetOptions());
 
             object result = null;
 
             ManagementBaseObject StatusParameters =
-                      StatRegProv.GetMethodParameters("GetStringValue");
+                      stdRegProv.GetMethodParameters("GetStringValue");
             // StdRegProv takes the full HKEY_LOCAL_MACHINE handle as hDefKey.
             StatusParameters["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
           
             StatusParameters["sSubKeyName"] = Key;
             StatusParameters["sValueName"] = Value;
 ManagementBaseObject StatusReturn =
-                StatRegProv.InvokeMethod("GetBinaryValue", StatusParameters, null);
+                stdRegProv.InvokeMethod("GetBinaryValue", StatusParameters, null);
 
             
             StatusReturn =
-                StatRegProv.InvokeMethod("GetBinaryValue", StatusParameters, null);
+                stdRegProv.InvokeMethod("GetBinaryValue", StatusParameters, null);
 
 
 
 
-            uint a = Convert.ToUInt32(StatusReturn["ReturnValue"]);
             // The read result is kept only in a local and is not returned.
             if (Convert.ToUInt32(StatusReturn["ReturnValue"]) == 0)
             {
@@ -350,10 +346,10 @@ ManagementBaseObject StatusReturn =
         /// Adds an allow ACE with mask 7 for SYSTEM unless the DACL already has an ACE for that
         /// SID; the match is on SID only, not on mask.
         /// </summary>
-        static void Dosomeexamplecodefrombillgates(byte[] data)
+        static void AddSystemAceIfMissing(byte[] data)
         {
             byte[] securityDescriptor = new byte[data.Length];
-            string file = "My User or Group";
+            string accountName = "My User or Group";
             //
             // Add an ACE to the DACL only if it doesn't already exist
             //
@@ -376,12 +372,12 @@ ManagementBaseObject StatusReturn =
             IdentityReference identityReference =
                 ntAccount.Translate(typeof(SecurityIdentifier));
 
-            // The format has one placeholder, filled with file; the second message is thrown with
+            // The format has one placeholder, filled with accountName; the second message is thrown with
             // its placeholder unfilled.
             if (identityReference == null)
             {
                 string msg = string.Format(
-                    "The IdentityReference of NTAccount '{0}' is null.", file);
+                    "The IdentityReference of NTAccount '{0}' is null.", accountName);
                 throw new Exception(msg);
             }
 
@@ -440,7 +436,7 @@ ManagementBaseObject StatusReturn =
         /// Builds a descriptor owned by Administrators that grants mask 11 to Administrators and
         /// interactive users.
         /// </summary>
-        static void Dosomething()
+        static void BuildOleAccessDescriptor()
         {
             //
             // Write ACL to an OLE SD that denies End-User Activation and access to various users   
@@ -486,7 +482,7 @@ ManagementBaseObject StatusReturn =
             descriptor.GetBinaryForm(data, 0);
         }
 
-        void Dosomethingtosetupforfirewall()
+        void SetupFirewall()
         {
         }
         #region Nested type: EditRemoteRegistry
@@ -507,7 +503,7 @@ ManagementBaseObject StatusReturn =
                 //Create a Registry key
                 ManagementBaseObject inParams = RegProv.GetMethodParameters("CreateKey");
                 // 0x80000002 is the HKEY_LOCAL_MACHINE handle, the same as 2147483650.
-                inParams["hDefKey"] = 0x80000002;
+                inParams["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
                 inParams["sSubKeyName"] = @"Software\Test";
 
                 ManagementBaseObject outParams = RegProv.InvokeMethod("CreateKey", inParams, null);
@@ -516,7 +512,7 @@ ManagementBaseObject StatusReturn =
 
                 ManagementBaseObject getDWORDParams = RegProv.GetMethodParameters("GetDWORDValue");
                 //Default value for HKEY_LOCAL_MACHINE is 2147483650
-                getDWORDParams["hDefKey"] = 0x80000002;
+                getDWORDParams["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
                 getDWORDParams["sSubKeyName"] = @"Software\Test";
                 getDWORDParams["sValueName"] = @"testDWORDvalue";
                 ManagementBaseObject getDWORDoutParams = RegProv.InvokeMethod("GetDWORDValue", getDWORDParams, null); //To Get the DWORD value
@@ -527,7 +523,7 @@ ManagementBaseObject StatusReturn =
 
                 //Set the string value
                 ManagementBaseObject setStringparams = RegProv.GetMethodParameters("SetStringValue");
-                setStringparams["hDefKey"] = 0x80000002;
+                setStringparams["hDefKey"] = (uint)RegHive.HKEY_LOCAL_MACHINE;
                 setStringparams["sSubKeyName"] = @"Software\Test";
                 setStringparams["sValueName"] = @"TestStringValue";
                 setStringparams["sValue"] = "Hello World!";
