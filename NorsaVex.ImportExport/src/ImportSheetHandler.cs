@@ -104,8 +104,8 @@ namespace NorsaVex.ImportExport
         /// </summary>
         public void SetObjectValues()
         {
-            foreach (Range Var in this.PropertyTable.Keys)
-                ExcelValue.Set(Var, this.PropertyTable[Var],this.CurrentImportObject);
+            foreach (Range cell in this.PropertyTable.Keys)
+                ExcelValue.Set(cell, this.PropertyTable[cell],this.CurrentImportObject);
         }
 
         /// <summary>
@@ -169,26 +169,26 @@ namespace NorsaVex.ImportExport
                 }
             }
             // Aux range pointing to the input range
-            foreach (Identifier Var in AuxTagTable.Keys)
+            foreach (Identifier auxId in AuxTagTable.Keys)
             {
-                Range first = AuxTagTable[Var][1 + tagIndex, 1] as Range;
+                Range first = AuxTagTable[auxId][1 + tagIndex, 1] as Range;
                 // A passthrough identifier shows the tag's own Identifier field of the same name
                 // if there is one, and the aux key itself otherwise.
-                if (Var.Passthrough)
+                if (auxId.Passthrough)
                 {
-                    Object obj = null;
-                    FieldInfo fieldInfo = tag.GetType().GetField(Var.IdName);
+                    Object fieldValue = null;
+                    FieldInfo fieldInfo = tag.GetType().GetField(auxId.IdName);
                     if (fieldInfo != null)
-                        obj = fieldInfo.GetValue(tag);
-                    ExcelValue.Set(first, (obj as Identifier) ?? Var);
+                        fieldValue = fieldInfo.GetValue(tag);
+                    ExcelValue.Set(first, (fieldValue as Identifier) ?? auxId);
                     first.Locked = tag.IsProtected();
                 }
                 else
                 {
-                    ExcelValue.Set(first, Var, tag);
+                    ExcelValue.Set(first, auxId, tag);
                     // Non-passthrough aux cells are locked when they are read-only or when the tag
                     // is protected.
-                    first.Locked = Var.IdQualifier == Qualifier.Readonly || tag.IsProtected();
+                    first.Locked = auxId.IdQualifier == Qualifier.Readonly || tag.IsProtected();
                 }
             }
             Logger.ReportDebug("End writing tags line: " + tagIndex, null);
@@ -225,22 +225,22 @@ namespace NorsaVex.ImportExport
 
                 //Found changed property
                 //
-                foreach (Range Var in PropertyTable.Keys)
+                foreach (Range cell in PropertyTable.Keys)
                 {
-                    Identifier Id = PropertyTable[Var];
+                    Identifier propertyId = PropertyTable[cell];
                     // Only a cell in the same row and column as the edited cell counts as a
                     // property change; a match stops the tag search for this row.
-                    if (Var != null && Var.Row == currentRow && Var.Column == target.Column)
+                    if (cell != null && cell.Row == currentRow && cell.Column == target.Column)
                     {
                         changeFound = true;
-                        Object obj = ExcelValue.Get(Var, PropertyTable[Var], client);
-                        FieldInfo fieldInfo = CurrentImportObject.GetType().GetField(Id.IdName);
-                        PropertyInfo pi = CurrentImportObject.GetType().GetProperty(Id.IdName);
+                        Object value = ExcelValue.Get(cell, PropertyTable[cell], client);
+                        FieldInfo fieldInfo = CurrentImportObject.GetType().GetField(propertyId.IdName);
+                        PropertyInfo pi = CurrentImportObject.GetType().GetProperty(propertyId.IdName);
 
                         // A public field takes precedence over a property of the same name; if
                         // neither exists the edited value is dropped without notice.
-                        if (fieldInfo != null) { fieldInfo.SetValue(CurrentImportObject, obj); }
-                        else if (pi != null) { pi.SetValue(CurrentImportObject, obj, null); }
+                        if (fieldInfo != null) { fieldInfo.SetValue(CurrentImportObject, value); }
+                        else if (pi != null) { pi.SetValue(CurrentImportObject, value, null); }
                     }
                 }
                 int currentTagRow = 2; // we have to offset based on which tagline we are checking
@@ -285,8 +285,8 @@ namespace NorsaVex.ImportExport
                                         // The identifier value is stored from the cell after any
                                         // callback has run, and an empty cell becomes an empty
                                         // string.
-                                        Object default1 = ExcelValue.Get(current, id);
-                                        id.IdValue = ((default1 != null) ? default1.ToString() : string.Empty);
+                                        Object cellValue = ExcelValue.Get(current, id);
+                                        id.IdValue = ((cellValue != null) ? cellValue.ToString() : string.Empty);
                                         break;
                                     }
                                 }
@@ -318,8 +318,8 @@ namespace NorsaVex.ImportExport
                                                 updateSet.Clear();
                                                 updateSet.Add(current, id);
                                             }
-                                            Object default1 = ExcelValue.Get(current, id);
-                                            id.IdValue = ((default1 != null) ? default1.ToString() : string.Empty);
+                                            Object cellValue = ExcelValue.Get(current, id);
+                                            id.IdValue = ((cellValue != null) ? cellValue.ToString() : string.Empty);
                                             break;
                                         }
                                     }
@@ -331,31 +331,31 @@ namespace NorsaVex.ImportExport
                         // Aux range pointing to the input range - not invessigating the value as this is just a "translation" the actual (input) value can be found by referencing the corresponding tag cell
                         if (!changeFound) // the "translation cell" is not biased by output cells
                         {
-                            foreach (Identifier Var in AuxTagTable.Keys)
+                            foreach (Identifier auxId in AuxTagTable.Keys)
                             {
                                 // Aux ranges are indexed from 1 with the first tag on row 1, so
                                 // currentTagRow - 1 gives the same row that SetTagValue writes as
                                 // 1 + tagIndex.
-                                Range first = AuxTagTable[Var][currentTagRow - 1, 1] as Range;
+                                Range first = AuxTagTable[auxId][currentTagRow - 1, 1] as Range;
                                 if (first != null)
                                 {
                                     if (first.Row == currentRow && first.Column == target.Column)
                                     {
                                         changeFound = true;
 
-                                        Object obj = null;
+                                        Object fieldValue = null;
 
-                                        FieldInfo fieldInfo = tag.GetType().GetField(Var.IdName);
+                                        FieldInfo fieldInfo = tag.GetType().GetField(auxId.IdName);
 
-                                        if (fieldInfo != null) { obj = fieldInfo.GetValue(tag); }
+                                        if (fieldInfo != null) { fieldValue = fieldInfo.GetValue(tag); }
 
-                                        Identifier class_Id = obj as Identifier;
+                                        Identifier tagId = fieldValue as Identifier;
                                         // If the aux identifier has a callback and the tag holds a
                                         // matching Identifier field, only the callback runs; the
                                         // cell value is not written back to the tag.
-                                        if (class_Id != null && Var.CallBack != null)
+                                        if (tagId != null && auxId.CallBack != null)
                                         {
-                                            Identifier idnew = Var.CallBack(newValue, CurrentImportObject, tag, class_Id, Globals.ThisWorkbook.Application.Hwnd);
+                                            Identifier idnew = auxId.CallBack(newValue, CurrentImportObject, tag, tagId, Globals.ThisWorkbook.Application.Hwnd);
                                             sheetNeedsUpdate = true;
                                             updateSet.Clear();
                                             // Here the identifier returned by the callback is
@@ -364,13 +364,13 @@ namespace NorsaVex.ImportExport
                                             updateSet.Add(first, idnew);
                                             break;
                                         }
-                                        Object obj2 = ExcelValue.Get(first, Var, tag);
-                                        fieldInfo = tag.GetType().GetField(Var.IdName);
+                                        Object value = ExcelValue.Get(first, auxId, tag);
+                                        fieldInfo = tag.GetType().GetField(auxId.IdName);
 
-                                        PropertyInfo pi = tag.GetType().GetProperty(Var.IdName);
+                                        PropertyInfo pi = tag.GetType().GetProperty(auxId.IdName);
 
-                                        if (fieldInfo != null) { fieldInfo.SetValue(tag, obj2); }
-                                        else if (pi != null) { pi.SetValue(tag, obj2, null); }
+                                        if (fieldInfo != null) { fieldInfo.SetValue(tag, value); }
+                                        else if (pi != null) { pi.SetValue(tag, value, null); }
                                         break;
                                     }
                                 }
