@@ -7,7 +7,6 @@ using System.Windows.Forms;
 namespace NorsaVex.ImportExport
 {
     using Microsoft.Office.Interop.Excel;
-    using Controls = Microsoft.Office.Interop.Excel;
 
     using NorsaVex.ImportExport.IOCore;
 
@@ -36,7 +35,7 @@ namespace NorsaVex.ImportExport
         /// <summary>
         /// Contains a list of the Excel ranges where updates has been made.
         /// </summary>
-        private Dictionary<Controls.Range, Identifier> updateSet = new Dictionary<Range, Identifier>();
+        private Dictionary<Range, Identifier> updateSet = new Dictionary<Range, Identifier>();
 
         /// <summary>
         /// Handler for the application log
@@ -134,7 +133,7 @@ namespace NorsaVex.ImportExport
         public void SetTagValue(MeasurementTag tag, int tagIndex)
         {
             Logger.ReportDebug("Start writing tags line: " + tagIndex, null);
-            Range rangeRow = Tagstart as Range;
+            Range rangeRow = Tagstart;
             if (rangeRow == null)
             {
                 Logger.ReportError("Tagstart Range is null ", null);
