@@ -58,19 +58,19 @@ namespace NorsaVex.ImportExport
         {
             // Settings fields and commands are checked first. A match returns, so the aux tag
             // columns are never scanned for that click.
-            foreach (var r in PropertyTable.Keys)
+            foreach (var cell in PropertyTable.Keys)
             {
-                if (r.Row == target.Range.Row && r.Column == target.Range.Column)
+                if (cell.Row == target.Range.Row && cell.Column == target.Range.Column)
                 {
-                    var c = PropertyTable[r];
+                    var id = PropertyTable[cell];
 
-                    if (c.CallBack != null)
+                    if (id.CallBack != null)
                     {
                         try
                         {
                             // The Excel window handle is passed so the callback can parent any UI
                             // it opens to Excel.
-                            c.CallBack(null, CurrentImportObject, null, c, Globals.ThisWorkbook.Application.Hwnd);
+                            id.CallBack(null, CurrentImportObject, null, id, Globals.ThisWorkbook.Application.Hwnd);
                         }
 
                         catch (Exception ex)
@@ -87,19 +87,19 @@ namespace NorsaVex.ImportExport
             // if not, check aux tags for hyperlink clicked
             int offset = 2;
 
-            foreach (var t in this.CurrentImportObject.Tags)
+            foreach (var tag in this.CurrentImportObject.Tags)
             {
-                foreach (var i in AuxTagTable.Keys)
+                foreach (var auxId in AuxTagTable.Keys)
                 {
-                    var range = AuxTagTable[i][offset - 1, 1] as Range;
+                    var range = AuxTagTable[auxId][offset - 1, 1] as Range;
 
                     if (range != null && range.Row == target.Range.Row && range.Column == target.Range.Column)
                     {
-                        if (i.CallBack != null)
+                        if (auxId.CallBack != null)
                         {
                             try
                             {
-                                i.CallBack(null, CurrentImportObject, t, i, Globals.ThisWorkbook.Application.Hwnd);
+                                auxId.CallBack(null, CurrentImportObject, tag, auxId, Globals.ThisWorkbook.Application.Hwnd);
                             }
                             catch (Exception ex)
                             {
