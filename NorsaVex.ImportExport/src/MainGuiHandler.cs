@@ -245,9 +245,7 @@ namespace NorsaVex.ImportExport
                         setup.UpdateConfiguration(newclient);
                         config.Importers.Add(newclient);
                         confighaschanged = true;
-                        ImportNode newnode = importer.GetClientHierachi(newclient);
-
-                        return newnode;
+                        return importer.GetClientHierachi(newclient);
                     }
                 }
             }

@@ -522,9 +522,7 @@ namespace NorsaVex.ImportExport
         protected Range GetRangeFromGlobalName(string name)
         {
             var excelName = Globals.ThisWorkbook.Names.Item(name, Missing.Value, Missing.Value);
-            var range = excelName.RefersToRange;
-
-            return range;
+            return excelName.RefersToRange;
         }
 
         protected Range GetRangeFromLocalName(string localName)
@@ -532,9 +530,7 @@ namespace NorsaVex.ImportExport
             // Sheet-level names are addressed as "SheetName!name", using the same Name that was
             // given to the sheet.
             var excelName = CurrentSheet.Names.Item(Name + @"!" + localName, Missing.Value, Missing.Value);
-            var range = excelName.RefersToRange;
-
-            return range;
+            return excelName.RefersToRange;
         }
 
         protected virtual void CurrentSheet_Change(Range target)
