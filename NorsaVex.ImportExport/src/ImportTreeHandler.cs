@@ -258,22 +258,22 @@ namespace NorsaVex.ImportExport
 		{
             // Acts on the node under the last mouse press, which was the node right-clicked to
             // open this menu.
-            MainGuiHandler.Instance.DeleteClient((object)mouseNode as ImportNode);
+            MainGuiHandler.Instance.DeleteClient(mouseNode as ImportNode);
 			topnode.Nodes.Remove(mouseNode);
 		}
 
         private void UpdateClientClick(object sender, EventArgs arg)
         {
-            MainGuiHandler.Instance.UpdateSingleSheet((object)mouseNode as ImportNode);
+            MainGuiHandler.Instance.UpdateSingleSheet(mouseNode as ImportNode);
 		}
 
         //Copying a selected node, made for adding several clients with the same device etc. 
         private void CopyClientClick(object sender, EventArgs arg)
         {
-            TreeNode node = MainGuiHandler.Instance.CopyClient((object) mouseNode as ImportNode);
+            TreeNode node = MainGuiHandler.Instance.CopyClient(mouseNode as ImportNode);
             if (node != null) topnode.Nodes.Add(node);
 			// CopyFilter still runs when CopyClient returns null, and then gets a null node.
-			MainGuiHandler.Instance.CopyFilter((object)node as ImportNode);
+			MainGuiHandler.Instance.CopyFilter(node as ImportNode);
 		}
 
 		private void RenameClick(object sender, EventArgs arg)
