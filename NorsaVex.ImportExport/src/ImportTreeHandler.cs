@@ -61,9 +61,9 @@ namespace NorsaVex.ImportExport
 			e.CancelEdit = true;
             if (e.Node is ImportNode)
             {
-                ImportNode bn = e.Node as ImportNode;
-                ImportNode n = MainGuiHandler.Instance.RenameClient(bn, e.Label);
-                if (n == null)
+                ImportNode oldNode = e.Node as ImportNode;
+                ImportNode renamedNode = MainGuiHandler.Instance.RenameClient(oldNode, e.Label);
+                if (renamedNode == null)
                 {
                     e.CancelEdit = true;
                 }
@@ -71,9 +71,9 @@ namespace NorsaVex.ImportExport
                 {
                     // The renamed client comes back as a new node, so it is put at the old index
                     // to keep the client order in the tree unchanged.
-                    int i = topnode.Nodes.IndexOf(bn);
-                    topnode.Nodes.Remove(bn);
-                    topnode.Nodes.Insert(i, n);
+                    int i = topnode.Nodes.IndexOf(oldNode);
+                    topnode.Nodes.Remove(oldNode);
+                    topnode.Nodes.Insert(i, renamedNode);
                 }
             }				
 		}
@@ -168,9 +168,9 @@ namespace NorsaVex.ImportExport
 
 		internal List<MeasurementTag> GetCheckedNodes()
 		{
-			List<MeasurementTag> strings = new List<MeasurementTag>();
-			if (topnode.Nodes != null) strings.AddRange(Getchecked(topnode.Nodes));
-            return strings;
+			List<MeasurementTag> tags = new List<MeasurementTag>();
+			if (topnode.Nodes != null) tags.AddRange(Getchecked(topnode.Nodes));
+            return tags;
 		}
 
 		/// <summary>
@@ -179,13 +179,13 @@ namespace NorsaVex.ImportExport
 		/// </summary>
 		private static List<MeasurementTag> Getchecked(TreeNodeCollection nodes)
 		{
-			List<MeasurementTag> strings = new List<MeasurementTag>();
+			List<MeasurementTag> tags = new List<MeasurementTag>();
 			foreach (TreeNode node in nodes)
 			{
-                if (node.Checked && node.Tag is MeasurementTag) strings.Add(node.Tag as MeasurementTag);
-				if (node.Nodes != null) strings.AddRange(Getchecked(node.Nodes));
+                if (node.Checked && node.Tag is MeasurementTag) tags.Add(node.Tag as MeasurementTag);
+				if (node.Nodes != null) tags.AddRange(Getchecked(node.Nodes));
 			}
-            return strings;
+            return tags;
 		}
 
 		internal void AddInTree(TreeNode node)
@@ -226,15 +226,15 @@ namespace NorsaVex.ImportExport
 					// AfterSelect is detached while the configuration loads, so rebuilding the
 					// tree does not make MainGuiHandler show each client as nodes are selected.
 					tree.AfterSelect -= TreeAfterSelect;
-					string xmlfilePath = openFileDialog1.FileName;
-					ImportExportDefinition cxclient = ClientSetup.LoadBinaryDocument(xmlfilePath) as ImportExportDefinition;
+					string filePath = openFileDialog1.FileName;
+					ImportExportDefinition definition = ClientSetup.LoadBinaryDocument(filePath) as ImportExportDefinition;
 
-					if (cxclient != null)
+					if (definition != null)
                     {
-                        foreach (ImportClient cl in cxclient.Importers)
+                        foreach (ImportClient cl in definition.Importers)
                             MainGuiHandler.Instance.Logger.ReportWarning("loaded " + cl.Name, null);
-                        MainGuiHandler.Instance.SetConfiguration(cxclient);
-						MainGuiHandler.Instance.ConfigFile = xmlfilePath;
+                        MainGuiHandler.Instance.SetConfiguration(definition);
+						MainGuiHandler.Instance.ConfigFile = filePath;
 					}
 				}
 				catch (Exception exception)
