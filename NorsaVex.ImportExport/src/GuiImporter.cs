@@ -89,7 +89,7 @@ namespace NorsaVex.ImportExport
                 sheet.DisableChange();
             }
 
-            int tagv = 0;
+            int tagIndex = 0;
 
             sheet.OpenSheet();
             sheet.ValueChanged -= HandlerValueChanged;
@@ -104,7 +104,7 @@ namespace NorsaVex.ImportExport
                 if (client.IncludeTagsOnSheet == YesNoType.No)
                 {
                     foreach (MeasurementTag tag in client.Tags)
-                        sheet.SetTagValue(tag, tagv++);
+                        sheet.SetTagValue(tag, tagIndex++);
                 }
             }
             sheet.CloseSheet();
@@ -160,7 +160,7 @@ namespace NorsaVex.ImportExport
                     sheet.DisableChange();
                 }
 
-                int tagv = 0;
+                int tagIndex = 0;
 
                 sheet.OpenSheet();
                 sheet.ValueChanged -= HandlerValueChanged;
@@ -169,7 +169,7 @@ namespace NorsaVex.ImportExport
                     if (client.IncludeTagsOnSheet == YesNoType.No)
                     {
                         foreach (MeasurementTag tag in client.Tags)
-                            sheet.SetTagValue(tag, tagv++);
+                            sheet.SetTagValue(tag, tagIndex++);
                     }
                 sheet.CloseSheet();
 
@@ -208,7 +208,7 @@ namespace NorsaVex.ImportExport
                     sheet.DisableChange();
                 }
 
-                int tagv = 0;
+                int tagIndex = 0;
 
                 sheet.OpenSheet();
                 sheet.ValueChanged -= HandlerValueChanged;
@@ -216,7 +216,7 @@ namespace NorsaVex.ImportExport
                     if (importClient.IncludeTagsOnSheet == YesNoType.No)
                     {
                         foreach (MeasurementTag tag in importClient.Tags)
-                            sheet.SetTagValue(tag, tagv++);
+                            sheet.SetTagValue(tag, tagIndex++);
                     }
                 sheet.CloseSheet();
                 sheet.ValueChanged += HandlerValueChanged;
