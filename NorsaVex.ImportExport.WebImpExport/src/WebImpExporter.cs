@@ -491,10 +491,8 @@ namespace NorsaVex.ImportExport.WebImpExport
                                      timestamp = XmlConvert.ToString(DateTime.UtcNow, CompassDateTimeFormat)
                                  };
 
-                var alarmsArray = alarms;
-
                 List<alarm> alarmsList = new List<alarm>();
-                foreach(var item in alarmsArray)
+                foreach(var item in alarms)
                     alarmsList.Add((alarm)item);
 
                 alarm[] alarms2Array = alarmsList.ToArray();
@@ -591,10 +589,8 @@ namespace NorsaVex.ImportExport.WebImpExport
                                      timestamp = XmlConvert.ToString(DateTime.UtcNow, CompassDateTimeFormat)
                                  };
 
-                var scalarsArray = scalars;
-
                 List<scalar> scalarsList = new List<scalar>();
-                foreach (var item in scalarsArray)
+                foreach (var item in scalars)
                     scalarsList.Add((scalar)item);
 
                 scalar[] scalars2Array = scalarsList.ToArray();
@@ -834,7 +830,7 @@ namespace NorsaVex.ImportExport.WebImpExport
             var nodeindbmain = CompassBackend.Instance.GetAlarmNodeKey(Server, Database, PlantAlarmNode);
             // The alarm node must resolve in the database when it is named; an empty name is
             // reported by the separate check below.
-            if (!string.IsNullOrEmpty(PlantAlarmNode) && string.IsNullOrEmpty(nodeindbmain)) errors.Add(string.Format("AlarmNode is invalid, please check if spelling is Correct !"));
+            if (!string.IsNullOrEmpty(PlantAlarmNode) && string.IsNullOrEmpty(nodeindbmain)) errors.Add("AlarmNode is invalid, please check if spelling is Correct !");
             if (KeepAliveInterval > 120 || KeepAliveInterval < 10) errors.Add("   KeepAliveInterval: 10 - 120 sec.");
             if (string.IsNullOrEmpty(PlantAlarmNode)) errors.Add("   PlantAlarmNode is missing !");
             if (MaxSendSize < 100 || MaxSendSize > 10000) errors.Add("   MaxSendSize: 100 - 10000 ");
