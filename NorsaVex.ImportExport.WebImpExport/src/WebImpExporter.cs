@@ -507,7 +507,7 @@ namespace NorsaVex.ImportExport.WebImpExport
                         // Codes that are zero or above count as accepted. The send time is
                         // refreshed and exactly the items recorded in removeBuffer are removed, so
                         // alarms buffered while the request was in flight stay for the next round.
-                        if (error >= 0)
+                        if (error >= CommError.NoError)
                         {
                             lastsuccesfullAlarmTime = DateTime.Now;
 
@@ -605,7 +605,7 @@ namespace NorsaVex.ImportExport.WebImpExport
 
                         // Same acceptance rule as for alarms: only items recorded in removeBuffer
                         // are removed, so scalars added during the call are kept.
-                        if (error >= 0)
+                        if (error >= CommError.NoError)
                         {
                             lastsuccesfullTransmissionTime = DateTime.Now;
 
