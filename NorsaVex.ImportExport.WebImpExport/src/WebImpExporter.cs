@@ -392,42 +392,42 @@ namespace NorsaVex.ImportExport.WebImpExport
                         }
                         break;
                     case "OkValueItem":
-                        var alarmitem = (CompassBackend.OkValueItem) o.Value;
+                        var okValue = (CompassBackend.OkValueItem) o.Value;
                         var nodekey = new NodeKey(o.ClientHandle);
                         if (sendBufferAlarms == null)
                         {
                             break;
                         }
 
-                        alarm an = new alarm
+                        alarm sensorAlarm = new alarm
                                      {
                                          key = String.Format("{0}/{1}/{2}", nodekey.Server, nodekey.Database, nodekey.NodeId),
                                          stamp = XmlConvert.ToString(o.Timestamp.ToUniversalTime(), CompassDateTimeFormat),
                                          alcode = alarmenum.AWIBADSENSORFAILURE,
-                                         flag = (alarmitem.Ok)
+                                         flag = (okValue.Ok)
                                                     ? alarmsetenum.ALACLEAR
                                                     : alarmsetenum.ALASET,
                                          message = "Empty"
                                      };
 
 
-                        Log.DebugFormat("Handle alarm {0}: flag {1}", an.alcode, an.flag);
+                        Log.DebugFormat("Handle alarm {0}: flag {1}", sensorAlarm.alcode, sensorAlarm.flag);
                         // A clear is skipped if the previous flag for this key was already a
                         // clear. A set is always queued.
-                        if (an.flag.Equals(alarmsetenum.ALACLEAR))
+                        if (sensorAlarm.flag.Equals(alarmsetenum.ALACLEAR))
                         {
-                            if (IsAlarmCleared(an)) break;
+                            if (IsAlarmCleared(sensorAlarm)) break;
                         }
 
-                        sendBufferAlarms.Add(o.Timestamp, an);
+                        sendBufferAlarms.Add(o.Timestamp, sensorAlarm);
 
                         // Hashtable.Add throws on an existing key, so the old flag is removed
                         // first. After this step the table holds the most recent flag queued per
                         // key.
-                        if (sentSensorAlarms.Contains(an.key))
-                            sentSensorAlarms.Remove(an.key);
-                        sentSensorAlarms.Add(an.key, an.flag);
-                        Log.DebugFormat("Alarm {0}: flag {1} will be sent.", an.alcode, an.flag);
+                        if (sentSensorAlarms.Contains(sensorAlarm.key))
+                            sentSensorAlarms.Remove(sensorAlarm.key);
+                        sentSensorAlarms.Add(sensorAlarm.key, sensorAlarm.flag);
+                        Log.DebugFormat("Alarm {0}: flag {1} will be sent.", sensorAlarm.alcode, sensorAlarm.flag);
 
                         break;
                 }
@@ -495,10 +495,10 @@ namespace NorsaVex.ImportExport.WebImpExport
                 foreach(var item in alarms)
                     alarmsList.Add((alarm)item);
 
-                alarm[] alarms2Array = alarmsList.ToArray();
+                alarm[] alarmArray = alarmsList.ToArray();
                 if (remoteHost != null)
                 {
-                    returncode = remoteHost.alarmimport(id, alarms2Array);
+                    returncode = remoteHost.alarmimport(id, alarmArray);
                     if (returncode != null)
                     {
                         string errorText;
@@ -593,11 +593,11 @@ namespace NorsaVex.ImportExport.WebImpExport
                 foreach (var item in scalars)
                     scalarsList.Add((scalar)item);
 
-                scalar[] scalars2Array = scalarsList.ToArray();
+                scalar[] scalarArray = scalarsList.ToArray();
 
                 if (remoteHost != null)
                 {
-                    returncode = remoteHost.scalarimportLimitcheck(id, scalars2Array);
+                    returncode = remoteHost.scalarimportLimitcheck(id, scalarArray);
                     if (returncode != null)
                     {                     
                         string errorText;                                             
