@@ -665,9 +665,9 @@ namespace NorsaVex.ImportExport.WebImpExport
         private static string GetAlarmNodeKey(WebImpExportClient exp)
         {
             if(exp.Nodes != null)
-            foreach (var nodes in exp.Nodes)
-                if (nodes.nodeName == exp.PlantAlarmNode)
-                    return nodes.nodeKey;
+            foreach (var node in exp.Nodes)
+                if (node.nodeName == exp.PlantAlarmNode)
+                    return node.nodeKey;
 
             return string.Empty;
         }
@@ -827,10 +827,10 @@ namespace NorsaVex.ImportExport.WebImpExport
             if (String.IsNullOrEmpty(Server)) errors.Add("   Server name is missing !");
             if (String.IsNullOrEmpty(ServiceUrl)) errors.Add("   Backend version not verified !");
             if (String.IsNullOrEmpty(Database)) errors.Add("   Database name is missing !");
-            var nodeindbmain = CompassBackend.Instance.GetAlarmNodeKey(Server, Database, PlantAlarmNode);
+            var alarmNodeKey = CompassBackend.Instance.GetAlarmNodeKey(Server, Database, PlantAlarmNode);
             // The alarm node must resolve in the database when it is named; an empty name is
             // reported by the separate check below.
-            if (!string.IsNullOrEmpty(PlantAlarmNode) && string.IsNullOrEmpty(nodeindbmain)) errors.Add("AlarmNode is invalid, please check if spelling is Correct !");
+            if (!string.IsNullOrEmpty(PlantAlarmNode) && string.IsNullOrEmpty(alarmNodeKey)) errors.Add("AlarmNode is invalid, please check if spelling is Correct !");
             if (KeepAliveInterval > 120 || KeepAliveInterval < 10) errors.Add("   KeepAliveInterval: 10 - 120 sec.");
             if (string.IsNullOrEmpty(PlantAlarmNode)) errors.Add("   PlantAlarmNode is missing !");
             if (MaxSendSize < 100 || MaxSendSize > 10000) errors.Add("   MaxSendSize: 100 - 10000 ");
