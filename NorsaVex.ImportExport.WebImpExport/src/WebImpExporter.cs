@@ -392,42 +392,42 @@ namespace NorsaVex.ImportExport.WebImpExport
                         }
                         break;
                     case "OkValueItem":
-                        var alarmitem = (CompassBackend.OkValueItem) o.Value;
+                        var okValue = (CompassBackend.OkValueItem) o.Value;
                         var nodekey = new NodeKey(o.ClientHandle);
                         if (sendBufferAlarms == null)
                         {
                             break;
                         }
 
-                        alarm an = new alarm
+                        alarm sensorAlarm = new alarm
                                      {
                                          key = String.Format("{0}/{1}/{2}", nodekey.Server, nodekey.Database, nodekey.NodeId),
                                          stamp = XmlConvert.ToString(o.Timestamp.ToUniversalTime(), CompassDateTimeFormat),
                                          alcode = alarmenum.AWIBADSENSORFAILURE,
-                                         flag = (alarmitem.Ok)
+                                         flag = (okValue.Ok)
                                                     ? alarmsetenum.ALACLEAR
                                                     : alarmsetenum.ALASET,
                                          message = "Empty"
                                      };
 
 
-                        Log.DebugFormat("Handle alarm {0}: flag {1}", an.alcode, an.flag);
+                        Log.DebugFormat("Handle alarm {0}: flag {1}", sensorAlarm.alcode, sensorAlarm.flag);
                         // A clear is skipped if the previous flag for this key was already a
                         // clear. A set is always queued.
-                        if (an.flag.Equals(alarmsetenum.ALACLEAR))
+                        if (sensorAlarm.flag.Equals(alarmsetenum.ALACLEAR))
                         {
-                            if (IsAlarmCleared(an)) break;
+                            if (IsAlarmCleared(sensorAlarm)) break;
                         }
 
-                        sendBufferAlarms.Add(o.Timestamp, an);
+                        sendBufferAlarms.Add(o.Timestamp, sensorAlarm);
 
                         // Hashtable.Add throws on an existing key, so the old flag is removed
                         // first. After this step the table holds the most recent flag queued per
                         // key.
-                        if (sentSensorAlarms.Contains(an.key))
-                            sentSensorAlarms.Remove(an.key);
-                        sentSensorAlarms.Add(an.key, an.flag);
-                        Log.DebugFormat("Alarm {0}: flag {1} will be sent.", an.alcode, an.flag);
+                        if (sentSensorAlarms.Contains(sensorAlarm.key))
+                            sentSensorAlarms.Remove(sensorAlarm.key);
+                        sentSensorAlarms.Add(sensorAlarm.key, sensorAlarm.flag);
+                        Log.DebugFormat("Alarm {0}: flag {1} will be sent.", sensorAlarm.alcode, sensorAlarm.flag);
 
                         break;
                 }
@@ -491,16 +491,14 @@ namespace NorsaVex.ImportExport.WebImpExport
                                      timestamp = XmlConvert.ToString(DateTime.UtcNow, CompassDateTimeFormat)
                                  };
 
-                var alarmsArray = alarms;
-
                 List<alarm> alarmsList = new List<alarm>();
-                foreach(var item in alarmsArray)
+                foreach(var item in alarms)
                     alarmsList.Add((alarm)item);
 
-                alarm[] alarms2Array = alarmsList.ToArray();
+                alarm[] alarmArray = alarmsList.ToArray();
                 if (remoteHost != null)
                 {
-                    returncode = remoteHost.alarmimport(id, alarms2Array);
+                    returncode = remoteHost.alarmimport(id, alarmArray);
                     if (returncode != null)
                     {
                         string errorText;
@@ -509,7 +507,7 @@ namespace NorsaVex.ImportExport.WebImpExport
                         // Codes that are zero or above count as accepted. The send time is
                         // refreshed and exactly the items recorded in removeBuffer are removed, so
                         // alarms buffered while the request was in flight stay for the next round.
-                        if (error >= 0)
+                        if (error >= CommError.NoError)
                         {
                             lastsuccesfullAlarmTime = DateTime.Now;
 
@@ -591,17 +589,15 @@ namespace NorsaVex.ImportExport.WebImpExport
                                      timestamp = XmlConvert.ToString(DateTime.UtcNow, CompassDateTimeFormat)
                                  };
 
-                var scalarsArray = scalars;
-
                 List<scalar> scalarsList = new List<scalar>();
-                foreach (var item in scalarsArray)
+                foreach (var item in scalars)
                     scalarsList.Add((scalar)item);
 
-                scalar[] scalars2Array = scalarsList.ToArray();
+                scalar[] scalarArray = scalarsList.ToArray();
 
                 if (remoteHost != null)
                 {
-                    returncode = remoteHost.scalarimportLimitcheck(id, scalars2Array);
+                    returncode = remoteHost.scalarimportLimitcheck(id, scalarArray);
                     if (returncode != null)
                     {                     
                         string errorText;                                             
@@ -609,7 +605,7 @@ namespace NorsaVex.ImportExport.WebImpExport
 
                         // Same acceptance rule as for alarms: only items recorded in removeBuffer
                         // are removed, so scalars added during the call are kept.
-                        if (error >= 0)
+                        if (error >= CommError.NoError)
                         {
                             lastsuccesfullTransmissionTime = DateTime.Now;
 
@@ -669,9 +665,9 @@ namespace NorsaVex.ImportExport.WebImpExport
         private static string GetAlarmNodeKey(WebImpExportClient exp)
         {
             if(exp.Nodes != null)
-            foreach (var nodes in exp.Nodes)
-                if (nodes.nodeName == exp.PlantAlarmNode)
-                    return nodes.nodeKey;
+            foreach (var node in exp.Nodes)
+                if (node.nodeName == exp.PlantAlarmNode)
+                    return node.nodeKey;
 
             return string.Empty;
         }
@@ -831,10 +827,10 @@ namespace NorsaVex.ImportExport.WebImpExport
             if (String.IsNullOrEmpty(Server)) errors.Add("   Server name is missing !");
             if (String.IsNullOrEmpty(ServiceUrl)) errors.Add("   Backend version not verified !");
             if (String.IsNullOrEmpty(Database)) errors.Add("   Database name is missing !");
-            var nodeindbmain = CompassBackend.Instance.GetAlarmNodeKey(Server, Database, PlantAlarmNode);
+            var alarmNodeKey = CompassBackend.Instance.GetAlarmNodeKey(Server, Database, PlantAlarmNode);
             // The alarm node must resolve in the database when it is named; an empty name is
             // reported by the separate check below.
-            if (!string.IsNullOrEmpty(PlantAlarmNode) && string.IsNullOrEmpty(nodeindbmain)) errors.Add(string.Format("AlarmNode is invalid, please check if spelling is Correct !"));
+            if (!string.IsNullOrEmpty(PlantAlarmNode) && string.IsNullOrEmpty(alarmNodeKey)) errors.Add("AlarmNode is invalid, please check if spelling is Correct !");
             if (KeepAliveInterval > 120 || KeepAliveInterval < 10) errors.Add("   KeepAliveInterval: 10 - 120 sec.");
             if (string.IsNullOrEmpty(PlantAlarmNode)) errors.Add("   PlantAlarmNode is missing !");
             if (MaxSendSize < 100 || MaxSendSize > 10000) errors.Add("   MaxSendSize: 100 - 10000 ");
