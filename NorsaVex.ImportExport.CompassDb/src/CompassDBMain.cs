@@ -626,30 +626,30 @@ namespace NorsaVex.ImportExport.CompassDb
                     var modnode = instance.Info;
                     if (modnode != null)
                     {
-                        foreach (var exportrent in listCsvTags)
+                        foreach (var csvTag in listCsvTags)
                         {
                             int ms = -1;
-                            string result = modnode.Getkey(exportrent.NodeName);
+                            string result = modnode.Getkey(csvTag.NodeName);
                             if (result == string.Empty)
                             {
                                 // NodeName not found in tree (Bad .csv file input) add to error list.
-                                badTags.Add(exportrent);
+                                badTags.Add(csvTag);
                             }
                             else
                             {
                                 // The machine state text is parsed against the enum registered for
                                 // its server, falling back to GenericMachineStateType when none is
                                 // registered.
-                                var enumtype = CompassBackend.Instance.MSEnumTable.ContainsKey(exportrent.Server) ? CompassBackend.Instance.MSEnumTable[exportrent.Server] : typeof(IOCore.GenericMachineStateType);
+                                var enumtype = CompassBackend.Instance.MSEnumTable.ContainsKey(csvTag.Server) ? CompassBackend.Instance.MSEnumTable[csvTag.Server] : typeof(IOCore.GenericMachineStateType);
 
                                 try
                                 {
-                                    ms = Convert.ToInt32(Enum.Parse(enumtype, exportrent.MachineState));
+                                    ms = Convert.ToInt32(Enum.Parse(enumtype, csvTag.MachineState));
                                 }
                                 catch
                                 {
                                     /* it s the Bad 0 machine state cases */
-                                    badTags.Add(exportrent);
+                                    badTags.Add(csvTag);
                                     continue;
                                 }
                                 // A key with three parts is a channel key. Appending the machine
@@ -659,7 +659,7 @@ namespace NorsaVex.ImportExport.CompassDb
                                 {
                                     // channel setup option.
                                     result = result + "/" + ms;
-                                    result = result + "/" + exportrent.SetupNumber;
+                                    result = result + "/" + csvTag.SetupNumber;
                                 }
                                 setupTags.Add(result);
                             }
@@ -785,7 +785,7 @@ namespace NorsaVex.ImportExport.CompassDb
             public event IOCore.AlarmStateHandler AlarmStateChangedCallBack;
 
             private readonly Hashtable dataHistory = new Hashtable();
-            private readonly Object lockerbie = new Object();
+            private readonly Object pollLock = new Object();
             private Dictionary<string, IOCore.ScalarDataItem> lastMeasuredValues = new Dictionary<string, IOCore.ScalarDataItem>();
             private Dictionary<string, List<IOCore.ScalarDataItem>> lastMeasuredValueArray = new Dictionary<string, List<IOCore.ScalarDataItem>>();
             private readonly DBreader reader;  // Response Management
@@ -808,7 +808,7 @@ namespace NorsaVex.ImportExport.CompassDb
             {
                 // Timer callbacks can overlap when a request takes longer than the period. The
                 // lock keeps reads and dataHistory updates one at a time.
-                lock (lockerbie)
+                lock (pollLock)
                 {
                     if (reader == null) return;
                     var result = new List<IOCore.ScalarDataItem>();
@@ -883,7 +883,7 @@ namespace NorsaVex.ImportExport.CompassDb
             /// </summary>
             private void DoRandomRequest()
             {
-                lock (lockerbie)
+                lock (pollLock)
                 {
                     var data = new ArrayList();
                     var rnd = new Random();
