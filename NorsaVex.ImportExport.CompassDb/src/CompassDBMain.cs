@@ -756,7 +756,7 @@ namespace NorsaVex.ImportExport.CompassDb
 
             private CompassDBMain parent;
             private readonly System.Threading.Timer pollTimer;
-            private string request;
+            private string serviceUrl;
             private readonly CompassDb dbInstance;
             public bool Running;
 
@@ -764,7 +764,7 @@ namespace NorsaVex.ImportExport.CompassDb
             {
                 dbInstance = dBinstance;
                 this.parent = parent;
-                request = dBinstance.Service;
+                serviceUrl = dBinstance.Service;
                 reader = new DBreader(dbInstance);
                 Running = false;
                 // The timer starts last, once reader and Running are set. The first poll comes one

@@ -50,7 +50,7 @@ namespace NorsaVex.ImportExport.CompassDb
         /// Service address of the CompassDb instance, copied once in the constructor and set as the
         /// Url of each new plotServer proxy.
         /// </summary>
-        private readonly String request;
+        private readonly String serviceUrl;
         private Data.Point[] points;
         private Data.PlotAllUnion[] plotdata;
         private readonly CompassDb client;
@@ -76,7 +76,7 @@ namespace NorsaVex.ImportExport.CompassDb
         {
             LogInitializer.Init();
             client = dBinstance;
-            request = dBinstance.Service;
+            serviceUrl = dBinstance.Service;
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace NorsaVex.ImportExport.CompassDb
         public Dictionary<String, ScalarDataItem> InitialRead(DbMeasurementTag[] tags)
         {
             lastMeasuredValues.Clear();
-            var plot = new Data.plotServer { Url = request };
+            var plot = new Data.plotServer { Url = serviceUrl };
 
             var names = new List<String>();
             foreach (DbMeasurementTag tag in tags)
@@ -139,7 +139,7 @@ namespace NorsaVex.ImportExport.CompassDb
             var eventList = new List<Data.EventsOnly>();
             var names = new List<String>();
             lastMeasuredValueArray.Clear();
-            var plot = new Data.plotServer { Url = request };
+            var plot = new Data.plotServer { Url = serviceUrl };
             double endTicks = UnixTime.FromDateTime(DateTime.Now.ToUniversalTime());
             double startTicks;
             // The window is never shorter than 10 seconds. If Newest was 3 s ago, start = end -
