@@ -52,7 +52,7 @@ namespace NorsaVex.ImportExport.CompassDb
         private MachineState ms;
         private bool isWindowsCVM;
         private bool bypassBackend = false;
-        private readonly string emergenciversion = Appreader.GetApplicationValue("SupportedInterfaceVersion");
+        private readonly string fallbackVersion = Appreader.GetApplicationValue("SupportedInterfaceVersion");
         #endregion
 
         #region Singleton Property
@@ -243,8 +243,8 @@ namespace NorsaVex.ImportExport.CompassDb
         {
             List<DatabaseIdentifier> found = new List<DatabaseIdentifier>();
 
-            logview Source = new logview();
-            Source.Url = SetupUrl(cvm);
+            logview logView = new logview();
+            logView.Url = SetupUrl(cvm);
 
             if (!BypassBackend)
             {
@@ -252,7 +252,7 @@ namespace NorsaVex.ImportExport.CompassDb
                 {
                     // Uses the cached version, or the configured fallback, because this may run
                     // before the version is detected.
-                    PlantTreeNode[] dbInfo = Source.GetTree(new string[] { cvm }, 1, 0.0);
+                    PlantTreeNode[] dbInfo = logView.GetTree(new string[] { cvm }, 1, 0.0);
                     foreach (PlantTreeNode node in dbInfo)
                     {
                         DatabaseIdentifier ident;
@@ -324,22 +324,22 @@ namespace NorsaVex.ImportExport.CompassDb
 #region Version control and URL handling
         public string SetupUrl(string cvm)
         {
-            string version = versionTable.ContainsKey(cvm) ? versionTable[cvm] : emergenciversion;
+            string version = versionTable.ContainsKey(cvm) ? versionTable[cvm] : fallbackVersion;
             return string.Format("http://{0}/cgi-bin/compass_ie/{1}/LogViewServer", cvm, version);
         }
         public string PlotUrl(string cvm)
         {
-            string version = versionTable.ContainsKey(cvm) ? versionTable[cvm] : emergenciversion;
+            string version = versionTable.ContainsKey(cvm) ? versionTable[cvm] : fallbackVersion;
             return string.Format("http://{0}/cgi-bin/compass_ie/{1}/plotServer", cvm, version);
         }
         public string PreferenceUrl(string cvm)
         {
-            string version = versionTable.ContainsKey(cvm) ? versionTable[cvm] : emergenciversion;
+            string version = versionTable.ContainsKey(cvm) ? versionTable[cvm] : fallbackVersion;
             return string.Format("http://{0}/cgi-bin/compass_ie/{1}/userServer", cvm, version);
         }
         public string WebImportUrl(string cvm)
         {
-            string version = versionTable.ContainsKey(cvm) ? versionTable[cvm] : emergenciversion;
+            string version = versionTable.ContainsKey(cvm) ? versionTable[cvm] : fallbackVersion;
             return string.Format("http://{0}/cgi-bin/compass_ie/{1}/impServer", cvm, version);
         }
 
@@ -697,8 +697,8 @@ namespace NorsaVex.ImportExport.CompassDb
                 if (Tags != null && comp.Tags != null)
                 {
                     if (!(Tags.Length == comp.Tags.Length)) return false;
-                    foreach (DbMeasurementTag exclusive in comp.Tags)
-                        if (GetLocalTag(exclusive) == null)
+                    foreach (DbMeasurementTag otherTag in comp.Tags)
+                        if (GetLocalTag(otherTag) == null)
                             return false;
                 }
                 return true;
