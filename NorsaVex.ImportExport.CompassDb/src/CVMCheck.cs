@@ -215,7 +215,7 @@ namespace NorsaVex.ImportExport.CompassDb
         /// <summary>
         /// A null version falls back to the shared versionId when building the description URL.
         /// </summary>
-        public bool VerifyConnnection(string version)
+        public bool VerifyConnection(string version)
         {
             string result;           
             WebResponse response = null;

@@ -358,8 +358,8 @@ namespace NorsaVex.ImportExport.CompassDb
             // Tries the server's own answer first, then probes 3.4 and then 3.2; check.Version
             // holds whichever one succeeded.
             bool ok = check.BackendVersionFound(cvm);
-            if (!ok) ok = check.VerifyConnnection("3.4");
-            if (!ok) ok = check.VerifyConnnection("3.2");
+            if (!ok) ok = check.VerifyConnection("3.4");
+            if (!ok) ok = check.VerifyConnection("3.2");
             if (ok)
             {
                 if (!versionTable.ContainsKey(cvm)) versionTable.Add(cvm, check.Version);
