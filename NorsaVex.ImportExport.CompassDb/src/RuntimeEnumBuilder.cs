@@ -39,7 +39,7 @@ namespace NorsaVex.ImportExport.CompassDb
                 else
                 {
                     Directory.GetCurrentDirectory();
-                    retType = CreateCallee(Thread.GetDomain(),
+                    retType = DefineEnumType(Thread.GetDomain(),
                         AssemblyBuilderAccess.Save, enumEntries, fullName);
                 }
             }
@@ -57,7 +57,7 @@ namespace NorsaVex.ImportExport.CompassDb
         }
 
         // This method creates a dynamic assembly holding the enum type.
-        static Type CreateCallee(AppDomain myAppDomain,
+        static Type DefineEnumType(AppDomain myAppDomain,
             AssemblyBuilderAccess access, IEnumerable<String> entries, String fullName)
         {
             var assemblyName = new AssemblyName();
