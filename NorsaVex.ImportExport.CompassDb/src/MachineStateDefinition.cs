@@ -279,11 +279,10 @@ namespace NorsaVex.ImportExport.CompassDb
 
 	 Stream resStream=response.GetResponseStream();
       
-	 // Code page 1252 is requested even though the variable name says ISO 8859-1; the two differ
-	 // in the 0x80 to 0x9F range.
-	 Encoding iso8859_1 = Encoding.GetEncoding(1252);
+	 // Code page 1252 is requested, not ISO 8859-1; the two differ in the 0x80 to 0x9F range.
+	 Encoding windows1252 = Encoding.GetEncoding(1252);
 
-	 using (StreamReader reader = new StreamReader(resStream, iso8859_1))
+	 using (StreamReader reader = new StreamReader(resStream, windows1252))
 	 {   
 	    string line;
 	    while((line=reader.ReadLine())!=null)

@@ -358,10 +358,10 @@ namespace NorsaVex.ImportExport.CompassDb
                     // Insert in hierarchy
                     DbMeasurementTag tag = new DbMeasurementTag();
                     DisplayValue disp = DisplayData(node.nodeKey);
-                    string nodeid = keys[0];
+                    string cvm = keys[0];
 		    // Uses the machine-state enum registered for this plant identifier, otherwise the type
 		    // of the second identifier.
-		    var meType =CompassBackend.Instance.MSEnumTable.ContainsKey(nodeid)?CompassBackend.Instance.MSEnumTable[nodeid]:tag.Input.Identifiers[1].IdType;
+		    var meType =CompassBackend.Instance.MSEnumTable.ContainsKey(cvm)?CompassBackend.Instance.MSEnumTable[cvm]:tag.Input.Identifiers[1].IdType;
                     tag.Setup = disp;
                     tag.Input.Identifiers[0].IdValue = node.nodeName + " (Machine State)";
                     if (meType == null) meType = tag.Input.Identifiers[1].IdType;
@@ -378,8 +378,8 @@ namespace NorsaVex.ImportExport.CompassDb
                 {
                     DbMeasurementTag tag = new DbMeasurementTag();
                     DisplayValue disp = DisplayData(node.nodeKey);
-		    string nodeid = keys[0];
-		    var meType =CompassBackend.Instance.MSEnumTable.ContainsKey(nodeid)?CompassBackend.Instance.MSEnumTable[nodeid]:tag.Input.Identifiers[1].IdType;
+		    string cvm = keys[0];
+		    var meType =CompassBackend.Instance.MSEnumTable.ContainsKey(cvm)?CompassBackend.Instance.MSEnumTable[cvm]:tag.Input.Identifiers[1].IdType;
 
                     tag.Setup = disp;
                     string s = disp != null ? disp.MeasurementName : "??";
