@@ -99,7 +99,7 @@ namespace NorsaVex.ImportExport.CompassDb
             var cc = client as ICompassSetup;
             if (cc != null)
             {
-                return CompassBackend.Instance.InitBackendVersion((client as ICompassSetup).CVM);
+                return CompassBackend.Instance.InitBackendVersion(cc.CVM);
             }
             return false;
         }

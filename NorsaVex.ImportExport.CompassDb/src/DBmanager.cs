@@ -210,7 +210,7 @@ namespace NorsaVex.ImportExport.CompassDb
                             item.Timestamp = UnixTime.ToDateTime(plotdata[i].Mpoints[k].Time);
                             if (item.Timestamp > Newest) Newest = item.Timestamp;
 
-                            item.Value = Convert.ToDouble((int)plotdata[i].Mpoints[k].Last);
+                            item.Value = Convert.ToDouble(plotdata[i].Mpoints[k].Last);
                             myItemList.Add(item);
                         }
                     }

@@ -257,7 +257,7 @@ namespace NorsaVex.ImportExport.CompassDb
 	    result.Add(AsString(i));
 	 // The server argument is put straight after the scheme, so it may carry a port, for example
 	 // "host:8080".
-	 string url="http://"+server+MstateUrl.ToString();
+	 string url="http://"+server+MstateUrl;
 	 WebRequest request = WebRequest.Create(url);
 	 WebResponse response;
 	 try

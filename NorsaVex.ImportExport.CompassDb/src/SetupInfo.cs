@@ -218,7 +218,7 @@ namespace NorsaVex.ImportExport.CompassDb
 	List<string> outlist=new List<string>();
 	foreach (string item in nodekeysSorted.Values)
 	    outlist.Add(item);
-	string[] keys=(string[])outlist.ToArray();
+	string[] keys=outlist.ToArray();
 
 	try
 	{
@@ -443,7 +443,7 @@ namespace NorsaVex.ImportExport.CompassDb
 	    {
 		temp.Add(new DisplayValue(displayvalues[key],key));
 	    }
-	    return (DisplayValue[])temp.ToArray();
+	    return temp.ToArray();
 	}
     }
 

@@ -25,7 +25,7 @@ namespace NorsaVex.Compass
 		{
 			// An ID that has no resource entry comes back unchanged, so a missing translation
 			// shows the ID and never null.
-			return resManage.GetString(textID) as string ?? textID;
+			return resManage.GetString(textID) ?? textID;
 		}
 	}
 }
