@@ -488,7 +488,6 @@ namespace NorsaVex.ImportExport.CompassDb
             if (contextNode != null)
             {
                 var instance = contextNode.Client as CompassDb;
-                var node = contextNode;
                 if (instance == null) return;
                 if (instance.Tags != null)
                 {
@@ -604,12 +603,10 @@ namespace NorsaVex.ImportExport.CompassDb
             /*-----------------------------------------------------------------------------*/
             #endregion
 
-            var newInstances = new List<IOCore.ImportClient>();
-            var instance = null as CompassDb;
+            CompassDb instance = null;
             if (contextNode != null)
             {
                 instance = contextNode.Client as CompassDb;
-                var node = contextNode;
                 if (instance == null) return;
             }
 
