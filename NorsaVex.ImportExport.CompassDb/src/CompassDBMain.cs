@@ -313,7 +313,7 @@ namespace NorsaVex.ImportExport.CompassDb
             {
                 if (client.NodeFilter.Contains((node as DBTreeNode).NodeKey))
                     if (client.MeasNameFilter.Contains(mtag.Setup.MeasEnum))
-                        if (client.MachineStateFilter.Contains(mtag.Setup.MachineStateIndex) || (client.Primary && mtag.Setup.MachineStateIndex == 8))
+                        if (client.MachineStateFilter.Contains(mtag.Setup.MachineStateIndex) || (client.Primary && mtag.Setup.MachineStateIndex == (int)IOCore.GenericMachineStateType.Primary))
                             if ((client.Adapted && mtag.Setup.IsAdapted) || (client.Primary && mtag.Setup.IsPrimary))
                                 if (client.AllMeas)
                                     result.Add(mtag);
@@ -335,7 +335,7 @@ namespace NorsaVex.ImportExport.CompassDb
                     var mtag = node.Tag as DbMeasurementTag;
                     if (client.NodeFilter.Contains((node as DBTreeNode).NodeKey))
                         if (client.MeasNameFilter.Contains(mtag.Setup.MeasEnum))
-                            if (client.MachineStateFilter.Contains(mtag.Setup.MachineStateIndex) || (client.Primary && mtag.Setup.MachineStateIndex == 8))
+                            if (client.MachineStateFilter.Contains(mtag.Setup.MachineStateIndex) || (client.Primary && mtag.Setup.MachineStateIndex == (int)IOCore.GenericMachineStateType.Primary))
                                 if ((client.Adapted && mtag.Setup.IsAdapted) || (client.Primary && mtag.Setup.IsPrimary))
                                     if (client.AllMeas)
                                         result.Add(mtag);
