@@ -96,10 +96,10 @@ namespace NorsaVex.ImportExport.CompassDb
 
         public bool CheckConfig(IOCore.ImportClient client)
         {
-            var cc = client as ICompassSetup;
-            if (cc != null)
+            var compassSetup = client as ICompassSetup;
+            if (compassSetup != null)
             {
-                return CompassBackend.Instance.InitBackendVersion(cc.CVM);
+                return CompassBackend.Instance.InitBackendVersion(compassSetup.CVM);
             }
             return false;
         }
@@ -620,13 +620,13 @@ namespace NorsaVex.ImportExport.CompassDb
 
                     var listCsvTags = servdatabase[serverkey];
                     var setupTags = new List<string>();
-                    var modnode = instance.Info;
-                    if (modnode != null)
+                    var setupInfo = instance.Info;
+                    if (setupInfo != null)
                     {
                         foreach (var csvTag in listCsvTags)
                         {
                             int ms = -1;
-                            string result = modnode.Getkey(csvTag.NodeName);
+                            string result = setupInfo.Getkey(csvTag.NodeName);
                             if (result == string.Empty)
                             {
                                 // NodeName not found in tree (Bad .csv file input) add to error list.
@@ -665,16 +665,16 @@ namespace NorsaVex.ImportExport.CompassDb
                         {
                             MessageBox.Show("Errors detected in imported list, Please refer to log-file for details");
                             Log.Warn(string.Format("Imported Csv-file: {0} contains unknown Tag(s)", selectedFile));
-                            foreach (var catchedTag in badTags)
+                            foreach (var badTag in badTags)
                             {
                                 // State "0" and "(na)" are logged separately because they cannot
                                 // be imported.
-                                if (catchedTag.MachineState == "0" || catchedTag.MachineState == "(na)")
+                                if (badTag.MachineState == "0" || badTag.MachineState == "(na)")
                                 {
-                                    Log.Warn(string.Format(" ---> Illegal MachineState Tag: Server:{0} Database:{1} NodeName: {2} MachineState:{3} SetupNo:{4}", catchedTag.Server, catchedTag.Database, catchedTag.NodeName, catchedTag.MachineState, catchedTag.SetupNumber));
+                                    Log.Warn(string.Format(" ---> Illegal MachineState Tag: Server:{0} Database:{1} NodeName: {2} MachineState:{3} SetupNo:{4}", badTag.Server, badTag.Database, badTag.NodeName, badTag.MachineState, badTag.SetupNumber));
                                     Log.Warn(" ---> Machine State Tags are invalid when importing from csv-file");
                                 }
-                                else Log.Warn(string.Format(" ---> Unknown Tag: Server:{0} Database:{1} NodeName: {2} MachineState:{3} SetupNo:{4}", catchedTag.Server, catchedTag.Database, catchedTag.NodeName, catchedTag.MachineState, catchedTag.SetupNumber));
+                                else Log.Warn(string.Format(" ---> Unknown Tag: Server:{0} Database:{1} NodeName: {2} MachineState:{3} SetupNo:{4}", badTag.Server, badTag.Database, badTag.NodeName, badTag.MachineState, badTag.SetupNumber));
                             }
                         }
                         else
