@@ -96,10 +96,10 @@ namespace NorsaVex.ImportExport.CompassDb
 
         public bool CheckConfig(IOCore.ImportClient client)
         {
-            var cc = client as ICompassSetup;
-            if (cc != null)
+            var compassSetup = client as ICompassSetup;
+            if (compassSetup != null)
             {
-                return CompassBackend.Instance.InitBackendVersion((client as ICompassSetup).CVM);
+                return CompassBackend.Instance.InitBackendVersion(compassSetup.CVM);
             }
             return false;
         }
@@ -313,7 +313,7 @@ namespace NorsaVex.ImportExport.CompassDb
             {
                 if (client.NodeFilter.Contains((node as DBTreeNode).NodeKey))
                     if (client.MeasNameFilter.Contains(mtag.Setup.MeasEnum))
-                        if (client.MachineStateFilter.Contains(mtag.Setup.MachineStateIndex) || (client.Primary && mtag.Setup.MachineStateIndex == 8))
+                        if (client.MachineStateFilter.Contains(mtag.Setup.MachineStateIndex) || (client.Primary && mtag.Setup.MachineStateIndex == (int)IOCore.GenericMachineStateType.Primary))
                             if ((client.Adapted && mtag.Setup.IsAdapted) || (client.Primary && mtag.Setup.IsPrimary))
                                 if (client.AllMeas)
                                     result.Add(mtag);
@@ -335,7 +335,7 @@ namespace NorsaVex.ImportExport.CompassDb
                     var mtag = node.Tag as DbMeasurementTag;
                     if (client.NodeFilter.Contains((node as DBTreeNode).NodeKey))
                         if (client.MeasNameFilter.Contains(mtag.Setup.MeasEnum))
-                            if (client.MachineStateFilter.Contains(mtag.Setup.MachineStateIndex) || (client.Primary && mtag.Setup.MachineStateIndex == 8))
+                            if (client.MachineStateFilter.Contains(mtag.Setup.MachineStateIndex) || (client.Primary && mtag.Setup.MachineStateIndex == (int)IOCore.GenericMachineStateType.Primary))
                                 if ((client.Adapted && mtag.Setup.IsAdapted) || (client.Primary && mtag.Setup.IsPrimary))
                                     if (client.AllMeas)
                                         result.Add(mtag);
@@ -488,7 +488,6 @@ namespace NorsaVex.ImportExport.CompassDb
             if (contextNode != null)
             {
                 var instance = contextNode.Client as CompassDb;
-                var node = contextNode;
                 if (instance == null) return;
                 if (instance.Tags != null)
                 {
@@ -604,12 +603,10 @@ namespace NorsaVex.ImportExport.CompassDb
             /*-----------------------------------------------------------------------------*/
             #endregion
 
-            var newInstances = new List<IOCore.ImportClient>();
-            var instance = null as CompassDb;
+            CompassDb instance = null;
             if (contextNode != null)
             {
                 instance = contextNode.Client as CompassDb;
-                var node = contextNode;
                 if (instance == null) return;
             }
 
@@ -623,33 +620,33 @@ namespace NorsaVex.ImportExport.CompassDb
 
                     var listCsvTags = servdatabase[serverkey];
                     var setupTags = new List<string>();
-                    var modnode = instance.Info;
-                    if (modnode != null)
+                    var setupInfo = instance.Info;
+                    if (setupInfo != null)
                     {
-                        foreach (var exportrent in listCsvTags)
+                        foreach (var csvTag in listCsvTags)
                         {
                             int ms = -1;
-                            string result = modnode.Getkey(exportrent.NodeName);
+                            string result = setupInfo.Getkey(csvTag.NodeName);
                             if (result == string.Empty)
                             {
                                 // NodeName not found in tree (Bad .csv file input) add to error list.
-                                badTags.Add(exportrent);
+                                badTags.Add(csvTag);
                             }
                             else
                             {
                                 // The machine state text is parsed against the enum registered for
                                 // its server, falling back to GenericMachineStateType when none is
                                 // registered.
-                                var enumtype = CompassBackend.Instance.MSEnumTable.ContainsKey(exportrent.Server) ? CompassBackend.Instance.MSEnumTable[exportrent.Server] : typeof(IOCore.GenericMachineStateType);
+                                var enumtype = CompassBackend.Instance.MSEnumTable.ContainsKey(csvTag.Server) ? CompassBackend.Instance.MSEnumTable[csvTag.Server] : typeof(IOCore.GenericMachineStateType);
 
                                 try
                                 {
-                                    ms = Convert.ToInt32(Enum.Parse(enumtype, exportrent.MachineState));
+                                    ms = Convert.ToInt32(Enum.Parse(enumtype, csvTag.MachineState));
                                 }
                                 catch
                                 {
                                     /* it s the Bad 0 machine state cases */
-                                    badTags.Add(exportrent);
+                                    badTags.Add(csvTag);
                                     continue;
                                 }
                                 // A key with three parts is a channel key. Appending the machine
@@ -659,7 +656,7 @@ namespace NorsaVex.ImportExport.CompassDb
                                 {
                                     // channel setup option.
                                     result = result + "/" + ms;
-                                    result = result + "/" + exportrent.SetupNumber;
+                                    result = result + "/" + csvTag.SetupNumber;
                                 }
                                 setupTags.Add(result);
                             }
@@ -668,16 +665,16 @@ namespace NorsaVex.ImportExport.CompassDb
                         {
                             MessageBox.Show("Errors detected in imported list, Please refer to log-file for details");
                             Log.Warn(string.Format("Imported Csv-file: {0} contains unknown Tag(s)", selectedFile));
-                            foreach (var catchedTag in badTags)
+                            foreach (var badTag in badTags)
                             {
                                 // State "0" and "(na)" are logged separately because they cannot
                                 // be imported.
-                                if (catchedTag.MachineState == "0" || catchedTag.MachineState == "(na)")
+                                if (badTag.MachineState == "0" || badTag.MachineState == "(na)")
                                 {
-                                    Log.Warn(string.Format(" ---> Illegal MachineState Tag: Server:{0} Database:{1} NodeName: {2} MachineState:{3} SetupNo:{4}", catchedTag.Server, catchedTag.Database, catchedTag.NodeName, catchedTag.MachineState, catchedTag.SetupNumber));
+                                    Log.Warn(string.Format(" ---> Illegal MachineState Tag: Server:{0} Database:{1} NodeName: {2} MachineState:{3} SetupNo:{4}", badTag.Server, badTag.Database, badTag.NodeName, badTag.MachineState, badTag.SetupNumber));
                                     Log.Warn(" ---> Machine State Tags are invalid when importing from csv-file");
                                 }
-                                else Log.Warn(string.Format(" ---> Unknown Tag: Server:{0} Database:{1} NodeName: {2} MachineState:{3} SetupNo:{4}", catchedTag.Server, catchedTag.Database, catchedTag.NodeName, catchedTag.MachineState, catchedTag.SetupNumber));
+                                else Log.Warn(string.Format(" ---> Unknown Tag: Server:{0} Database:{1} NodeName: {2} MachineState:{3} SetupNo:{4}", badTag.Server, badTag.Database, badTag.NodeName, badTag.MachineState, badTag.SetupNumber));
                             }
                         }
                         else
@@ -756,7 +753,7 @@ namespace NorsaVex.ImportExport.CompassDb
 
             private CompassDBMain parent;
             private readonly System.Threading.Timer pollTimer;
-            private string request;
+            private string serviceUrl;
             private readonly CompassDb dbInstance;
             public bool Running;
 
@@ -764,7 +761,7 @@ namespace NorsaVex.ImportExport.CompassDb
             {
                 dbInstance = dBinstance;
                 this.parent = parent;
-                request = dBinstance.Service;
+                serviceUrl = dBinstance.Service;
                 reader = new DBreader(dbInstance);
                 Running = false;
                 // The timer starts last, once reader and Running are set. The first poll comes one
@@ -785,7 +782,7 @@ namespace NorsaVex.ImportExport.CompassDb
             public event IOCore.AlarmStateHandler AlarmStateChangedCallBack;
 
             private readonly Hashtable dataHistory = new Hashtable();
-            private readonly Object lockerbie = new Object();
+            private readonly Object pollLock = new Object();
             private Dictionary<string, IOCore.ScalarDataItem> lastMeasuredValues = new Dictionary<string, IOCore.ScalarDataItem>();
             private Dictionary<string, List<IOCore.ScalarDataItem>> lastMeasuredValueArray = new Dictionary<string, List<IOCore.ScalarDataItem>>();
             private readonly DBreader reader;  // Response Management
@@ -808,7 +805,7 @@ namespace NorsaVex.ImportExport.CompassDb
             {
                 // Timer callbacks can overlap when a request takes longer than the period. The
                 // lock keeps reads and dataHistory updates one at a time.
-                lock (lockerbie)
+                lock (pollLock)
                 {
                     if (reader == null) return;
                     var result = new List<IOCore.ScalarDataItem>();
@@ -883,7 +880,7 @@ namespace NorsaVex.ImportExport.CompassDb
             /// </summary>
             private void DoRandomRequest()
             {
-                lock (lockerbie)
+                lock (pollLock)
                 {
                     var data = new ArrayList();
                     var rnd = new Random();

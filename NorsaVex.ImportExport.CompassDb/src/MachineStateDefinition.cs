@@ -257,7 +257,7 @@ namespace NorsaVex.ImportExport.CompassDb
 	    result.Add(AsString(i));
 	 // The server argument is put straight after the scheme, so it may carry a port, for example
 	 // "host:8080".
-	 string url="http://"+server+MstateUrl.ToString();
+	 string url="http://"+server+MstateUrl;
 	 WebRequest request = WebRequest.Create(url);
 	 WebResponse response;
 	 try
@@ -279,11 +279,10 @@ namespace NorsaVex.ImportExport.CompassDb
 
 	 Stream resStream=response.GetResponseStream();
       
-	 // Code page 1252 is requested even though the variable name says ISO 8859-1; the two differ
-	 // in the 0x80 to 0x9F range.
-	 Encoding iso8859_1 = Encoding.GetEncoding(1252);
+	 // Code page 1252 is requested, not ISO 8859-1; the two differ in the 0x80 to 0x9F range.
+	 Encoding windows1252 = Encoding.GetEncoding(1252);
 
-	 using (StreamReader reader = new StreamReader(resStream, iso8859_1))
+	 using (StreamReader reader = new StreamReader(resStream, windows1252))
 	 {   
 	    string line;
 	    while((line=reader.ReadLine())!=null)
