@@ -27,7 +27,7 @@ namespace NorsaVex.ImportExport.Server
             XElement CompassDb = new XElement("add",
                                    new XAttribute("key", "I-Database"),
                                    new XAttribute("value", "CompassDb.dll"));
-            XElement Rabbitt = new XElement("add",
+            XElement WebImpExport = new XElement("add",
                                    new XAttribute("key", "O-Database"),
                                    new XAttribute("value", "WebImpExportModule.dll"));
             XElement XMLExport = new XElement("add",
@@ -51,13 +51,13 @@ namespace NorsaVex.ImportExport.Server
                 IMEXModules.Add(opcclient);
                 // The O-Database output goes in once for OPC or VDAU; with both selected the VDAU
                 // branch skips it, so the same XElement is never added twice.
-                IMEXModules.Add(Rabbitt);
+                IMEXModules.Add(WebImpExport);
             }
 
             if (isVdau)
             {
                 IMEXModules.Add(PDauImport);
-                if (!isOpc) IMEXModules.Add(Rabbitt);
+                if (!isOpc) IMEXModules.Add(WebImpExport);
             }
 
             // Web adds three entries in the order I-Database, O-Webservice, O-File, after any OPC
