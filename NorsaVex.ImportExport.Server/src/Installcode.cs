@@ -138,7 +138,7 @@ namespace NorsaVex.ImportExport.Server
 
             // The return code is ignored; on failure the buffer stays empty and callers get a path
             // starting with a backslash.
-            int returnValue = SHGetFolderPath(handle, specialFolder, handle, flags, SB);
+            SHGetFolderPath(handle, specialFolder, handle, flags, SB);
             return SB.ToString();
         }
 
