@@ -80,10 +80,10 @@ namespace NorsaVex.ImportExport.Server
         /// <summary>
         /// Creates Windows Shortcuts (LNK) and uses WSH ActiveX to find paths
         /// </summary>
-        private void create(string LinkPathName)
+        private void create(string templateFileName)
         {
             //Shortcut goes to the common desktop
-            FileInfo fileI = new FileInfo(LinkPathName);
+            FileInfo fileI = new FileInfo(templateFileName);
             // The shortcut name is fixed to ConfigTemplate.lnk whatever file is passed in, so
             // remove() can find it without the template name.
             String ShortFile = SpecialFolderPath(CSIDL_COMMON_DESKTOPDIRECTORY) + @"\ConfigTemplate.lnk";
@@ -113,7 +113,7 @@ namespace NorsaVex.ImportExport.Server
         /// <summary>
         /// Delete the windows shortcuts
         /// </summary>
-        private void remove(string LinkPathName)
+        private void remove(string templateFileName)
         {
             String ShortFile = SpecialFolderPath(CSIDL_COMMON_DESKTOPDIRECTORY) + @"\ConfigTemplate.lnk";
             FileInfo linkI = new FileInfo(ShortFile);
