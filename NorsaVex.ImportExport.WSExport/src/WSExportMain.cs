@@ -18,7 +18,7 @@ namespace NorsaVex.ImportExport.WSExport
         private ImportExportDefinition config = null;
         private WSExportClient client;
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        private const string Virtualexportervice = "/Compass-6000-Export";
+        private const string VirtualExportService = "/Compass-6000-Export";
         private const string NameOfWebServiceDir = "WebService";
         private InternalAspServer exportAsp;
         private string exportServicePort;
@@ -169,8 +169,8 @@ namespace NorsaVex.ImportExport.WSExport
 
             #endregion
 
-            exportAsp = new InternalAspServer(exportDir, client.Port.ToString(), Virtualexportervice);
-            Log.Debug(String.Format("physical dir: {0} Port: {1} Virtual dir {2} ", exportDir, exportServicePort, Virtualexportervice));
+            exportAsp = new InternalAspServer(exportDir, client.Port.ToString(), VirtualExportService);
+            Log.Debug(String.Format("physical dir: {0} Port: {1} Virtual dir {2} ", exportDir, exportServicePort, VirtualExportService));
             try
             {
                 exportServicePort = exportAsp.Start();
