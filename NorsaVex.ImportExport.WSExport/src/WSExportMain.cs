@@ -325,13 +325,13 @@ namespace NorsaVex.ImportExport.WSExport
             List<TagValue> tagValues = new List<TagValue>();
             foreach (var scalarDataItem in items)
             {
-                TagValue val2 = new TagValue()
+                TagValue tagValue = new TagValue()
                 {
                     UtcTimeStamp = scalarDataItem.Timestamp,
                     Value = scalarDataItem.Value,
                     Error = 0
                 };
-                tagValues.Add(val2);
+                tagValues.Add(tagValue);
             }
             itemValue.Data = tagValues.ToArray();
             return itemValue;
