@@ -21,7 +21,7 @@ namespace NorsaVex.ImportExport.WSExport
         private WSExportMain main;
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private readonly Object obj = new object();
+        private readonly Object locker = new object();
 
         public ClientAccessImpl(WSExportMain parent)
         {
@@ -45,7 +45,7 @@ namespace NorsaVex.ImportExport.WSExport
             //Keep the latest value for snapshot usage...
             UpdateSnapshotBuffer((ItemValue)value.Clone());
 
-            lock (obj)
+            lock (locker)
             {
                 Dictionary<string, ItemValue> dct = new Dictionary<string, ItemValue>();
                 if (this.tags != null)
@@ -99,7 +99,7 @@ namespace NorsaVex.ImportExport.WSExport
 
         private ItemValue[] GetData(Options options)
         {
-            lock (obj)
+            lock (locker)
             {
                 if (this.tags != null)
                 {
@@ -139,7 +139,7 @@ namespace NorsaVex.ImportExport.WSExport
         #region SNAPSHOT METHODS...
         private ItemValue[] GetSnapshotData()
         {
-            lock (obj)
+            lock (locker)
             {
                 List<ItemValue> list = new List<ItemValue>();
                 foreach (ItemValue vals in this.snapBuffer.Values)
@@ -154,7 +154,7 @@ namespace NorsaVex.ImportExport.WSExport
         
         private void UpdateSnapshotBuffer(ItemValue itemValue)
         {
-            lock (obj)
+            lock (locker)
             {
                 itemValue.Data = new[] { (TagValue)itemValue.Data[itemValue.Data.Length - 1].Clone() };
                 if (this.snapBuffer.ContainsKey(itemValue.Key))
@@ -168,7 +168,7 @@ namespace NorsaVex.ImportExport.WSExport
         public override Response GetStatus(string clientId)
         {
             Response resp;
-            lock (obj)
+            lock (locker)
             {
                 string version = String.Format("Version: {0}.{1}.{2}", Assembly.GetExecutingAssembly().GetName().Version.Major, Assembly.GetExecutingAssembly().GetName().Version.Minor, Assembly.GetExecutingAssembly().GetName().Version.Build);
                 resp = new Response() { ClientId = clientId, ExportServerVersion = version, RequestTime = this.LastRequest, ResponseTime = DateTime.Now, State = this.Connectionstate, ServerError = (this.Connectionstate == ServerState.Running) ? 0 : 1 };
