@@ -32,8 +32,7 @@ namespace NorsaVex.ImportExport.WSExport
         public override ItemValue[] GetData(string clientId, Options option)
         {
             this.LastRequest = DateTime.Now;
-            ItemValue[] itemValue =  option.Since == SinceEnum.AllSinceLastRequest ? GetData(option) : option.Since == SinceEnum.Snapshot ? this.GetSnapshotData() : main.GetConfiguration();
-            return itemValue;
+            return option.Since == SinceEnum.AllSinceLastRequest ? GetData(option) : option.Since == SinceEnum.Snapshot ? this.GetSnapshotData() : main.GetConfiguration();
         }
 
         private ItemValue[] tags;
