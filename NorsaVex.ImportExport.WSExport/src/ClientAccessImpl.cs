@@ -85,9 +85,9 @@ namespace NorsaVex.ImportExport.WSExport
                 foreach (ItemValue val in this.tags)
                 {
                     Log.Debug(String.Format("Tr-> {0} ", val.Key));
-                    foreach (TagValue date in val.Data)
+                    foreach (TagValue tagValue in val.Data)
                     {
-                        Log.Debug(String.Format("Tr-> {0}   {1} ", date.UtcTimeStamp.ToLongTimeString(), ((double)date.Value).ToString("0.00")));
+                        Log.Debug(String.Format("Tr-> {0}   {1} ", tagValue.UtcTimeStamp.ToLongTimeString(), ((double)tagValue.Value).ToString("0.00")));
                     }
                 }
 
@@ -118,9 +118,9 @@ namespace NorsaVex.ImportExport.WSExport
                             tvs.RemoveRange(options.MaxValues , val.Data.Length - options.MaxValues);
                             val.Data = tvs.ToArray();
                         }
-                        foreach (TagValue date in val.Data)
+                        foreach (TagValue tagValue in val.Data)
                         {
-                            Log.Debug(String.Format("Req-> {0}   {1} ", date.UtcTimeStamp.ToLongTimeString(), ((double)date.Value).ToString("0.00")));
+                            Log.Debug(String.Format("Req-> {0}   {1} ", tagValue.UtcTimeStamp.ToLongTimeString(), ((double)tagValue.Value).ToString("0.00")));
                         }
 
                     }
