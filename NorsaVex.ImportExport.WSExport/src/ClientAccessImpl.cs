@@ -21,7 +21,7 @@ namespace NorsaVex.ImportExport.WSExport
         private WSExportMain main;
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private readonly Object obj = new object();
+        private readonly Object locker = new object();
 
         public ClientAccessImpl(WSExportMain parent)
         {
@@ -32,8 +32,7 @@ namespace NorsaVex.ImportExport.WSExport
         public override ItemValue[] GetData(string clientId, Options option)
         {
             this.LastRequest = DateTime.Now;
-            ItemValue[] itemValue =  option.Since == SinceEnum.AllSinceLastRequest ? GetData(option) : option.Since == SinceEnum.Snapshot ? this.GetSnapshotData() : main.GetConfiguration();
-            return itemValue;
+            return option.Since == SinceEnum.AllSinceLastRequest ? GetData(option) : option.Since == SinceEnum.Snapshot ? this.GetSnapshotData() : main.GetConfiguration();
         }
 
         private ItemValue[] tags;
@@ -45,7 +44,7 @@ namespace NorsaVex.ImportExport.WSExport
             //Keep the latest value for snapshot usage...
             UpdateSnapshotBuffer((ItemValue)value.Clone());
 
-            lock (obj)
+            lock (locker)
             {
                 Dictionary<string, ItemValue> dct = new Dictionary<string, ItemValue>();
                 if (this.tags != null)
@@ -86,9 +85,9 @@ namespace NorsaVex.ImportExport.WSExport
                 foreach (ItemValue val in this.tags)
                 {
                     Log.Debug(String.Format("Tr-> {0} ", val.Key));
-                    foreach (TagValue date in val.Data)
+                    foreach (TagValue tagValue in val.Data)
                     {
-                        Log.Debug(String.Format("Tr-> {0}   {1} ", date.UtcTimeStamp.ToLongTimeString(), ((double)date.Value).ToString("0.00")));
+                        Log.Debug(String.Format("Tr-> {0}   {1} ", tagValue.UtcTimeStamp.ToLongTimeString(), ((double)tagValue.Value).ToString("0.00")));
                     }
                 }
 
@@ -99,7 +98,7 @@ namespace NorsaVex.ImportExport.WSExport
 
         private ItemValue[] GetData(Options options)
         {
-            lock (obj)
+            lock (locker)
             {
                 if (this.tags != null)
                 {
@@ -119,9 +118,9 @@ namespace NorsaVex.ImportExport.WSExport
                             tvs.RemoveRange(options.MaxValues , val.Data.Length - options.MaxValues);
                             val.Data = tvs.ToArray();
                         }
-                        foreach (TagValue date in val.Data)
+                        foreach (TagValue tagValue in val.Data)
                         {
-                            Log.Debug(String.Format("Req-> {0}   {1} ", date.UtcTimeStamp.ToLongTimeString(), ((double)date.Value).ToString("0.00")));
+                            Log.Debug(String.Format("Req-> {0}   {1} ", tagValue.UtcTimeStamp.ToLongTimeString(), ((double)tagValue.Value).ToString("0.00")));
                         }
 
                     }
@@ -139,7 +138,7 @@ namespace NorsaVex.ImportExport.WSExport
         #region SNAPSHOT METHODS...
         private ItemValue[] GetSnapshotData()
         {
-            lock (obj)
+            lock (locker)
             {
                 List<ItemValue> list = new List<ItemValue>();
                 foreach (ItemValue vals in this.snapBuffer.Values)
@@ -154,7 +153,7 @@ namespace NorsaVex.ImportExport.WSExport
         
         private void UpdateSnapshotBuffer(ItemValue itemValue)
         {
-            lock (obj)
+            lock (locker)
             {
                 itemValue.Data = new[] { (TagValue)itemValue.Data[itemValue.Data.Length - 1].Clone() };
                 if (this.snapBuffer.ContainsKey(itemValue.Key))
@@ -168,7 +167,7 @@ namespace NorsaVex.ImportExport.WSExport
         public override Response GetStatus(string clientId)
         {
             Response resp;
-            lock (obj)
+            lock (locker)
             {
                 string version = String.Format("Version: {0}.{1}.{2}", Assembly.GetExecutingAssembly().GetName().Version.Major, Assembly.GetExecutingAssembly().GetName().Version.Minor, Assembly.GetExecutingAssembly().GetName().Version.Build);
                 resp = new Response() { ClientId = clientId, ExportServerVersion = version, RequestTime = this.LastRequest, ResponseTime = DateTime.Now, State = this.Connectionstate, ServerError = (this.Connectionstate == ServerState.Running) ? 0 : 1 };
