@@ -73,20 +73,20 @@ namespace NorsaVex.ImporExport.Pdau
             }
 
             IP = info.GetString("IP");
-            Port = (int)info.GetInt32("Port");
+            Port = info.GetInt32("Port");
             AlarmNode = info.GetString("AlarmNode");
             IncludeTagsOnSheet = (YesNoType)info.GetValue(
                 "IncludeTagsOnSheet", typeof(YesNoType));
-            ServiceName = (string)info.GetString("ServiceName");
+            ServiceName = info.GetString("ServiceName");
             Input = (InputType)info.GetValue("Input", typeof(InputType));
             NodeFilter = (List<string>)info.GetValue("NodeFilter", typeof(List<string>));
-            AllMeas = (bool)info.GetBoolean("AllMeas");
+            AllMeas = info.GetBoolean("AllMeas");
             SingleMeas = info.GetInt32("SingleMeas");
-            FilterKey = (string)info.GetString("FilterKey");
+            FilterKey = info.GetString("FilterKey");
             // The backing fields are written directly so that the property setters, which would
             // call UpdateTagSetup and contact the database, do not run during loading.
-            remoteHostName = (string)info.GetString("remoteHostName");
-            remoteDatabaseName = (string)info.GetString("remoteDatabaseName");
+            remoteHostName = info.GetString("remoteHostName");
+            remoteDatabaseName = info.GetString("remoteDatabaseName");
 
             try
             {
