@@ -82,8 +82,7 @@ namespace LORVOTRO.XDAU.XMLSetup
             }
 
             outputs.Sort((o1, o2) => o1.Index.CompareTo(o2.Index));
-            List<ACDCOutput> sortedOutputs = outputs;
-            return sortedOutputs;
+            return outputs;
         }
 
         /// <summary>

@@ -67,8 +67,7 @@ namespace LORVOTRO.XDAU.XMLSetup
             {
                 outputs.AddRange(channel.GetMeasurementOutputs());
             }
-            IEnumerable<ACDCOutput> sortedOutputs = outputs.OrderBy(a => a.Index);
-            return sortedOutputs;
+            return outputs.OrderBy(a => a.Index);
         }
 
         /// <summary>

@@ -221,8 +221,7 @@ namespace NorsaVex.ImporExport.Pdau
             foreach (var files in subDirectories.Select(subdirectory => Directory.GetFiles(subdirectory, "*.xml")))
                 pdauFiles.AddRange(files.Select(LoadXml<DDAUSetup>).Where(cc => cc != null));
 
-            List<DDAUSetup> finallist = pdauFiles;
-            return finallist;
+            return pdauFiles;
 
         }
 
@@ -305,8 +304,7 @@ namespace NorsaVex.ImporExport.Pdau
             // Setting XmlResolver to null keeps external entities and DTDs from being resolved
             // while the file is parsed.
             doc.XmlResolver = null;
-            T result;
-            result = default(T);
+            T result = default(T);
             StreamWriter writers = new StreamWriter(new MemoryStream());
             writers.AutoFlush = true;
             try
