@@ -111,7 +111,7 @@ namespace NorsaVex.ImporExport.Pdau
                 if (tag.PdauVector < 1000)
                 {
                     // The allowed machine state range is 0 to 9 inclusive.
-                    if ((nodekey.MachineState < 0) || (nodekey.MachineState > 9))
+                    if ((nodekey.MachineState < 0) || (nodekey.MachineState > (int)MachineStates.Unknown))
                     {
                         Logger.Log.Warn(String.Format("Pdau Client {0} ch: {1} meas: {2} node: {3} found illegal machinestate entry in ClientHandle", name,
                          tag.PDauChannel, tag.PDauMeasurement, tag.NodeName));
