@@ -41,10 +41,10 @@ namespace NorsaVex.ImporExport.Pdau
             {
                 if (pdauTag.PDauChannel == (string)channel.Name)
                 {
-                    List<ACDCOutput> myInputs = channel.GetMeasurementOutputs();
-                    foreach (ACDCOutput myInput in myInputs)
+                    List<ACDCOutput> outputs = channel.GetMeasurementOutputs();
+                    foreach (ACDCOutput output in outputs)
                     {
-                        if (pdauTag.PDauMeasurement == (string)myInput.DescriptorName)
+                        if (pdauTag.PDauMeasurement == (string)output.DescriptorName)
                             return 1000 + channelindex;
                     }
                 }
@@ -62,11 +62,11 @@ namespace NorsaVex.ImporExport.Pdau
             int channelindex = 1;
             foreach (var channel in setup.Channels)
             {
-                var myInputs = channel.GetMeasurementOutputs();
+                var outputs = channel.GetMeasurementOutputs();
                 int cindex = channelindex;
-                foreach (ACDCOutput myInput in myInputs)
+                foreach (ACDCOutput output in outputs)
                 {
-                    if (myInput.Index == -1 && cindex == index)  //Place holder for extra channles
+                    if (output.Index == -1 && cindex == index)  //Place holder for extra channles
                     {
                         // Bit index-1 is tested: index 1 checks bit 0 and index 3 checks bit 2.
                         return (allSensorValues & ShiftLeft(1, index - 1)) != 0 ? 0 : 2;
@@ -113,17 +113,17 @@ namespace NorsaVex.ImporExport.Pdau
         /// </summary>
         public int GetVector(DDAUSetup setup, string channel, string measurement)
         {
-            var myInput = String.Empty;
+            var foundChannel = String.Empty;
             int vector = 0;
             List<Channel> channels = setup.Channels;
             foreach (var dchannel in channels)
             {
                 if ((string)dchannel.Name == channel)
-                    myInput = channel;
+                    foundChannel = channel;
             }
 
             // Outputs returns null for an unknown channel, which has no outputs and so gives 0.
-            List<ACDCOutput> outputs = Outputs(setup, myInput) ?? new List<ACDCOutput>();
+            List<ACDCOutput> outputs = Outputs(setup, foundChannel) ?? new List<ACDCOutput>();
             foreach (var output in outputs)
             {
                 if ((string)output.DescriptorName == measurement)
@@ -145,7 +145,7 @@ namespace NorsaVex.ImporExport.Pdau
 
         public List<String> GetMeasurements(DDAUSetup setup, String channelname)
         {
-            List<String> mailnames = new List<string>();
+            List<String> measurementNames = new List<string>();
             List<ACDCOutput> outputs=null;
             foreach (var dchannel in setup.Channels)
                 if (channelname == (string)dchannel.Name) outputs = dchannel.GetMeasurementOutputs();
@@ -153,20 +153,20 @@ namespace NorsaVex.ImporExport.Pdau
             if (outputs != null)
             {
                 foreach (var output in outputs)
-                    mailnames.Add((string)output.DescriptorName);
+                    measurementNames.Add((string)output.DescriptorName);
             }
-            return mailnames;
+            return measurementNames;
         }
 
         public List<Channel> Channels(DDAUSetup setup)
         {
-            List<Channel> laumls = new List<Channel>();
+            List<Channel> channelList = new List<Channel>();
 
             foreach (var dchannel in setup.Channels)
             {
-                laumls.Add(dchannel);
+                channelList.Add(dchannel);
             }
-            return laumls;
+            return channelList;
         }
         /// <summary>
         /// Returns null, not an empty list, when no channel matches.
