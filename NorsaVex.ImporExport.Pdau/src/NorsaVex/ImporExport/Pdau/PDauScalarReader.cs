@@ -90,13 +90,13 @@ namespace NorsaVex.ImporExport.Pdau
 
         private Dictionary<int, PdauVectorValue> DoHttpRequest()
         {
-            WebRequest request1 = WebRequest.Create(request);
-            request1.Timeout = Timeout;
+            WebRequest webRequest = WebRequest.Create(request);
+            webRequest.Timeout = Timeout;
             response = String.Empty;
             // The response is closed also when reading it fails, so its connection is released.
-            using (WebResponse response1 = request1.GetResponse())
+            using (WebResponse webResponse = webRequest.GetResponse())
             {
-                Stream dataStream = response1.GetResponseStream();
+                Stream dataStream = webResponse.GetResponseStream();
                 // The response is read as ASCII, so any bytes outside ASCII become '?'.
                 var reader = new StreamReader(dataStream, Encoding.ASCII);
                 response = reader.ReadToEnd();
@@ -151,8 +151,8 @@ namespace NorsaVex.ImporExport.Pdau
                                                   PdauMeas = String.Empty
                                               };
                             addItem.Data.ClientHandle = "NotUsed";
-                            int channelNo;
-                            if (int.TryParse(val, out channelNo))
+                            int statusWord;
+                            if (int.TryParse(val, out statusWord))
                             {
                                 addItem.Data.Value = okValue != null ? okValue.SensorOk(Convert.ToUInt16(val, nfi), reality) : MeasurementValue.InvalidValue;
                                 addItem.Vector = 1000 + reality;
