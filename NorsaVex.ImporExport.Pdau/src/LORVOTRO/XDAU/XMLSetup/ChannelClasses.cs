@@ -98,7 +98,7 @@ namespace LORVOTRO.XDAU.XMLSetup
                 return measurement;
             }
             
-            return Filters.SelectMany(filter => filter.Measurements).FirstOrDefault(measurement1 => measurement1.BlockID.Equals(blockId));
+            return Filters.SelectMany(filter => filter.Measurements).FirstOrDefault(m => m.BlockID.Equals(blockId));
         }
 
         public IEnumerable<ACDCMeasurement> GetACDCMeasurements()

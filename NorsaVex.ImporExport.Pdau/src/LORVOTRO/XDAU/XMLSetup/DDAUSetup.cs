@@ -79,7 +79,7 @@ namespace LORVOTRO.XDAU.XMLSetup
             var meas = from ch in Channels.OfType<ACDCChannel>()
                        select ch.GetMeasurement(blockId);
 
-            return meas.FirstOrDefault(meas1 => meas1 != null);
+            return meas.FirstOrDefault(m => m != null);
         }
 
         /// <summary>

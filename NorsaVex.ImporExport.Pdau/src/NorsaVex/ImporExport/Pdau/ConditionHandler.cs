@@ -157,14 +157,14 @@ namespace NorsaVex.ImporExport.Pdau
                 }
                 else
                 {
-                    ConditionParameter param1 = null;
+                    ConditionParameter storedCondition = null;
                     foreach (ConditionParameter con in parameters)
                     {
-                        if (con.Name == conditionDialog.ConditionName) param1 = con;
+                        if (con.Name == conditionDialog.ConditionName) storedCondition = con;
                     }
                     // A stored condition of the same name is edited in place, so every tag that holds
                     // it takes the change.
-                    if (param1 != null) Condition = param1;
+                    if (storedCondition != null) Condition = storedCondition;
                     Condition.Name = conditionDialog.ConditionName;
                     Condition.Channel = conditionDialog.Channel;
                     Condition.Measurement = conditionDialog.Measurement;
