@@ -67,9 +67,9 @@ namespace NorsaVex.ImporExport.Pdau
                 // The fallback setup name is the PType text, so it must be set after PType has
                 // been restored.
                 this.PDauMeasurementsetupName =this.PType.ToString();
-                LORVOTRO.XDAU.XMLSetup.DDAUSetup os = (LORVOTRO.XDAU.XMLSetup.DDAUSetup)info.GetValue("ObjectModel", typeof(LORVOTRO.XDAU.XMLSetup.DDAUSetup));
-                this.PDauModelId = os.ObjectModelID.Value.ToString();
-                this.PDauDate = os.ModifyDate.Value.ToString();
+                LORVOTRO.XDAU.XMLSetup.DDAUSetup storedModel = (LORVOTRO.XDAU.XMLSetup.DDAUSetup)info.GetValue("ObjectModel", typeof(LORVOTRO.XDAU.XMLSetup.DDAUSetup));
+                this.PDauModelId = storedModel.ObjectModelID.Value.ToString();
+                this.PDauDate = storedModel.ModifyDate.Value.ToString();
             }
 
             IP = info.GetString("IP");
@@ -187,8 +187,8 @@ namespace NorsaVex.ImporExport.Pdau
                         // Spaces in the client name become underscores so the name is valid in a
                         // type name. For example, for "Line 2" with three condition names plus
                         // "-", the result is "NorsaVex.ImportExport.ConditionEnum_Line_2_4".
-                        string str = Regex.Replace(Name , " ", "_");
-                        RuntimeEnumBuilder.CreatenewEnum(names, "NorsaVex.ImportExport.ConditionEnum_" + str + "_" + names.Count);
+                        string mapName = Regex.Replace(Name , " ", "_");
+                        RuntimeEnumBuilder.CreatenewEnum(names, "NorsaVex.ImportExport.ConditionEnum_" + mapName + "_" + names.Count);
                     }
                 }
             }

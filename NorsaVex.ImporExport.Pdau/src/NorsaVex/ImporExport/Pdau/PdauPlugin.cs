@@ -456,7 +456,7 @@ namespace NorsaVex.ImporExport.Pdau
           }
           var sels = string.Empty;
           var csv = string.Empty;
-          var cliboard = new DataObject();
+          var clipboardData = new DataObject();
           var builder = new StringBuilder();
           foreach (var s in selnames)
           {
@@ -468,12 +468,12 @@ namespace NorsaVex.ImporExport.Pdau
           }
           // Plain text and CSV are placed on the clipboard together, so the paste target can
           // choose the format.
-          cliboard.SetText(sels);
-          var b = Encoding.UTF8.GetBytes(csv);
-          var m1 = new MemoryStream(b);
-          cliboard.SetData(DataFormats.CommaSeparatedValue, m1);
+          clipboardData.SetText(sels);
+          var csvBytes = Encoding.UTF8.GetBytes(csv);
+          var csvStream = new MemoryStream(csvBytes);
+          clipboardData.SetData(DataFormats.CommaSeparatedValue, csvStream);
           // Passing true keeps the data on the clipboard after the application exits.
-          Clipboard.SetDataObject(cliboard, true);
+          Clipboard.SetDataObject(clipboardData, true);
         }
       }
     }
