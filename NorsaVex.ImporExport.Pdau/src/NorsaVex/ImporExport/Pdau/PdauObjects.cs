@@ -69,7 +69,7 @@ namespace NorsaVex.ImporExport.Pdau
                     if (output.Index == -1 && cindex == index)  //Place holder for extra channles
                     {
                         // Bit index-1 is tested: index 1 checks bit 0 and index 3 checks bit 2.
-                        return (allSensorValues & ShiftLeft(1, index - 1)) != 0 ? 0 : 2;
+                        return (allSensorValues & RotateLeft(1, index - 1)) != 0 ? 0 : 2;
                     }
                 }
                 channelindex++;
@@ -78,10 +78,10 @@ namespace NorsaVex.ImporExport.Pdau
         }
 
         /// <summary>
-        /// Rotates left within 16 bits. For example, ShiftLeft(1, 3) gives 8. For a rotate of 0 the
+        /// Rotates left within 16 bits. For example, RotateLeft(1, 3) gives 8. For a rotate of 0 the
         /// right shift is by 16, which on an int still keeps bit 0 set.
         /// </summary>
-        private static int ShiftLeft(int bitVal, int rotate)
+        private static int RotateLeft(int bitVal, int rotate)
         {
             return ((bitVal << rotate) | (bitVal >> (16 - rotate))) & 0xFFFF;
         }
