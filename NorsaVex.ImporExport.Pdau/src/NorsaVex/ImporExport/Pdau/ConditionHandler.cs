@@ -267,11 +267,11 @@ namespace NorsaVex.ImporExport.Pdau
             conditionDialog.Close();
         }
 
-        private void ConditionDialogConditionChanged(string obj)
+        private void ConditionDialogConditionChanged(string conditionName)
         {
             foreach (ConditionParameter con in parameters)
             {
-                if (con.Name == obj)
+                if (con.Name == conditionName)
                 {
                     conditionDialog.Selector = con.Name;
                     conditionDialog.Channel = con.Channel;
@@ -285,9 +285,9 @@ namespace NorsaVex.ImporExport.Pdau
             }
         }
 
-        private void ConditionDialogChannelChanged(string obj)
+        private void ConditionDialogChannelChanged(string channelName)
         {
-            conditionDialog.SetMeasurementItems(PdauObjects.Instance.GetMeasurements(pdauClient.ObjectModel, obj));
+            conditionDialog.SetMeasurementItems(PdauObjects.Instance.GetMeasurements(pdauClient.ObjectModel, channelName));
         }
 
         /// <summary>

@@ -110,10 +110,10 @@ namespace NorsaVex.ImporExport.Pdau
                 // Saved conditions go into the GlobalCondition store, which is shared between
                 // clients, rather than into the ClientConditions field. Any failure is ignored,
                 // and OnDeserialization then rebuilds the conditions from the tags.
-                List<ConditionParameter> tmp = (List<ConditionParameter>)info.GetValue("ClientConditions",
+                List<ConditionParameter> savedConditions = (List<ConditionParameter>)info.GetValue("ClientConditions",
                     typeof(List<ConditionParameter>));
 
-                GlobalCondition.Instance.Update(this, tmp);
+                GlobalCondition.Instance.Update(this, savedConditions);
             }
             catch { }
 
