@@ -82,8 +82,7 @@ namespace LORVOTRO.XDAU.XMLSetup
             }
 
             outputs.Sort((o1, o2) => o1.Index.CompareTo(o2.Index));
-            List<ACDCOutput> sortedOutputs = outputs;
-            return sortedOutputs;
+            return outputs;
         }
 
         /// <summary>
@@ -99,7 +98,7 @@ namespace LORVOTRO.XDAU.XMLSetup
                 return measurement;
             }
             
-            return Filters.SelectMany(filter => filter.Measurements).FirstOrDefault(measurement1 => measurement1.BlockID.Equals(blockId));
+            return Filters.SelectMany(filter => filter.Measurements).FirstOrDefault(m => m.BlockID.Equals(blockId));
         }
 
         public IEnumerable<ACDCMeasurement> GetACDCMeasurements()

@@ -67,26 +67,26 @@ namespace NorsaVex.ImporExport.Pdau
                 // The fallback setup name is the PType text, so it must be set after PType has
                 // been restored.
                 this.PDauMeasurementsetupName =this.PType.ToString();
-                LORVOTRO.XDAU.XMLSetup.DDAUSetup os = (LORVOTRO.XDAU.XMLSetup.DDAUSetup)info.GetValue("ObjectModel", typeof(LORVOTRO.XDAU.XMLSetup.DDAUSetup));
-                this.PDauModelId = os.ObjectModelID.Value.ToString();
-                this.PDauDate = os.ModifyDate.Value.ToString();
+                LORVOTRO.XDAU.XMLSetup.DDAUSetup storedModel = (LORVOTRO.XDAU.XMLSetup.DDAUSetup)info.GetValue("ObjectModel", typeof(LORVOTRO.XDAU.XMLSetup.DDAUSetup));
+                this.PDauModelId = storedModel.ObjectModelID.Value.ToString();
+                this.PDauDate = storedModel.ModifyDate.Value.ToString();
             }
 
             IP = info.GetString("IP");
-            Port = (int)info.GetInt32("Port");
+            Port = info.GetInt32("Port");
             AlarmNode = info.GetString("AlarmNode");
             IncludeTagsOnSheet = (YesNoType)info.GetValue(
                 "IncludeTagsOnSheet", typeof(YesNoType));
-            ServiceName = (string)info.GetString("ServiceName");
+            ServiceName = info.GetString("ServiceName");
             Input = (InputType)info.GetValue("Input", typeof(InputType));
             NodeFilter = (List<string>)info.GetValue("NodeFilter", typeof(List<string>));
-            AllMeas = (bool)info.GetBoolean("AllMeas");
+            AllMeas = info.GetBoolean("AllMeas");
             SingleMeas = info.GetInt32("SingleMeas");
-            FilterKey = (string)info.GetString("FilterKey");
+            FilterKey = info.GetString("FilterKey");
             // The backing fields are written directly so that the property setters, which would
             // call UpdateTagSetup and contact the database, do not run during loading.
-            remoteHostName = (string)info.GetString("remoteHostName");
-            remoteDatabaseName = (string)info.GetString("remoteDatabaseName");
+            remoteHostName = info.GetString("remoteHostName");
+            remoteDatabaseName = info.GetString("remoteDatabaseName");
 
             try
             {
@@ -110,10 +110,10 @@ namespace NorsaVex.ImporExport.Pdau
                 // Saved conditions go into the GlobalCondition store, which is shared between
                 // clients, rather than into the ClientConditions field. Any failure is ignored,
                 // and OnDeserialization then rebuilds the conditions from the tags.
-                List<ConditionParameter> tmp = (List<ConditionParameter>)info.GetValue("ClientConditions",
+                List<ConditionParameter> savedConditions = (List<ConditionParameter>)info.GetValue("ClientConditions",
                     typeof(List<ConditionParameter>));
 
-                GlobalCondition.Instance.Update(this, tmp);
+                GlobalCondition.Instance.Update(this, savedConditions);
             }
             catch { }
 
@@ -187,8 +187,8 @@ namespace NorsaVex.ImporExport.Pdau
                         // Spaces in the client name become underscores so the name is valid in a
                         // type name. For example, for "Line 2" with three condition names plus
                         // "-", the result is "NorsaVex.ImportExport.ConditionEnum_Line_2_4".
-                        string str = Regex.Replace(Name , " ", "_");
-                        RuntimeEnumBuilder.CreatenewEnum(names, "NorsaVex.ImportExport.ConditionEnum_" + str + "_" + names.Count);
+                        string mapName = Regex.Replace(Name , " ", "_");
+                        RuntimeEnumBuilder.CreatenewEnum(names, "NorsaVex.ImportExport.ConditionEnum_" + mapName + "_" + names.Count);
                     }
                 }
             }

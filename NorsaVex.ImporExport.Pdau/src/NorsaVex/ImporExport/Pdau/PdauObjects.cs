@@ -41,10 +41,10 @@ namespace NorsaVex.ImporExport.Pdau
             {
                 if (pdauTag.PDauChannel == (string)channel.Name)
                 {
-                    List<ACDCOutput> myInputs = channel.GetMeasurementOutputs();
-                    foreach (ACDCOutput myInput in myInputs)
+                    List<ACDCOutput> outputs = channel.GetMeasurementOutputs();
+                    foreach (ACDCOutput output in outputs)
                     {
-                        if (pdauTag.PDauMeasurement == (string)myInput.DescriptorName)
+                        if (pdauTag.PDauMeasurement == (string)output.DescriptorName)
                             return 1000 + channelindex;
                     }
                 }
@@ -62,14 +62,14 @@ namespace NorsaVex.ImporExport.Pdau
             int channelindex = 1;
             foreach (var channel in setup.Channels)
             {
-                var myInputs = channel.GetMeasurementOutputs();
+                var outputs = channel.GetMeasurementOutputs();
                 int cindex = channelindex;
-                foreach (ACDCOutput myInput in myInputs)
+                foreach (ACDCOutput output in outputs)
                 {
-                    if (myInput.Index == -1 && cindex == index)  //Place holder for extra channles
+                    if (output.Index == -1 && cindex == index)  //Place holder for extra channles
                     {
                         // Bit index-1 is tested: index 1 checks bit 0 and index 3 checks bit 2.
-                        return (allSensorValues & ShiftLeft(1, index - 1)) != 0 ? 0 : 2;
+                        return (allSensorValues & RotateLeft(1, index - 1)) != 0 ? 0 : 2;
                     }
                 }
                 channelindex++;
@@ -78,10 +78,10 @@ namespace NorsaVex.ImporExport.Pdau
         }
 
         /// <summary>
-        /// Rotates left within 16 bits. For example, ShiftLeft(1, 3) gives 8. For a rotate of 0 the
+        /// Rotates left within 16 bits. For example, RotateLeft(1, 3) gives 8. For a rotate of 0 the
         /// right shift is by 16, which on an int still keeps bit 0 set.
         /// </summary>
-        private static int ShiftLeft(int bitVal, int rotate)
+        private static int RotateLeft(int bitVal, int rotate)
         {
             return ((bitVal << rotate) | (bitVal >> (16 - rotate))) & 0xFFFF;
         }
@@ -113,17 +113,17 @@ namespace NorsaVex.ImporExport.Pdau
         /// </summary>
         public int GetVector(DDAUSetup setup, string channel, string measurement)
         {
-            var myInput = String.Empty;
+            var foundChannel = String.Empty;
             int vector = 0;
             List<Channel> channels = setup.Channels;
             foreach (var dchannel in channels)
             {
                 if ((string)dchannel.Name == channel)
-                    myInput = channel;
+                    foundChannel = channel;
             }
 
             // Outputs returns null for an unknown channel, which has no outputs and so gives 0.
-            List<ACDCOutput> outputs = Outputs(setup, myInput) ?? new List<ACDCOutput>();
+            List<ACDCOutput> outputs = Outputs(setup, foundChannel) ?? new List<ACDCOutput>();
             foreach (var output in outputs)
             {
                 if ((string)output.DescriptorName == measurement)
@@ -145,7 +145,7 @@ namespace NorsaVex.ImporExport.Pdau
 
         public List<String> GetMeasurements(DDAUSetup setup, String channelname)
         {
-            List<String> mailnames = new List<string>();
+            List<String> measurementNames = new List<string>();
             List<ACDCOutput> outputs=null;
             foreach (var dchannel in setup.Channels)
                 if (channelname == (string)dchannel.Name) outputs = dchannel.GetMeasurementOutputs();
@@ -153,20 +153,20 @@ namespace NorsaVex.ImporExport.Pdau
             if (outputs != null)
             {
                 foreach (var output in outputs)
-                    mailnames.Add((string)output.DescriptorName);
+                    measurementNames.Add((string)output.DescriptorName);
             }
-            return mailnames;
+            return measurementNames;
         }
 
         public List<Channel> Channels(DDAUSetup setup)
         {
-            List<Channel> laumls = new List<Channel>();
+            List<Channel> channelList = new List<Channel>();
 
             foreach (var dchannel in setup.Channels)
             {
-                laumls.Add(dchannel);
+                channelList.Add(dchannel);
             }
-            return laumls;
+            return channelList;
         }
         /// <summary>
         /// Returns null, not an empty list, when no channel matches.
@@ -221,8 +221,7 @@ namespace NorsaVex.ImporExport.Pdau
             foreach (var files in subDirectories.Select(subdirectory => Directory.GetFiles(subdirectory, "*.xml")))
                 pdauFiles.AddRange(files.Select(LoadXml<DDAUSetup>).Where(cc => cc != null));
 
-            List<DDAUSetup> finallist = pdauFiles;
-            return finallist;
+            return pdauFiles;
 
         }
 
@@ -305,8 +304,7 @@ namespace NorsaVex.ImporExport.Pdau
             // Setting XmlResolver to null keeps external entities and DTDs from being resolved
             // while the file is parsed.
             doc.XmlResolver = null;
-            T result;
-            result = default(T);
+            T result = default(T);
             StreamWriter writers = new StreamWriter(new MemoryStream());
             writers.AutoFlush = true;
             try
